@@ -1,0 +1,15 @@
+using FluentMigrator.Builders.Create.Table;
+using MelveVo.Plugin.Misc.OpenCartMigrationToolkit.Domain;
+using Nop.Data.Mapping.Builders;
+
+namespace MelveVo.Plugin.Misc.OpenCartMigrationToolkit.Data.Builders
+{
+    public class MigrationStepBuilder : NopEntityBuilder<MigrationStep>
+    {
+        public override void MapEntity(CreateTableExpressionBuilder table) =>
+            table
+                .WithColumn(nameof(MigrationStep.Name)).AsString(500).Nullable()
+                .WithColumn(nameof(MigrationStep.Description)).AsString(4000).Nullable()
+                .WithColumn(nameof(MigrationStep.Order)).AsString(1000).Nullable();
+    }
+}
