@@ -11,13 +11,13 @@ namespace MelveVo.Plugin.Misc.OpenCartMigrationToolkit.Data;
 [NopMigration("2026/10/21 09:23:58:1637094", "MelveVo.OpenCartMigrationToolkit base schema", MigrationProcessType.Installation)]
 public class SchemaMigration : Migration
 {
-    private const string RunTable = "ZENDATRA_OpenCartMigration_Run";
-    private const string StepTable = "ZENDATRA_OpenCartMigration_Step";
-    private const string StagingTable = "ZENDATRA_OpenCartMigration_Staging";
-    private const string MapTable = "ZENDATRA_OpenCartMigration_Map";
-    private const string RedirectTable = "ZENDATRA_OpenCartMigration_Redirect";
-    private const string LogTable = "ZENDATRA_OpenCartMigration_Log";
-    private const string OrderStatusTable = "ZENDATRA_OpenCartMigration_OrderStatus";
+    private const string RunTable = "solvitra_ocmt_migration_run";
+    private const string StepTable = "solvitra_ocmt_migration_step";
+    private const string StagingTable = "solvitra_ocmt_migration_staging";
+    private const string MapTable = "solvitra_ocmt_migration_map";
+    private const string RedirectTable = "solvitra_ocmt_migration_redirect";
+    private const string LogTable = "solvitra_ocmt_migration_log";
+    private const string OrderStatusTable = "solvitra_ocmt_migration_order_status";
 
     private bool IndexExists(string tableName, string indexName)
     {
@@ -51,7 +51,7 @@ public class SchemaMigration : Migration
         if (!IndexExists(RunTable, "IX_ZENDATRA_OpenCartMigration_Run_Status_StartedOn"))
         {
             Create.Index("IX_ZENDATRA_OpenCartMigration_Run_Status_StartedOn").OnTable(RunTable)
-                .OnColumn(nameof(MigrationRun.Status)).Ascending()
+                .OnColumn(nameof(MigrationRun.StatusId)).Ascending()
                 .OnColumn(nameof(MigrationRun.StartedOnUtc)).Ascending()
                 .WithOptions().NonClustered();
         }
@@ -67,8 +67,8 @@ public class SchemaMigration : Migration
         if (!IndexExists(StepTable, "UQ_ZENDATRA_OpenCartMigration_Step_RunId_EntityType"))
         {
             Create.Index("UQ_ZENDATRA_OpenCartMigration_Step_RunId_EntityType").OnTable(StepTable)
-                .OnColumn(nameof(MigrationStep.MigrationRunId)).Ascending()
-                .OnColumn(nameof(MigrationStep.EntityType)).Ascending()
+                .OnColumn(nameof(MigrationStep.RunId)).Ascending()
+                .OnColumn(nameof(MigrationStep.StepTypeId)).Ascending()
                 .WithOptions().Unique().WithOptions().NonClustered();
         }
 
@@ -76,26 +76,26 @@ public class SchemaMigration : Migration
         if (!IndexExists(StagingTable, "UQ_ZENDATRA_OpenCartMigration_Staging_RunId_EntityType_SourceId_Version_IsLatest"))
         {
             Create.Index("UQ_ZENDATRA_OpenCartMigration_Staging_RunId_EntityType_SourceId_Version_IsLatest").OnTable(StagingTable)
-                .OnColumn(nameof(MigrationStaging.MigrationRunId)).Ascending()
-                .OnColumn(nameof(MigrationStaging.EntityType)).Ascending()
-                .OnColumn(nameof(MigrationStaging.SourceId)).Ascending()
-                .OnColumn(nameof(MigrationStaging.Version)).Ascending()
+                .OnColumn(nameof(MigrationStaging.RunId)).Ascending()
+                .OnColumn(nameof(MigrationStaging.EntityTypeId)).Ascending()
+                .OnColumn(nameof(MigrationStaging.SourceKey)).Ascending()
+                .OnColumn(nameof(MigrationStaging.StatusId)).Ascending()
                 .WithOptions().NonClustered();
         }
 
         if (!IndexExists(StagingTable, "IX_ZENDATRA_OpenCartMigration_Staging_RunId_EntityType_IsLatest_NotValid"))
         {
             Create.Index("IX_ZENDATRA_OpenCartMigration_Staging_RunId_EntityType_IsLatest_NotValid").OnTable(StagingTable)
-                .OnColumn(nameof(MigrationStaging.MigrationRunId)).Ascending()
-                .OnColumn(nameof(MigrationStaging.EntityType)).Ascending()
+                .OnColumn(nameof(MigrationStaging.RunId)).Ascending()
+                .OnColumn(nameof(MigrationStaging.EntityTypeId)).Ascending()
                 .WithOptions().NonClustered();
         }
 
         if (!IndexExists(StagingTable, "IX_ZENDATRA_OpenCartMigration_Staging_RunId_EntityType_IsLatest_IsValid"))
         {
             Create.Index("IX_ZENDATRA_OpenCartMigration_Staging_RunId_EntityType_IsLatest_IsValid").OnTable(StagingTable)
-                .OnColumn(nameof(MigrationStaging.MigrationRunId)).Ascending()
-                .OnColumn(nameof(MigrationStaging.EntityType)).Ascending()
+                .OnColumn(nameof(MigrationStaging.RunId)).Ascending()
+                .OnColumn(nameof(MigrationStaging.EntityTypeId)).Ascending()
                 .WithOptions().NonClustered();
         }
 
@@ -103,32 +103,33 @@ public class SchemaMigration : Migration
         if (!IndexExists(MapTable, "UQ_ZENDATRA_OpenCartMigration_Map_RunId_EntityType_OldId"))
         {
             Create.Index("UQ_ZENDATRA_OpenCartMigration_Map_RunId_EntityType_OldId").OnTable(MapTable)
-                .OnColumn(nameof(MigrationMap.MigrationRunId)).Ascending()
-                .OnColumn(nameof(MigrationMap.EntityType)).Ascending()
+                .OnColumn(nameof(MigrationMap.RunId)).Ascending()
+                .OnColumn(nameof(MigrationMap.EntityTypeId)).Ascending()
+                .OnColumn(nameof(MigrationMap.SourceKey)).Ascending()
                 .WithOptions().Unique().WithOptions().NonClustered();
         }
 
         if (!IndexExists(MapTable, "IX_ZENDATRA_OpenCartMigration_Map_RunId_EntityType_NewId"))
         {
             Create.Index("IX_ZENDATRA_OpenCartMigration_Map_RunId_EntityType_NewId").OnTable(MapTable)
-                .OnColumn(nameof(MigrationMap.MigrationRunId)).Ascending()
-                .OnColumn(nameof(MigrationMap.EntityType)).Ascending()
+                .OnColumn(nameof(MigrationMap.RunId)).Ascending()
+                .OnColumn(nameof(MigrationMap.EntityTypeId)).Ascending()
                 .WithOptions().NonClustered();
         }
 
         if (!IndexExists(MapTable, "IX_ZENDATRA_OpenCartMigration_Map_RunId_EntityType"))
         {
             Create.Index("IX_ZENDATRA_OpenCartMigration_Map_RunId_EntityType").OnTable(MapTable)
-                .OnColumn(nameof(MigrationMap.MigrationRunId)).Ascending()
-                .OnColumn(nameof(MigrationMap.EntityType)).Ascending()
-                .OnColumn(nameof(MigrationMap.OldId)).Ascending()
+                .OnColumn(nameof(MigrationMap.RunId)).Ascending()
+                .OnColumn(nameof(MigrationMap.EntityTypeId)).Ascending()
+                .OnColumn(nameof(MigrationMap.SourceKey)).Ascending()
                 .WithOptions().NonClustered();
         }
 
         if (!IndexExists(MapTable, "IX_ZENDATRA_OpenCartMigration_Map_RunId"))
         {
             Create.Index("IX_ZENDATRA_OpenCartMigration_Map_RunId").OnTable(MapTable)
-                .OnColumn(nameof(MigrationMap.MigrationRunId)).Ascending()
+                .OnColumn(nameof(MigrationMap.RunId)).Ascending()
                 .WithOptions().NonClustered();
         }
 
@@ -136,15 +137,15 @@ public class SchemaMigration : Migration
         if (!IndexExists(RedirectTable, "UQ_ZENDATRA_OpenCartMigration_Redirect_RunId_OldPath"))
         {
             Create.Index("UQ_ZENDATRA_OpenCartMigration_Redirect_RunId_OldPath").OnTable(RedirectTable)
-                .OnColumn(nameof(MigrationRedirect.MigrationRunId)).Ascending()
-                .OnColumn(nameof(MigrationRedirect.OldPath)).Ascending()
+                .OnColumn(nameof(MigrationRedirect.RunId)).Ascending()
+                .OnColumn(nameof(MigrationRedirect.SourcePathHash)).Ascending()
                 .WithOptions().Unique().WithOptions().NonClustered();
         }
 
         if (!IndexExists(RedirectTable, "IX_ZENDATRA_OpenCartMigration_Redirect_RunId_Status"))
         {
             Create.Index("IX_ZENDATRA_OpenCartMigration_Redirect_RunId_Status").OnTable(RedirectTable)
-                .OnColumn(nameof(MigrationRedirect.MigrationRunId)).Ascending()
+                .OnColumn(nameof(MigrationRedirect.RunId)).Ascending()
                 .WithOptions().NonClustered();
         }
 
@@ -152,8 +153,8 @@ public class SchemaMigration : Migration
         if (!IndexExists(OrderStatusTable, "UQ_ZENDATRA_OpenCartMigration_OrderStatus_RunId_OcStatusId"))
         {
             Create.Index("UQ_ZENDATRA_OpenCartMigration_OrderStatus_RunId_OcStatusId").OnTable(OrderStatusTable)
-                .OnColumn(nameof(MigrationOrderStatus.MigrationRunId)).Ascending()
-                .OnColumn(nameof(MigrationOrderStatus.OcStatusId)).Ascending()
+                .OnColumn(nameof(MigrationOrderStatus.StoreId)).Ascending()
+                .OnColumn(nameof(MigrationOrderStatus.OpenCartStatusId)).Ascending()
                 .WithOptions().Unique().WithOptions().NonClustered();
         }
 
@@ -161,7 +162,7 @@ public class SchemaMigration : Migration
         if (!IndexExists(LogTable, "IX_ZENDATRA_OpenCartMigration_Log_RunId_CreatedOn"))
         {
             Create.Index("IX_ZENDATRA_OpenCartMigration_Log_RunId_CreatedOn").OnTable(LogTable)
-                .OnColumn(nameof(MigrationLog.MigrationRunId)).Ascending()
+                .OnColumn(nameof(MigrationLog.RunId)).Ascending()
                 .OnColumn(nameof(MigrationLog.CreatedOnUtc)).Ascending()
                 .WithOptions().NonClustered();
         }

@@ -8,8 +8,8 @@ namespace MelveVo.Plugin.Misc.OpenCartMigrationToolkit.Data.Builders
     {
         public override void MapEntity(CreateTableExpressionBuilder table) =>
             table
-                .WithColumn(nameof(MigrationLog.ItemType)).AsString(255).Nullable()
-                .WithColumn(nameof(MigrationLog.Status)).AsString(4000).NotNullable()
-                .WithColumn(nameof(MigrationLog.Message)).AsString(int.MaxValue).Nullable();
+                .WithColumn(nameof(MigrationLog.SourceKey)).AsString(255).Nullable()
+                .WithColumn(nameof(MigrationLog.Message)).AsString(4000).NotNullable()
+                .WithColumn(nameof(MigrationLog.Details)).AsString(int.MaxValue).Nullable();
     }
 }

@@ -8,12 +8,12 @@ namespace MelveVo.Plugin.Misc.OpenCartMigrationToolkit.Data.Builders
     {
         public override void MapEntity(CreateTableExpressionBuilder table) =>
             table
-                .WithColumn(nameof(MigrationMap.EntityType)).AsString(255).NotNullable()
-                .WithColumn(nameof(MigrationMap.OldValue)).AsString(400).Nullable()
-                .WithColumn(nameof(MigrationMap.OldId)).AsInt32().NotNullable().WithDefaultValue(0)
-                .WithColumn(nameof(MigrationMap.EntityName)).AsString(100).NotNullable()
-                .WithColumn(nameof(MigrationMap.NewGuid)).AsString(64).Nullable()
-                .WithColumn(nameof(MigrationMap.NewId)).AsInt32().NotNullable().WithDefaultValue(0)
-                .WithColumn(nameof(MigrationMap.Extra)).AsString(int.MaxValue).Nullable();
+                .WithColumn(nameof(MigrationMap.SourceKey)).AsString(255).NotNullable()
+                .WithColumn(nameof(MigrationMap.Keyword)).AsString(400).Nullable()
+                .WithColumn(nameof(MigrationMap.SourceId)).AsInt64().NotNullable().WithDefaultValue(0)
+                .WithColumn(nameof(MigrationMap.NopEntityName)).AsString(100).NotNullable()
+                .WithColumn(nameof(MigrationMap.ContentHash)).AsString(64).Nullable()
+                .WithColumn(nameof(MigrationMap.NopEntityId)).AsInt32().NotNullable().WithDefaultValue(0)
+                .WithColumn(nameof(MigrationMap.ExtraJson)).AsString(int.MaxValue).Nullable();
     }
 }

@@ -7,6 +7,6 @@ namespace MelveVo.Plugin.Misc.OpenCartMigrationToolkit.Data.Builders
     public class MigrationOrderStatusBuilder : NopEntityBuilder<MigrationOrderStatus>
     {
         public override void MapEntity(CreateTableExpressionBuilder table) =>
-            table.WithColumn(nameof(MigrationOrderStatus.OrderStatusName)).AsString(255).Nullable();
+            table.WithColumn(nameof(MigrationOrderStatus.OpenCartStatusName)).AsString(255).Nullable();
     }
 }

@@ -8,10 +8,10 @@ namespace MelveVo.Plugin.Misc.OpenCartMigrationToolkit.Data.Builders
     {
         public override void MapEntity(CreateTableExpressionBuilder table) =>
             table
-                .WithColumn(nameof(MigrationRedirect.OldSourceValue)).AsString(2000).NotNullable()
-                .WithColumn(nameof(MigrationRedirect.OldSourceType)).AsString(64).NotNullable()
-                .WithColumn(nameof(MigrationRedirect.OldTarget)).AsString(2000).NotNullable()
-                .WithColumn(nameof(MigrationRedirect.NewTargetType)).AsString(100).Nullable()
-                .WithColumn(nameof(MigrationRedirect.Processed)).AsInt32().NotNullable().WithDefaultValue(0);
+                .WithColumn(nameof(MigrationRedirect.SourcePath)).AsString(2000).NotNullable()
+                .WithColumn(nameof(MigrationRedirect.SourcePathHash)).AsString(64).NotNullable()
+                .WithColumn(nameof(MigrationRedirect.TargetUrl)).AsString(2000).NotNullable()
+                .WithColumn(nameof(MigrationRedirect.NopEntityName)).AsString(100).Nullable()
+                .WithColumn(nameof(MigrationRedirect.HitCount)).AsInt32().NotNullable().WithDefaultValue(0);
     }
 }

@@ -8,10 +8,10 @@ namespace MelveVo.Plugin.Misc.OpenCartMigrationToolkit.Data.Builders
     {
         public override void MapEntity(CreateTableExpressionBuilder table) =>
             table
-                .WithColumn(nameof(MigrationRun.Description)).AsString(255).Nullable()
-                .WithColumn(nameof(MigrationRun.Steps)).AsString(int.MaxValue).Nullable()
-                .WithColumn(nameof(MigrationRun.Log)).AsString(4000).Nullable()
-                .WithColumn(nameof(MigrationRun.FileLog)).AsString(int.MaxValue).Nullable()
-                .WithColumn(nameof(MigrationRun.Status)).AsString(100).Nullable();
+                .WithColumn(nameof(MigrationRun.SourceName)).AsString(255).Nullable()
+                .WithColumn(nameof(MigrationRun.OptionsJson)).AsString(int.MaxValue).Nullable()
+                .WithColumn(nameof(MigrationRun.LastError)).AsString(4000).Nullable()
+                .WithColumn(nameof(MigrationRun.SummaryJson)).AsString(int.MaxValue).Nullable()
+                .WithColumn(nameof(MigrationRun.MachineName)).AsString(100).Nullable();
     }
 }

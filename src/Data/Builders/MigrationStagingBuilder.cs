@@ -8,9 +8,9 @@ namespace MelveVo.Plugin.Misc.OpenCartMigrationToolkit.Data.Builders
     {
         public override void MapEntity(CreateTableExpressionBuilder table) =>
             table
-                .WithColumn(nameof(MigrationStaging.TableName)).AsString(255).NotNullable()
-                .WithColumn(nameof(MigrationStaging.OldPrimaryKey)).AsString(255).Nullable()
-                .WithColumn(nameof(MigrationStaging.RawData)).AsString(int.MaxValue).NotNullable()
-                .WithColumn(nameof(MigrationStaging.ErrorMessage)).AsString(4000).Nullable();
+                .WithColumn(nameof(MigrationStaging.SourceKey)).AsString(255).NotNullable()
+                .WithColumn(nameof(MigrationStaging.ParentKey)).AsString(255).Nullable()
+                .WithColumn(nameof(MigrationStaging.Json)).AsString(int.MaxValue).NotNullable()
+                .WithColumn(nameof(MigrationStaging.Error)).AsString(4000).Nullable();
     }
 }

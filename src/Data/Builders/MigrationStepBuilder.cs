@@ -8,8 +8,8 @@ namespace MelveVo.Plugin.Misc.OpenCartMigrationToolkit.Data.Builders
     {
         public override void MapEntity(CreateTableExpressionBuilder table) =>
             table
-                .WithColumn(nameof(MigrationStep.Name)).AsString(500).Nullable()
-                .WithColumn(nameof(MigrationStep.Description)).AsString(4000).Nullable()
-                .WithColumn(nameof(MigrationStep.Order)).AsString(1000).Nullable();
+                .WithColumn(nameof(MigrationStep.ExtractCursor)).AsString(500).Nullable()
+                .WithColumn(nameof(MigrationStep.LastError)).AsString(4000).Nullable()
+                .WithColumn(nameof(MigrationStep.Message)).AsString(1000).Nullable();
     }
 }

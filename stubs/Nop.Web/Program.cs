@@ -1,0 +1,64 @@
+// Stand-in for the nopCommerce web host (Nop.Web): starts the plug-in the way the real host does.
+using System.Reflection;
+using Microsoft.AspNetCore.Mvc.Infrastructure;
+using Microsoft.Extensions.FileProviders;
+using Nop.Core.Configuration;
+using Nop.Services.Configuration;
+using Nop.Core.Infrastructure;
+using Nop.Data;
+using Nop.Services;
+using Nop.Services.Events;
+using Nop.Services.Plugins;
+using Nop.Services.ScheduleTasks;
+using Nop.Web.Framework.Mvc.Routing;
+using Nop.Web;
+
+var builder = WebApplication.CreateBuilder(args);
+var connectionString = builder.Configuration.GetConnectionString("Nop");
+var plugin = Assembly.Load(new AssemblyName(NopHost.PluginAssemblyName));
+Type[] Implementing(Type type) => plugin.GetTypes().Where(t => t is { IsClass: true, IsAbstract: false } && type.IsAssignableFrom(t)).ToArray();
+
+// database, stand-in tables and every [NopMigration] of the stand-in and the plug-in
+NopDataSetup.Install(connectionString, plugin);
+
+var services = builder.Services;
+services.AddHttpContextAccessor();
+services.AddHttpClient();
+services.AddNopCore().AddNopData(connectionString).AddNopServicesPart1().AddNopServicesPart2();
+services.AddScoped<Nop.Core.IStoreContext, HostStoreContext>();
+services.AddScoped<Nop.Core.IWorkContext, HostWorkContext>();
+services.AddHostedService<ScheduleTaskRunner>();
+services.AddSingleton<IActionContextAccessor, ActionContextAccessor>();
+foreach (var settings in new[] { typeof(ISettings).Assembly, plugin }.SelectMany(a => a.GetTypes()).Where(t => t.IsClass && typeof(ISettings).IsAssignableFrom(t)))
+    services.AddScoped(settings, sp => sp.GetRequiredService<ISettingService>().LoadSettingAsync(settings,
+        sp.GetRequiredService<Nop.Core.IStoreContext>().GetCurrentStoreAsync().GetAwaiter().GetResult().Id).GetAwaiter().GetResult());
+services.AddControllersWithViews().AddApplicationPart(plugin)
+    .AddRazorRuntimeCompilation(o => o.FileProviders.Add(new PhysicalFileProvider(AppContext.BaseDirectory)));
+
+// the plug-in's parts, found the way the type finder finds them
+foreach (var type in plugin.GetTypes().Where(t => t is { IsClass: true, IsAbstract: false }))
+{
+    foreach (var consumer in type.GetInterfaces().Where(i => i.IsGenericType && i.GetGenericTypeDefinition() == typeof(IConsumer<>)))
+        services.AddScoped(consumer, type);
+    if (typeof(IScheduleTask).IsAssignableFrom(type) || typeof(BasePlugin).IsAssignableFrom(type))
+        services.AddScoped(type);
+}
+var startups = Implementing(typeof(INopStartup)).Select(t => (INopStartup)Activator.CreateInstance(t)).OrderBy(s => s.Order).ToList();
+foreach (var startup in startups)
+    startup.ConfigureServices(services, builder.Configuration);
+
+var app = builder.Build();
+EngineContext.Initialize(app.Services);
+await NopHost.SeedAsync(app.Services);
+await NopHost.InstallPluginsAsync(app.Services, Implementing(typeof(BasePlugin)));
+
+foreach (var startup in startups)
+    startup.Configure(app);
+app.UseRouting();
+foreach (var routes in Implementing(typeof(IRouteProvider)).Select(t => (IRouteProvider)Activator.CreateInstance(t)).OrderByDescending(r => r.Priority))
+    routes.RegisterRoutes(app);
+app.MapAreaControllerRoute("admin", "Admin", "Admin/{controller=Home}/{action=Index}/{id?}");
+app.MapControllerRoute("default", "{controller=Home}/{action=Index}/{id?}");
+app.Run();
+
+public partial class Program;
