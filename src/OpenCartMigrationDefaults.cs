@@ -36,14 +36,85 @@ public class OpenCartMigrationDefaults
     public static string OrderStatusRouteName => $"Plugin.{SystemName}.OrderStatus";
 
     /// <summary>
+    /// Route pattern of the plugin configuration page
+    /// </summary>
+    public static string ConfigurationRoute => "Admin/OpenCartMigrationToolkit/Configure";
+
+    /// <summary>
+    /// Route pattern of the plugin dashboard
+    /// </summary>
+    public static string DashboardRoute => "Admin/OpenCartMigrationToolkit/Dashboard";
+
+    /// <summary>
+    /// Route pattern of the order-status page
+    /// </summary>
+    public static string OrderStatusRoute => "Admin/OpenCartMigrationToolkit/OrderStatus";
+
+    /// <summary>
+    /// Virtual folder of the plugin (its output folder, served by the host)
+    /// </summary>
+    public static string PluginFolder => "~/Plugins/Misc.OpenCartMigrationToolkit/";
+
+    /// <summary>
+    /// Assembly-name part that the plugin folder name leaves out
+    /// </summary>
+    public static string PluginSystemName => "MelveVo.Plugin";
+
+    /// <summary>
+    /// Folder of the admin views
+    /// </summary>
+    public static string AreaAdminViewsPath => $"{PluginFolder}Areas/Admin/Views/";
+
+    /// <summary>
+    /// Admin view paths
+    /// </summary>
+    public static class Area
+    {
+        public static string RedirectList => $"{AreaAdminViewsPath}OpenCartMigrationRedirect/List.cshtml";
+        public static string RedirectCreate => $"{AreaAdminViewsPath}OpenCartMigrationRedirect/Create.cshtml";
+        public static string RedirectEdit => $"{AreaAdminViewsPath}OpenCartMigrationRedirect/Edit.cshtml";
+    }
+
+    /// <summary>
+    /// NopEntityName of map rows resolved by a redirect, and the admin page that lists them
+    /// </summary>
+    public static string ResolverEntityName => "MigrationRedirect";
+    public static string ResolverRoute => "~/Admin/OpenCartMigrationRedirect/List";
+
+    /// <summary>
+    /// Prefix of the generic attributes holding the plugin state
+    /// </summary>
+    public static string StateKeyPrefix => $"{SystemName}.";
+
+    /// <summary>
+    /// Default MySQL connection character set
+    /// </summary>
+    public static string DefaultCharset => "utf8mb4";
+
+    /// <summary>
     /// Prefix for localized resource keys
     /// </summary>
-    public static string ResourcePrefix => $"Plugin.ZENDATRA.OpenCartMigrationToolkit";
+    public static string ResourcePrefix => "Admin.MelveVo.Plugin.Misc.OpenCartMigrationToolkit.";
+
+    /// <summary>
+    /// Prefixes of the settings validator messages (the validator appends Required/Invalid/OutOfRange)
+    /// </summary>
+    public static string LOCALE_RESOURCE_DB_HOST_PREFIX => ResourcePrefix + "Fields.DbHost.";
+    public static string LOCALE_RESOURCE_DB_NAME_PREFIX => ResourcePrefix + "Fields.DbName.";
+    public static string LOCALE_RESOURCE_DB_USER_PREFIX => ResourcePrefix + "Fields.DbUser.";
+    public static string LOCALE_RESOURCE_DB_PORT_PREFIX => ResourcePrefix + "Fields.DbPort.";
+    public static string LOCALE_RESOURCE_DB_CONNECTION_TIMEOUT_PREFIX => ResourcePrefix + "Fields.DbConnectionTimeoutSeconds.";
+    public static string LOCALE_RESOURCE_DB_COMMAND_TIMEOUT_PREFIX => ResourcePrefix + "Fields.DbCommandTimeoutSeconds.";
+    public static string LOCALE_RESOURCE_TABLE_PREFIX_PREFIX => ResourcePrefix + "Fields.TablePrefix.";
+    public static string LOCALE_RESOURCE_BRIDGE_URL_PREFIX => ResourcePrefix + "Fields.BridgeUrl.";
+    public static string LOCALE_RESOURCE_BRIDGE_TOKEN_PREFIX => ResourcePrefix + "Fields.BridgeToken.";
+    public static string LOCALE_RESOURCE_STORE_URL_PREFIX => ResourcePrefix + "Fields.StoreUrl.";
+    public static string LOCALE_RESOURCE_IMAGES_LOCAL_PATH_PREFIX => ResourcePrefix + "Fields.ImagesLocalPath.";
 
     /// <summary>
     /// Task used to reschedule stale running runs
     /// </summary>
-    public static (string name, string type, int seconds) WatchdogTask => ($"{SystemName} watchdog", $"{typeof(OpenCartMigrationWatchdogTask).Namespace}.{nameof(OpenCartMigrationWatchdogTask)}", 300);
+    public static (string name, string type, int seconds) WatchdogTask => ($"{SystemName} watchdog", $"{typeof(OpenCartMigrationDefaults).Namespace}.Services.Jobs.MigrationWatchdogTask", 300);
 
     /// <summary>
     /// Default OpenCart table prefix
@@ -96,6 +167,72 @@ public class OpenCartMigrationDefaults
     public static int BridgeMaxRowsPerRequest => 2000;
 
     /// <summary>
+    /// Media type of bridge requests and answers
+    /// </summary>
+    public static string BridgeProtocolMediaType => "application/json";
+
+    /// <summary>
+    /// Bridge actions: run a query, identify the shop, send a file
+    /// </summary>
+    public static string BridgeActionQuery => "query";
+    public static string BridgeActionPing => "ping";
+    public static string BridgeActionFile => "file";
+
+    /// <summary>
+    /// The bridge's own folder (the store root), relative to the bridge address
+    /// </summary>
+    public static string BridgeWebsiteRoot => "./";
+
+    /// <summary>
+    /// Prefixes of a local path given relative to the nopCommerce root
+    /// </summary>
+    public static string LocalPathRoot => "~/";
+    public static string LocalPathRootAlt => "~\\";
+
+    /// <summary>
+    /// Host prefix ignored when a file URL is compared with the store URL
+    /// </summary>
+    public static string WwwPrefix => "www.";
+
+    /// <summary>
+    /// Attempts of a storefront file request
+    /// </summary>
+    public static int RequestRetryCount => 3;
+
+    /// <summary>
+    /// Text by which a page served instead of an image is recognized
+    /// </summary>
+    public static string StoreUrlMarker => "<html";
+
+    /// <summary>
+    /// MIME types of the files read from the store
+    /// </summary>
+    public const string MimePrefix = "image/";
+    public const string MimeOctetStream = "application/octet-stream";
+    public const string MimeTextPlain = "text/plain";
+    public const string MimeJpeg = "image/jpeg";
+    public const string MimePng = "image/png";
+    public const string MimeGif = "image/gif";
+    public const string MimeWebp = "image/webp";
+    public const string MimeAvif = "image/avif";
+    public const string MimeHeic = "image/heic";
+    public const string MimeBmp = "image/bmp";
+    public const string MimeTiff = "image/tiff";
+    public const string MimeIcon = "image/x-icon";
+    public const string MimeHtml = "text/html";
+    public const string MimeSvg = "image/svg+xml";
+    public const string MimeAvi = "video/x-msvideo";
+    public const string MimeMov = "video/quicktime";
+    public const string MimeWmv = "video/x-ms-wmv";
+    public const string MimeAsf = "video/x-ms-asf";
+    public const string MimeMpeg = "video/mpeg";
+    public const string MimeFlv = "video/x-flv";
+    public const string MimePdf = "application/pdf";
+    public const string MimePpt = "application/vnd.ms-powerpoint";
+    public const string MimeFlash = "application/x-shockwave-flash";
+    public const string MimeLink = "application/postscript";
+
+    /// <summary>
     /// Attempts for retryable SQL operations
     /// </summary>
     public static int SqlRetryAttempts => 3;
@@ -132,7 +269,7 @@ public class OpenCartMigrationDefaults
     /// <summary>
     /// Accepted page-size range
     /// </summary>
-    public static (int min, int max) PageSizeRange => (50, 5000);
+    public static (int Min, int Max) PageSizeRange => (50, 5000);
 
     /// <summary>
     /// Cache/distributed-lock key for the single active migration run
@@ -223,6 +360,36 @@ public class OpenCartMigrationDefaults
     /// SKU prefix for auto-created stubs for missing variant option values
     /// </summary>
     public static string PlaceholderSkuPrefix => "OC-MISSING";
+
+    /// <summary>
+    /// Order step: status names, warning keys, guest and placeholder texts, map names
+    /// </summary>
+    public static string NoStatusKey => "Missing Orders";
+    public static string UnknownStatusFallbackPrefix => "Order status #";
+    public static string WarnCodeOrderCustomerNotMigratedPrefix => "order-customer-not-migrated";
+    public static string WarnCodeOrderInvalidEmailPlaceholder => "order-invalid-email";
+    public static string PlaceholderEmailPrefix => "order-";
+    public static string IdentityEmailIdPrefix => "order:";
+    public static string GuestCustomerCommentPrefix => "Guest customer created from OpenCart orders";
+    public static string GuestCustomerCommentEmailFragment => " placed with ";
+    public static string GuestCustomerCommentEmailSuffix => ".";
+    public static string OrderCompatibilityTimestampKeyPrefix => "Customer";
+    public static string DeletedProductPlaceholderFallbackName => "Deleted product";
+    public static string MissingProductNameFallback => "Deleted product";
+    public static string ContextProductTemplateId => "OrderPlaceholderProductTemplateId";
+    public static string DeletedProductCommentPrefix => "Placeholder for a product deleted in OpenCart:";
+    public static string DeletedProductPlaceholderTimestampKey => "Product";
+
+    /// <summary>
+    /// SEO URL step: nopCommerce entity names kept in the ID map
+    /// </summary>
+    public const string EntityProduct = "Product";
+    public const string EntityCategory = "Category";
+    public const string EntityManufacturer = "Manufacturer";
+    public const string EntityTopic = "Topic";
+    public const string EntityAppliedOptions = "SeoRoute";
+    public const string EntityMigration = "MigrationRedirect";
+    public const string KeywordType = "Language";
 
     /// <summary>
     /// SystemKeyword for payment methods that map back to one OpenCart code
@@ -416,12 +583,12 @@ public class OpenCartMigrationDefaults
     /// <summary>
     /// Keyword redirect resolution cache key
     /// </summary>
-    public static CacheKey RedirectKeywordCacheKey => new($"Nop.urlrecord.oc.keyword.{{0}}");
+    public static CacheKey RedirectKeywordCacheKey => new($"Nop.urlrecord.oc.keyword.{{0}}-{{1}}-{{2}}-{{3}}");
 
     /// <summary>
     /// ID redirect resolution cache key
     /// </summary>
-    public static CacheKey RedirectIdCacheKey => new($"Nop.urlrecord.oc.id.{{0}}");
+    public static CacheKey RedirectIdCacheKey => new($"Nop.urlrecord.oc.id.{{0}}-{{1}}-{{2}}");
 
     /// <summary>
     /// Maximum miss-cache entries retained by one loaded redirect map
@@ -432,6 +599,17 @@ public class OpenCartMigrationDefaults
     /// Redirect cache prefix
     /// </summary>
     public static string RedirectCachePrefix => "Nop.urlrecord.oc.";
+
+    /// <summary>
+    /// Path of OpenCart's front controller, whose query string carries the route
+    /// </summary>
+    public const string RedirectFallbackPath = "/index.php";
+
+    /// <summary>
+    /// Fixed target standing for the manufacturer list, and the nopCommerce page it is sent to
+    /// </summary>
+    public static string ManufacturerRoutePlaceholder => "/manufacturer";
+    public static string ManufacturerFallbackPath => "/manufacturer/all";
 
     /// <summary>
     /// Target connection cache key
@@ -451,7 +629,7 @@ public class OpenCartMigrationDefaults
     /// <summary>
     /// Last target connection cache prefix
     /// </summary>
-    public static string LastConnectionCachePrefix => $"{SystemName}.lastconnection.{{0}}";
+    public static string LastConnectionCachePrefix => $"{SystemName}.lastconnection.";
 
     /// <summary>
     /// Prefix of fixed route paths
@@ -507,4 +685,14 @@ public class OpenCartMigrationDefaults
     /// Log-search block identifier
     /// </summary>
     public static string HideLogSearchBlock => "HideLogSearchBlock";
+
+    /// <summary>
+    /// nopCommerce entity names kept in the ID map
+    /// </summary>
+    public const string EntityCustomerRole = "CustomerRole";
+    public const string EntityTaxCategory = "TaxCategory";
+    public const string EntityCurrency = "Currency";
+    public const string EntityLanguage = "Language";
+    public const string EntityCountry = "Country";
+    public const string EntityStateProvince = "StateProvince";
 }

@@ -4,5 +4,6 @@
 set -euo pipefail
 root=$(cd "$(dirname "$0")/.." && pwd)
 "$root/stubs/db.sh"
+"$root/stubs/opencart/load.sh"
 cd "$root"
 dotnet run --project stubs/Nop.Web/Nop.Web.csproj --urls http://127.0.0.1:5080

@@ -8,5 +8,6 @@ public enum OrderNumberMode
 {
     OpenCartOrderId = 0,
     InvoiceNumber = 10,
-    NopGenerated = 20
+    NopGenerated = 20,
+    PrefixedTimestamp = 30
 }

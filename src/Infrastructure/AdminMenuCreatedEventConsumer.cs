@@ -53,9 +53,9 @@ namespace MelveVo.Plugin.Misc.OpenCartMigrationToolkit.Infrastructure {
 
             var menuItems = new[] {
                 ("Settings", "/Admin/OpenCartMigrationToolkit/Configure",  "OpenCart.Configuration"),
-                ("Map",      "/Admin/OpenCartMigrationToolkit/Map",      "OpenCart.Map"),
-                ("Log",      "/Admin/OpenCartMigrationToolkit/Log",      "OpenCart.Logs"),
-                ("Redirect", "/Admin/OpenCartMigrationToolkit/Redirect", "OpenCartMigration.NameRedirect"),
+                ("Map",      "/Admin/OpenCartMigrationMap/List",      "OpenCart.Map"),
+                ("Log",      "/Admin/OpenCartMigrationLog/List",      "OpenCart.Logs"),
+                ("Redirect", "/Admin/OpenCartMigrationRedirect/List", "OpenCartMigration.NameRedirect"),
                 ("Other",    "/Admin/OpenCartMigrationToolkit/Other",    "OpenCartMigration.Other"),
                 ("Readme",   "/Admin/OpenCartMigrationToolkit/Readme",   "OpenCartMigration.ToReadme")
             };

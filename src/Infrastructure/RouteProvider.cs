@@ -11,15 +11,15 @@ public class RouteProvider : IRouteProvider
     {
         endpointRouteBuilder.MapControllerRoute(OpenCartMigrationDefaults.ConfigurationRouteName,
             OpenCartMigrationDefaults.ConfigurationRoute,
-            new { controller = "OpenCartMigration", action = "Configure", area = AreaNames.ADMIN });
+            new { controller = "OpenCartMigrationSettings", action = "Configure", area = AreaNames.ADMIN });
 
         endpointRouteBuilder.MapControllerRoute(OpenCartMigrationDefaults.DashboardRouteName,
             OpenCartMigrationDefaults.DashboardRoute,
-            new { controller = "OpenCartMigration", action = "Dashboard", area = AreaNames.ADMIN });
+            new { controller = "OpenCartMigrationRun", action = "Index", area = AreaNames.ADMIN });
 
         endpointRouteBuilder.MapControllerRoute(OpenCartMigrationDefaults.OrderStatusRouteName,
             OpenCartMigrationDefaults.OrderStatusRoute,
-            new { controller = "OpenCartMigration", action = "OrderStatusMap", area = AreaNames.ADMIN });
+            new { controller = "OpenCartMigrationOrderStatus", action = "List", area = AreaNames.ADMIN });
     }
 
     public int Priority => 0;

@@ -25,6 +25,7 @@ public class ZENDATRALogger
             try
             {
                 var logFile = new FileInfo(ResolveLogFilePath());
+                Directory.CreateDirectory(logFile.DirectoryName!);
                 if (logFile.Exists && logFile.Length > MaxFileSize)
                 {
                     File.Move(logFile.FullName, GetBackupLogFilePath(), true);

@@ -61,7 +61,7 @@ public class MigrationOrderStatusService
         if (Has("возмещение платежа"))
             return Default(OrderStatus.Processing, PaymentStatus.Paid, ShippingStatus.NotYetShipped, false);
         if (Has("отменен"))
-            return Default(OrderStatus.Pending, PaymentStatus.Pending, ShippingStatus.NotYetShipped, false);
+            return Default(OrderStatus.Cancelled, PaymentStatus.Pending, ShippingStatus.NotYetShipped, false);
         if (Has("отменен с", "отменён с"))
             return Default(OrderStatus.Processing, PaymentStatus.Paid, ShippingStatus.NotYetShipped, false);
         if (Has("отменён"))
@@ -71,7 +71,7 @@ public class MigrationOrderStatusService
         if (Has("возврат средств", "возврат", "платеж взыскан"))
             return Default(OrderStatus.Cancelled, PaymentStatus.Refunded, ShippingStatus.NotYetShipped, false);
         if (Has("в ожидании", "отменён платеж"))
-            return Default(OrderStatus.Cancelled, PaymentStatus.Pending, ShippingStatus.NotYetShipped, false);
+            return Default(OrderStatus.Pending, PaymentStatus.Pending, ShippingStatus.NotYetShipped, false);
 
         // Store-configurable "this status means the order was completed" list (OC order_status_id
         // values) for statuses that can't be classified by name: delivered and a shipment created.

@@ -567,8 +567,8 @@ public class MigrationRedirectService
             ["news"] = "product/category",
             ["brand"] = "product/manufacturer",
             ["manufacturer"] = "product/manufacturer",
-            ["brands"] = "information/information",
-            ["manufacturers"] = "information/information"
+            ["brands"] = "product/manufacturer",
+            ["manufacturers"] = "product/manufacturer"
         };
 
     public static IReadOnlyDictionary<string, OpenCartEntityType> EntityRoutes {get; } =

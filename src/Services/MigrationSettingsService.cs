@@ -113,7 +113,7 @@ public class MigrationSettingsService
     /// </summary>
     /// <param name="storeId">Store identifier.</param>
     /// <returns>The migration settings.</returns>
-    public virtual async Task<OpenCartMigrationSettings> LoadAsync(int storeId)
+    public virtual async Task<OpenCartMigrationSettings> LoadAsync(int storeId = 0)
     {
         return await _settingService.LoadSettingAsync<OpenCartMigrationSettings>(storeId);
     }
@@ -472,8 +472,8 @@ public class MigrationSettingsService
             foreach (var count in result.Counts)
                 count.Name = await _localizationService.GetLocalizedEnumAsync(count.StepType);
             result.RecurringProducts = await CountAsync(OpenCartQueries.CountRecurringProducts(schema));
-            result.VariantProducts = schema.HasProductMaster ? await CountAsync("SELECT COUNT(*) FROM `product_option_value` pov INNER JOIN `product` p ON (p.`product_id` = pov.`product_id`) WHERE COALESCE(p.`master_id`, 0) = 0") : 0;
-            result.MissingOrders = await CountAsync("SELECT COUNT(*) FROM `order` WHERE `order_status_id` > 0 AND `store_id` = 0");
+            result.VariantProducts = schema.HasProductMaster ? await CountAsync(OpenCartQueries.CountVariants) : 0;
+            result.MissingOrders = await CountAsync(OpenCartQueries.CountMissingOrders);
 
             if (result.RecurringProducts > 0)
                 result.Warnings.Add(string.Format(await ResourceAsync("Admin.Configuration.Connection.Warning.Subscriptions"), result.RecurringProducts));
@@ -486,7 +486,7 @@ public class MigrationSettingsService
 
             try
             {
-                var used = await source.QueryAsync(OpenCartQueries.UsedCountries(schema), new Dictionary<string, object?> { ["language"] = info.DefaultLanguageId }, cancellationToken);
+                var used = await source.QueryAsync(OpenCartQueries.UsedCountries(schema), new Dictionary<string, object?> { ["lang"] = info.DefaultLanguageId }, cancellationToken);
                 foreach (var row in used)
                 {
                     var iso = row.Str("iso_code_2")?.Trim();
@@ -505,15 +505,15 @@ public class MigrationSettingsService
             var files = FileSourceOptions.Create(settings, source, info);
             try
             {
-                var probe = await source.ScalarAsync<string>("SELECT `image` FROM `product` WHERE `image` IS NOT NULL AND `image` <> '' ORDER BY `product_id` LIMIT 1", null, cancellationToken);
+                var probe = await source.ScalarAsync<string>("SELECT `image` FROM `{p}product` WHERE `image` IS NOT NULL AND `image` <> '' ORDER BY `product_id` LIMIT 1", null, cancellationToken);
                 if (!string.IsNullOrWhiteSpace(probe) && !OpenCartFileDownloader.IsNoImage(probe))
                 {
-                    var (absoluteUrl, fileOk, fileError) = await _fileDownloader.ProbeAsync(files, probe, SourceFileArea.Image, cancellationToken);
-                    result.ImageUrlChecked = absoluteUrl;
+                    var (_, fileOk, fileError) = await _fileDownloader.ProbeAsync(files, probe, SourceFileArea.Image, cancellationToken);
+                    result.ImageUrlChecked = probe;
                     result.ImageUrlOk = fileOk;
                     result.ImageUrlError = fileError;
                     if (!fileOk)
-                        result.Warnings.Add(string.Format(await ResourceAsync("Admin.Configuration.Connection.Warning.Images"), absoluteUrl, fileError));
+                        result.Warnings.Add(string.Format(await ResourceAsync("Admin.Configuration.Connection.Warning.Images"), probe, fileError));
                 }
             }
             catch (OpenCartSourceException exception)
@@ -521,7 +521,7 @@ public class MigrationSettingsService
                 result.Warnings.Add(exception.Message);
             }
 
-            result.DownloadsAvailable = files.GetMode(SourceFileArea.Download) != OpenCartImageMode.None;
+            result.DownloadsAvailable = files.GetMode(SourceFileArea.Download) != ImageSource.StoreUrl;
 
             if (!info.SeoUrlEnabled)
                 result.Warnings.Add(await ResourceAsync("Admin.Configuration.Connection.Warning.SeoUrl"));

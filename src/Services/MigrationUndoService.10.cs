@@ -6,7 +6,7 @@ namespace MelveVo.Plugin.Misc.OpenCartMigrationToolkit.Services;
 
 public partial class MigrationUndoService
 {
-    private async Task<UndoAction> TryDeleteSpecificationAttributeAsync(MigrationMap map)
+    private async Task<UndoAction> UndoSpecificationAttributeAsync(MigrationMap map)
     {
         var attribute = map.CreatedByPlugin && string.Equals(map.NopEntityName, nameof(SpecificationAttribute), StringComparison.Ordinal)
             ? await _specificationAttributeService.GetSpecificationAttributeByIdAsync(map.NopEntityId)
@@ -28,7 +28,7 @@ public partial class MigrationUndoService
         return UndoAction.Deleted;
     }
 
-    private async Task<UndoAction> TryDeleteSpecificationAttributeGroupAsync(MigrationMap map)
+    private async Task<UndoAction> UndoSpecificationAttributeGroupAsync(MigrationMap map)
     {
         var group = map.CreatedByPlugin
             ? await _specificationAttributeService.GetSpecificationAttributeGroupByIdAsync(map.NopEntityId)
@@ -47,7 +47,7 @@ public partial class MigrationUndoService
         return UndoAction.Deleted;
     }
 
-    private async Task<UndoAction> TryDeleteSpecificationAttributeOptionAsync(MigrationMap map)
+    private async Task<UndoAction> UndoSpecificationAttributeOptionAsync(MigrationMap map)
     {
         var option = map.CreatedByPlugin && string.Equals(map.NopEntityName, nameof(SpecificationAttributeOption), StringComparison.Ordinal)
             ? await _specificationAttributeService.GetSpecificationAttributeOptionByIdAsync(map.NopEntityId)

@@ -62,7 +62,7 @@ namespace MelveVo.Plugin.Misc.OpenCartMigrationToolkit.Services
             return UndoAction.Deleted;
         }
 
-        private async Task<MigrationUndoService.UndoAction> UndoOrderAsync(
+        private async Task<MigrationUndoService.UndoAction> PurgeHistoryAsync(
             MigrationMap map,
             bool hardDelete)
         {
@@ -78,7 +78,7 @@ namespace MelveVo.Plugin.Misc.OpenCartMigrationToolkit.Services
             return rows > 0 ? UndoAction.Deleted : UndoAction.Unlinked;
         }
 
-        private async Task<MigrationUndoService.UndoAction> UndoOrderProductAsync(
+        private async Task<MigrationUndoService.UndoAction> UndoWishlistItemAsync(
             MigrationMap map)
         {
             if (!map.CreatedByPlugin || map.NopEntityId <= 0)

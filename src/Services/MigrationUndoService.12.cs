@@ -7,14 +7,14 @@ namespace MelveVo.Plugin.Misc.OpenCartMigrationToolkit.Services;
 
 public partial class MigrationUndoService
 {
-    protected enum UndoAction
+    public enum UndoAction
     {
         Deleted,
         Restored,
         Unlinked,
         Kept
     }
-    public async Task UndoLastRunAsync(MigrationContext context)
+    public async Task UnpublishCategoriesMenuAsync(MigrationContext context)
     {
         try
         {
@@ -24,7 +24,7 @@ public partial class MigrationUndoService
             {
                 var key = OpenCartMigrationDefaults.PublishedMenuAttribute;
                 foreach (var attribute in await _genericAttributeRepository.Table
-                    .Where(a => a.KeyGroup == "GenericAttribute" && a.Key == key).ToListAsync())
+                    .Where(a => a.KeyGroup == "Menu" && a.Key == key).ToListAsync())
                 {
                     var menu = await _menuService.GetMenuByIdAsync(attribute.EntityId);
                     if (menu != null && !menu.Deleted && menu.Published)

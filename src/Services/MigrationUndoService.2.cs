@@ -19,15 +19,15 @@ namespace MelveVo.Plugin.Misc.OpenCartMigrationToolkit.Services
 {
     public partial class MigrationUndoService
     {
-        private async System.Threading.Tasks.Task DeleteCustomerPasswordAttributesAsync(int customerId)
+        private async System.Threading.Tasks.Task DeleteLegacyPasswordAsync(int customerId)
         {
             await _genericAttributeRepository.DeleteAsync(attribute =>
                 attribute.KeyGroup == "Customer"
                 && attribute.EntityId == customerId
-                && attribute.Key.StartsWith(OpenCartMigrationDefaults.LegacyPasswordAttributePrefix));
+                && new[] { OpenCartMigrationDefaults.PasswordHashAttribute, OpenCartMigrationDefaults.PasswordSaltAttribute, OpenCartMigrationDefaults.PasswordSchemeAttribute, OpenCartMigrationDefaults.PasswordImportedUtcAttribute }.Contains(attribute.Key));
         }
 
-        private async System.Threading.Tasks.Task DeleteMappedEntityArtifactsAsync(string entityName, int entityId, bool hardDelete)
+        private async System.Threading.Tasks.Task DeleteTracesAsync(string entityName, int entityId, bool hardDelete)
         {
             await _urlRecordRepository.DeleteAsync(entity => entity.EntityName == entityName && entity.EntityId == entityId);
 
@@ -40,7 +40,7 @@ namespace MelveVo.Plugin.Misc.OpenCartMigrationToolkit.Services
                 entity.EntityName == entityName && entity.EntityId == entityId);
         }
 
-        private async System.Threading.Tasks.Task<bool> HasSurvivingMappingTargetAsync(
+        private async System.Threading.Tasks.Task<bool> IsUsedByOtherStoreAsync(
             MigrationMap map,
             params OpenCartEntityType[] entityTypes)
         {

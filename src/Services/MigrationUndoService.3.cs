@@ -15,7 +15,7 @@ namespace MelveVo.Plugin.Misc.OpenCartMigrationToolkit.Services
 {
     public partial class MigrationUndoService
     {
-        public async Task<bool> UndoInteractiveAsync(MigrationContext context)
+        public async Task<bool> UndoAsync(MigrationContext context)
         {
             var run = context.Run;
             int storeId = run.StoreId;
@@ -34,12 +34,12 @@ namespace MelveVo.Plugin.Misc.OpenCartMigrationToolkit.Services
                     && (undoRunId == 0 || m.CreatedByRunId == undoRunId));
             step.LastError = null;
             await SaveProgressAsync(context);
-            await LogAsync(context, MigrationLogLevel.Information,
+            await LogAsync(context, MigrationLogLevel.Info,
                 $"Removing mappings{(undoRunId <= 0 ? " of all runs" : $" of run {undoRunId}")}, hard delete {(hardDelete ? "on" : "off")}. Expected: {step.Expected}.");
 
             int removedRedirects = await _redirectService.DeleteByRunAsync(undoRunId, storeId);
             if (removedRedirects > 0)
-                await LogAsync(context, MigrationLogLevel.Information,
+                await LogAsync(context, MigrationLogLevel.Info,
                     $"{removedRedirects} redirects removed.");
 
             await UndoTypesAsync(context, undoRunId, new[] { OpenCartEntityType.SeoUrl },
@@ -66,7 +66,7 @@ namespace MelveVo.Plugin.Misc.OpenCartMigrationToolkit.Services
                 _ => Task.FromResult(UndoAction.Unlinked));
             await UndoTypesAsync(context, undoRunId,
                 new[] { OpenCartEntityType.Order },
-                m => UndoOrderAsync(m, hardDelete));
+                m => UndoOrderOrShipmentAsync(m, hardDelete));
             await UndoTypesAsync(context, undoRunId,
                 new[] { OpenCartEntityType.Voucher },
                 UndoGiftCardAsync);
@@ -84,21 +84,21 @@ namespace MelveVo.Plugin.Misc.OpenCartMigrationToolkit.Services
                 UndoRewardPointsAsync);
 
             await UndoTypesAsync(context, undoRunId, new[] { OpenCartEntityType.Address },
-                m => UndoAddressAsync(m, hardDelete));
+                m => UndoAddressAsync(m, undoRunId, storeId, hardDelete));
             await UndoTypesAsync(context, undoRunId,
                 new[] { OpenCartEntityType.ReviewAuthor, OpenCartEntityType.GuestCustomer, OpenCartEntityType.Customer },
-                m => UndoCustomerAsync(m, hardDelete));
+                m => UndoCustomerAsync(m, context, hardDelete));
 
             await UndoTypesAsync(context, undoRunId, new[] { OpenCartEntityType.Information },
                 UndoTopicAsync);
 
             await UndoTypesAsync(context, undoRunId,
                 new[] { OpenCartEntityType.ProductDownload, OpenCartEntityType.Download },
-                m => UndoProductDownloadAsync(m, hardDelete));
+                m => UndoProductDownloadAsync(m, hardDelete, storeId, undoRunId));
             await UndoTypesAsync(context, undoRunId,
                 new[] { OpenCartEntityType.ProductImage, OpenCartEntityType.CategoryImage,
                     OpenCartEntityType.ManufacturerImage, OpenCartEntityType.OptionValueImage },
-                m => UndoImageAsync(m, hardDelete));
+                m => UndoImageAsync(storeId, undoRunId, m, hardDelete));
             await UndoTypesAsync(context, undoRunId,
                 new[] { OpenCartEntityType.ProductSpecial, OpenCartEntityType.ProductDiscount },
                 UndoTierPriceAsync);
@@ -107,7 +107,7 @@ namespace MelveVo.Plugin.Misc.OpenCartMigrationToolkit.Services
                     OpenCartEntityType.ProductOptionValue, OpenCartEntityType.ProductRelated },
                 _ => Task.FromResult(UndoAction.Unlinked));
             await UndoTypesAsync(context, undoRunId, _productTypes,
-                m => UndoProductAsync(m, hardDelete));
+                m => UndoProductAsync(m, hardDelete, context));
 
             await UndoTypesAsync(context, undoRunId, new[] { OpenCartEntityType.Category },
                 m => UndoCategoryAsync(m, hardDelete));
@@ -155,7 +155,7 @@ namespace MelveVo.Plugin.Misc.OpenCartMigrationToolkit.Services
             step.FinishedOnUtc = DateTime.UtcNow;
             step.Message = $"{step.Succeeded} removed, {step.Updated} unlinked, {step.Skipped} skipped, {step.Failed} failed.";
             await SaveProgressAsync(context);
-            await LogAsync(context, step.Failed == 0 ? MigrationLogLevel.Information : MigrationLogLevel.Warning, "Undo: " + step.Message);
+            await LogAsync(context, step.Failed == 0 ? MigrationLogLevel.Info : MigrationLogLevel.Warning, "Undo: " + step.Message);
             return step.Failed == 0;
         }
     }

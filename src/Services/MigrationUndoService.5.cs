@@ -30,7 +30,7 @@ public partial class MigrationUndoService
     /// <see cref="UndoAction.Unlinked"/> when the customer is kept, otherwise
     /// <see cref="UndoAction.Deleted"/>.
     /// </returns>
-    public async Task<UndoAction> UndoEntityAsync(MigrationMap map, MigrationContext context, bool hardDelete)
+    public async Task<UndoAction> UndoCustomerAsync(MigrationMap map, MigrationContext context, bool hardDelete)
     {
         if (map.NopEntityId > 0 && map.EntityType == OpenCartEntityType.Customer)
             await DeleteLegacyPasswordAsync(map.NopEntityId);

@@ -27,7 +27,7 @@ namespace MelveVo.Plugin.Misc.OpenCartMigrationToolkit.Services;
 
 public partial class MigrationUndoService
 {
-    public async Task<UndoAction> UndoCustomerGroupAsync(MigrationMap map)
+    public async Task<UndoAction> UndoCustomerRoleAsync(MigrationMap map)
     {
         if (!map.CreatedByPlugin)
             return UndoAction.Unlinked;
@@ -51,7 +51,7 @@ public partial class MigrationUndoService
         return UndoAction.Deleted;
     }
 
-    public async Task<UndoAction> UndoImageAsync(MigrationMap map, bool hardDelete, int storeId, int undoRunId)
+    public async Task<UndoAction> UndoProductDownloadAsync(MigrationMap map, bool hardDelete, int storeId, int undoRunId)
     {
         if (!map.CreatedByPlugin || !string.Equals(map.NopEntityName, "Download", StringComparison.Ordinal))
             return UndoAction.Unlinked;

@@ -38,7 +38,7 @@ public partial class MigrationUndoService
         if (!manufacturer.Deleted)
             await _manufacturerService.DeleteManufacturerAsync(manufacturer);
 
-        await DeleteTracesAsync(Plugin.EntityKeyWork, manufacturer.Id, hardDelete);
+        await DeleteTracesAsync(nameof(Manufacturer), manufacturer.Id, hardDelete);
 
         if (hardDelete)
             await _manufacturerRepository.DeleteAsync(m => m.Id == manufacturer.Id);
@@ -56,7 +56,7 @@ public partial class MigrationUndoService
         if (order is null)
             return UndoAction.Unlinked;
 
-        if (!order.Deleted && order.OrderStatus != OrderStatus.Cancelled && ReadExtraFlag(map, "restoreStock"))
+        if (!order.Deleted && order.OrderStatus != OrderStatus.Cancelled && ReadExtraFlag(map, "stockAdjusted"))
             await RestoreStockAsync(order);
 
         if (!order.Deleted)

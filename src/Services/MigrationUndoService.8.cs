@@ -16,7 +16,7 @@ public partial class MigrationUndoService
     /// <summary>
     /// Deletes (or just unlinks) the nopCommerce side of a migrated mapping.
     /// </summary>
-    public async Task<UndoAction> UndoEntityAsync(int storeId, int undoRunId, MigrationMap map, bool hardDelete)
+    public async Task<UndoAction> UndoImageAsync(int storeId, int undoRunId, MigrationMap map, bool hardDelete)
     {
         if (!map.CreatedByPlugin || !string.Equals(map.NopEntityName, nameof(Picture), StringComparison.Ordinal))
             return UndoAction.Unlinked;

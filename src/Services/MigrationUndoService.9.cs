@@ -1,7 +1,6 @@
 using System.Linq.Expressions;
 using MelveVo.Plugin.Misc.OpenCartMigrationToolkit.Domain;
 using MelveVo.Plugin.Misc.OpenCartMigrationToolkit.Services.Jobs;
-using MelveVo.Plugin.Misc.OpenCartMigrationToolkit.Services.Repositories;
 using Nop.Core.Domain.Catalog;
 using Nop.Core.Domain.Common;
 using Nop.Core.Domain.Messages;
@@ -23,7 +22,7 @@ public partial class MigrationUndoService
 {
 	private async Task<UndoAction> UndoProductAsync(MigrationMap map, bool hardDelete, MigrationContext context)
 	{
-		var product = map.CreatedByPlugin && string.Equals(map.NopEntityName, EntityName.Product, StringComparison.Ordinal)
+		var product = map.CreatedByPlugin && string.Equals(map.NopEntityName, OpenCartMigrationDefaults.EntityProduct, StringComparison.Ordinal)
 			? await _productService.GetProductByIdAsync((int)map.NopEntityId)
 			: null;
 
@@ -41,7 +40,7 @@ public partial class MigrationUndoService
 		var anyOrderItem = hardDelete && await _orderItemRepository.Table
 			.AnyAsync(oi => oi.ProductId == productId);
 
-		await DeleteTracesAsync(EntityName.Product, product.Id, hardDelete && !anyOrderItem);
+		await DeleteTracesAsync(OpenCartMigrationDefaults.EntityProduct, product.Id, hardDelete && !anyOrderItem);
 
 		if (!hardDelete)
 			return UndoAction.Deleted;

@@ -194,4 +194,8 @@ public partial class MigrationUndoService
         await _currencyService.DeleteCurrencyAsync(currency);
         return UndoAction.Deleted;
     }
+
+    // Last sweep over every type: maps no pass took are unlinked; maps whose undo failed are kept for a later undo.
+    protected Task<UndoAction> UndoDiscountRequirementWrapperAsync(MigrationMap map, bool hardDelete) =>
+        Task.FromResult(_failedMapIds.Contains(map.Id) ? UndoAction.Kept : UndoAction.Unlinked);
 }

@@ -319,7 +319,7 @@ namespace MelveVo.Plugin.Misc.OpenCartMigrationToolkit.Services
         }
 
         protected static bool ReadNewsletterFlag(MigrationMap map) =>
-            ReadExtraFlag(map, MigrationDefaults.NewsletterFlag);
+            ReadExtraFlag(map, "newsletter");
 
         protected static bool ReadExtraFlag(MigrationMap map, string name)
         {

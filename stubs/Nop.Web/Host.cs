@@ -5,10 +5,12 @@ using Nop.Core;
 using Nop.Core.Domain.Customers;
 using Nop.Core.Domain.Directory;
 using Nop.Core.Domain.Localization;
+using Nop.Core.Domain.Messages;
 using Nop.Core.Domain.ScheduleTasks;
 using Nop.Core.Domain.Stores;
 using Nop.Data;
 using Nop.Services.Configuration;
+using Nop.Services.Messages;
 using Nop.Services.Plugins;
 using Nop.Services.ScheduleTasks;
 using Nop.Services.Security;
@@ -69,6 +71,8 @@ public static class NopHost
             if (system != NopCustomerDefaults.GuestsRoleName)
                 await sp.GetRequiredService<IRepository<CustomerCustomerRoleMapping>>().InsertAsync(new CustomerCustomerRoleMapping { CustomerId = admin.Id, CustomerRoleId = role.Id });
         }
+        await sp.GetRequiredService<IRepository<MessageTemplate>>().InsertAsync(new MessageTemplate { Name = MessageTemplateSystemNames.CUSTOMER_PASSWORD_RECOVERY_MESSAGE,
+            IsActive = true, Subject = "Password recovery", Body = "Hello %Customer.FullName%, set a new password with the token %Customer.PasswordRecoveryToken%." });
         var encryption = sp.GetRequiredService<IEncryptionService>();
         var salt = encryption.CreateSaltKey(5);
         await sp.GetRequiredService<IRepository<CustomerPassword>>().InsertAsync(new CustomerPassword { CustomerId = admin.Id, PasswordFormat = PasswordFormat.Hashed,

@@ -1,13 +1,9 @@
 // Stand-in for the nopCommerce web host (Nop.Web): starts the plug-in the way the real host does.
 using System.Reflection;
-using Microsoft.AspNetCore.Mvc.Infrastructure;
 using Microsoft.Extensions.FileProviders;
-using Nop.Core.Configuration;
-using Nop.Services.Configuration;
 using Nop.Core.Infrastructure;
 using Nop.Data;
 using Nop.Services;
-using Nop.Services.Events;
 using Nop.Services.Plugins;
 using Nop.Services.ScheduleTasks;
 using Nop.Web.Framework.Mvc.Routing;
@@ -21,28 +17,20 @@ Type[] Implementing(Type type) => plugin.GetTypes().Where(t => t is { IsClass: t
 // database, stand-in tables and every [NopMigration] of the stand-in and the plug-in
 NopDataSetup.Install(connectionString, plugin);
 
+// like nopCommerce, services resolved through EngineContext outside a request come from the root provider
+builder.Host.UseDefaultServiceProvider(o => o.ValidateScopes = false);
 var services = builder.Services;
-services.AddHttpContextAccessor();
 services.AddHttpClient();
-services.AddNopCore().AddNopData(connectionString).AddNopServicesPart1().AddNopServicesPart2();
+services.AddNopCore().AddNopData(connectionString).AddNopServicesPart1().AddNopServicesPart2(plugin);
 services.AddScoped<Nop.Core.IStoreContext, HostStoreContext>();
 services.AddScoped<Nop.Core.IWorkContext, HostWorkContext>();
 services.AddHostedService<ScheduleTaskRunner>();
-services.AddSingleton<IActionContextAccessor, ActionContextAccessor>();
-foreach (var settings in new[] { typeof(ISettings).Assembly, plugin }.SelectMany(a => a.GetTypes()).Where(t => t.IsClass && typeof(ISettings).IsAssignableFrom(t)))
-    services.AddScoped(settings, sp => sp.GetRequiredService<ISettingService>().LoadSettingAsync(settings,
-        sp.GetRequiredService<Nop.Core.IStoreContext>().GetCurrentStoreAsync().GetAwaiter().GetResult().Id).GetAwaiter().GetResult());
 services.AddControllersWithViews().AddApplicationPart(plugin)
     .AddRazorRuntimeCompilation(o => o.FileProviders.Add(new PhysicalFileProvider(AppContext.BaseDirectory)));
 
-// the plug-in's parts, found the way the type finder finds them
-foreach (var type in plugin.GetTypes().Where(t => t is { IsClass: true, IsAbstract: false }))
-{
-    foreach (var consumer in type.GetInterfaces().Where(i => i.IsGenericType && i.GetGenericTypeDefinition() == typeof(IConsumer<>)))
-        services.AddScoped(consumer, type);
-    if (typeof(IScheduleTask).IsAssignableFrom(type) || typeof(BasePlugin).IsAssignableFrom(type))
-        services.AddScoped(type);
-}
+// the plug-in's parts, found the way the type finder finds them (settings and consumers: AddNopServicesPart2)
+foreach (var type in Implementing(typeof(IScheduleTask)).Concat(Implementing(typeof(BasePlugin))))
+    services.AddScoped(type);
 var startups = Implementing(typeof(INopStartup)).Select(t => (INopStartup)Activator.CreateInstance(t)).OrderBy(s => s.Order).ToList();
 foreach (var startup in startups)
     startup.ConfigureServices(services, builder.Configuration);

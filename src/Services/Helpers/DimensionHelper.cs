@@ -55,7 +55,7 @@ public class DimensionHelper
         var millimetre = await _measureService.GetMeasureDimensionBySystemKeywordAsync("mm");
 
         if (millimetre is { Ratio: > 0 })
-            _metersPerBaseUnit = millimetre.Ratio;
+            _metersPerBaseUnit = millimetre.Ratio / 1000m;
 
         return _metersPerBaseUnit;
     }

@@ -107,7 +107,7 @@ public abstract class EntityMigratorBase : IEntityMigrator
 
     public virtual Task<int?> CountAsync(MigrationContext context)
     {
-        return Task.FromResult<int?>(context.GetCount(StepType).total);
+        return Task.FromResult<int?>(context.GetCount(StepType).Count);
     }
 
     /// <summary>
@@ -215,8 +215,8 @@ public abstract class EntityMigratorBase : IEntityMigrator
     {
         var parameters = new Dictionary<string, object>
         {
-            ["storeId"] = context.Settings.SourceStoreId,
-            ["languageId"] = context.DefaultSourceLanguageId
+            ["store"] = context.Settings.SourceStoreId,
+            ["lang"] = context.DefaultSourceLanguageId
         };
         if (extra != null)
             foreach (var (key, value) in extra)
@@ -226,7 +226,7 @@ public abstract class EntityMigratorBase : IEntityMigrator
     }
 
     /// <summary>
-    /// Generic paged extraction. The page query must accept &lt;lastId&gt; and &lt;limit&gt; parameters and
+    /// Generic paged extraction. The page query must accept &lt;last&gt; and &lt;n&gt; parameters and
     /// return following ascending ids; <paramref name="buildRows"/> turns each page into staging rows.
     /// Progress within a step is stored in <see cref="MigrationStep.ExtractCursor"/> so a resumed run
     /// continues after the last confirmed page.
@@ -255,8 +255,8 @@ public abstract class EntityMigratorBase : IEntityMigrator
             await CheckRequestsAsync(context);
 
             var parameters = Parameters(context, extraParameters);
-            parameters["lastId"] = lastId;
-            parameters["limit"] = pageSize;
+            parameters["last"] = lastId;
+            parameters["n"] = pageSize;
 
             var page = await context.Db.QueryAsync(pageSql, parameters, context.CancellationToken);
             if (!page.Any())
@@ -275,7 +275,7 @@ public abstract class EntityMigratorBase : IEntityMigrator
                 if (removed > 0)
                 {
                     step.Extracted = Math.Max(0, step.Extracted - removed);
-                    await LogAsync(context, MigrationLogLevel.Information,
+                    await LogAsync(context, MigrationLogLevel.Info,
                         $"{removed} previously staged rows were replaced on resume.");
                 }
             }
@@ -591,7 +591,7 @@ public abstract class EntityMigratorBase : IEntityMigrator
     }
 
     /// <summary>Picks the default-language value of a staged multi-language text map.</summary>
-    protected static string DefaultText(MigrationContext context, JsonElement? byLanguage, string field)
+    protected static string DefaultText(MigrationContext context, JsonElement? byLanguage, string field = null)
     {
         string read(JsonElement value)
         {

@@ -67,7 +67,7 @@ public class MigrationEngine
     protected static IList<MigrationStepType> GetStepOrder(MigrationRun run)
     {
         var order = Enum.GetValues<MigrationStepType>()
-            .Where(type => type is not (MigrationStepType.Source or MigrationStepType.Seo or MigrationStepType.Indexing) && MigrationRunService.HasStep(run, type))
+            .Where(type => type is not MigrationStepType.Source && MigrationRunService.HasStep(run, type))
             .OrderBy(type => (int)type)
             .ToList();
         order.Insert(0, MigrationStepType.Source);

@@ -6,7 +6,7 @@ namespace MelveVo.Plugin.Misc.OpenCartMigrationToolkit.Services.Jobs;
 public static class MigrationUndoOptions
 {
     public const string UndoRunIdKey = "UndoRunId";
-    public const string HardDeleteKey = "UndoHardDelete";
+    public const string HardDeleteKey = "HardDelete";
 
     public static (int RunId, bool HardDelete) Read(string optionsJson)
     {

@@ -259,26 +259,46 @@ public class BridgeSource : OpenCartSourceBase
             throw MaskException(ex);
         }
 
-        var websiteRoot = OpenCartJson.Str(doc, "webRoot") ?? string.Empty;
-
         var plain = _bridgeUri.Scheme == Uri.UriSchemeHttp
             ? "The drop-in file is being called over plain http, which it will accept - but its key travels in the clear for every request. Use its https address as soon as it has one."
             : null;
 
-        var misplaced = websiteRoot.Contains("/image", StringComparison.OrdinalIgnoreCase);
+        var server = OpenCartJson.Str(doc, "system") ?? string.Empty;
 
         return new SourcePing(
-            websiteRoot,
-            misplaced,
-            OpenCartJson.Str(doc, "storeVersion"),
-            OpenCartJson.Str(doc, "adminUrl"),
-            OpenCartJson.Str(doc, "system"),
+            server,
+            server.Contains("MariaDB", StringComparison.OrdinalIgnoreCase),
             OpenCartJson.Str(doc, "php"),
+            OpenCartJson.Str(doc, "storeVersion"),
             OpenCartJson.Str(doc, "database"),
             OpenCartJson.Str(doc, "prefix"),
+            OpenCartJson.Str(doc, "image"),
+            OpenCartJson.Str(doc, "download"),
             OpenCartJson.Int(doc, "tables") ?? 0,
             OpenCartJson.BoolN(doc, "ssl") ?? _bridgeUri.Scheme == Uri.UriSchemeHttps,
             plain);
+    }
+
+    public override async Task<(bool Exists, long? FileSize, string Error)> ProbeFileAsync(SourceFileArea area, string relativePath, CancellationToken cancellationToken)
+    {
+        var body = new JsonObject
+        {
+            ["action"] = OpenCartMigrationDefaults.BridgeActionFile,
+            ["area"] = area == SourceFileArea.Download ? "download" : "image",
+            ["path"] = relativePath?.Replace('\\', '/').TrimStart('/'),
+            ["probe"] = true
+        };
+
+        try
+        {
+            using var response = await PostAsync(body, TimeSpan.FromSeconds(OpenCartMigrationDefaults.BridgeFileTimeoutSeconds), cancellationToken);
+            var doc = await ReadJsonAsync(response, null, cancellationToken);
+            return (true, OpenCartJson.Long(doc, "size"), null);
+        }
+        catch (OpenCartSourceException ex)
+        {
+            return (false, null, Mask(ex.Message));
+        }
     }
 
     public override async Task<(byte[]? Bytes, string? ContentType, string? Error)> GetFileAsync(

@@ -63,10 +63,18 @@ public interface IOpenCartSource : IAsyncDisposable
     /// its area-relative path, bounded by <paramref name="maxBytes"/>.
     /// <paramref name="probe"/> fetches only the first bytes.
     /// </summary>
-    Task<(byte[] Bytes, string ContentType, string ResolvedUrl)> GetFileAsync(
+    Task<(byte[] Bytes, string ContentType, string Error)> GetFileAsync(
         SourceFileArea area,
         string relativePath,
         long maxBytes,
         bool probe,
+        CancellationToken cancellationToken);
+
+    /// <summary>
+    /// Whether one file of the image or download directory exists, and its size when the source knows it.
+    /// </summary>
+    Task<(bool Exists, long? FileSize, string Error)> ProbeFileAsync(
+        SourceFileArea area,
+        string relativePath,
         CancellationToken cancellationToken);
 }

@@ -288,7 +288,7 @@ public class MySqlSource : OpenCartSourceBase
             server.Contains("mariadb", StringComparison.OrdinalIgnoreCase),
             null,
             null,
-            version.Str("Variable_name"),
+            _settings.DbName?.Trim(),
             null,
             null,
             null,

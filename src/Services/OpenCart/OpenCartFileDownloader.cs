@@ -146,7 +146,7 @@ public class OpenCartFileDownloader
         var segments = path.Replace('\\', '/').TrimStart('/').Split('/', StringSplitOptions.RemoveEmptyEntries)
             .Select(Uri.EscapeDataString);
 
-        return storeUrl.Trim().TrimEnd('/') + '/' + OpenCartMigrationDefaults.OpenCartImageFolder + string.Join('/', segments);
+        return storeUrl.Trim().TrimEnd('/') + '/' + OpenCartMigrationDefaults.OpenCartImageFolder + '/' + string.Join('/', segments);
     }
 
     #endregion

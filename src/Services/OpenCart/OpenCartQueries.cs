@@ -70,7 +70,7 @@ public static class OpenCartQueries
     public const string InformationStores = "SELECT information_id, store_id FROM `{p}information_to_store` WHERE information_id IN (@ids)";
     public const string SeoUrlIdColumn = "seo_url_id";
 
-    public static string Col(SchemaInfo schema, string table, string column, string alias, string fallback = "NULL", string name = null)
+    public static string Col(SchemaInfo schema, string table, string column, string alias = null, string fallback = "NULL", string name = null)
     {
         name = name ?? column;
         return schema.HasColumn(table, column)
@@ -113,7 +113,7 @@ public static class OpenCartQueries
     public static string CountTable(string table) => "SELECT COUNT(*) FROM `{p}" + table + "`";
     public static string CountReviews(bool approvedOnly) => "SELECT COUNT(*) FROM `{p}review`" + (approvedOnly ? " WHERE status = 1" : string.Empty);
     public static string CountSeoUrls(SchemaInfo schema) => schema.HasSeoUrl
-        ? "SELECT COUNT(*) FROM `{p}seo_url` WHERE keyword <> '' AND route IN ('product/product','product/category','product/manufacturer','information/information','common/home')"
+        ? "SELECT COUNT(*) FROM `{p}seo_url` WHERE keyword <> ''"
         : "SELECT 0";
 
     public static string CountRecurringProducts(SchemaInfo schema)
@@ -128,28 +128,29 @@ public static class OpenCartQueries
     public static string UsedCountries(SchemaInfo schema)
     {
         var local = LocalName(schema.HasCountryDescription, "country", "c");
-        return $"SELECT {local.Name} FROM `{{p}}country` c{local.Join} WHERE EXISTS(SELECT 1 FROM `{{p}}address` a WHERE a.country_id=c.country_id) OR EXISTS(SELECT 1 FROM `{{p}}order` o WHERE o.shipping_country_id=c.country_id OR o.payment_country_id=c.country_id) ORDER BY name";
+        return $"SELECT c.country_id, {local.Name}, c.iso_code_2, c.iso_code_3 FROM `{{p}}country` c{local.Join} WHERE EXISTS(SELECT 1 FROM `{{p}}address` a WHERE a.country_id=c.country_id) OR EXISTS(SELECT 1 FROM `{{p}}order` o WHERE o.shipping_country_id=c.country_id OR o.payment_country_id=c.country_id) ORDER BY name";
     }
 
     public static string UsedZones(SchemaInfo schema)
     {
         var local = LocalName(schema.HasZoneDescription, "zone", "z");
-        return $"SELECT {local.Name} FROM `{{p}}zone` z{local.Join} WHERE EXISTS(SELECT 1 FROM `{{p}}address` a WHERE a.zone_id=z.zone_id) OR EXISTS(SELECT 1 FROM `{{p}}order` o WHERE o.shipping_zone_id=z.zone_id OR o.payment_zone_id=z.zone_id) ORDER BY name";
+        return $"SELECT z.zone_id, z.country_id, {local.Name}, z.code FROM `{{p}}zone` z{local.Join} WHERE EXISTS(SELECT 1 FROM `{{p}}address` a WHERE a.zone_id=z.zone_id) OR EXISTS(SELECT 1 FROM `{{p}}order` o WHERE o.shipping_zone_id=z.zone_id OR o.payment_zone_id=z.zone_id) ORDER BY name";
     }
 
     public static string Keywords(SchemaInfo schema, string key) => schema.HasSeoUrlKey
-        ? key == "" ? "SELECT COUNT(*) FROM `{p}seo_url` su WHERE su.keyword <> '' AND su.route <> ''" : "SELECT COUNT(*) FROM `{p}seo_url` WHERE keyword <> '' AND route <> '' AND `" + key + "` IS NULL"
-        : schema.HasSeoUrl ? "SELECT COUNT(*) FROM `{p}seo_url` WHERE keyword <> '' AND route <> ''" : "SELECT COUNT(*) FROM `{p}url_alias` WHERE keyword <> '' AND query <> ''";
+        ? "SELECT store_id, language_id, `value` AS entity_id, keyword FROM `{p}seo_url` WHERE `key` = @key AND `value` IN (@ids) AND keyword <> ''"
+        : schema.HasSeoUrl ? "SELECT store_id, language_id, SUBSTRING(`query`, LOCATE('=', `query`) + 1) AS entity_id, keyword FROM `{p}seo_url` WHERE `query` IN (@queries) AND keyword <> ''"
+        : "SELECT 0 AS store_id, @default_lang AS language_id, SUBSTRING(`query`, LOCATE('=', `query`) + 1) AS entity_id, keyword FROM `{p}url_alias` WHERE `query` IN (@queries) AND keyword <> ''";
     public static Dictionary<string, object> KeywordParameters(SchemaInfo schema, string key, IEnumerable<long> ids, int defaultLanguageId)
     {
         var values = ids.Distinct().ToList();
         if (!schema.HasSeoUrlKey)
-            return new Dictionary<string, object> { ["@queries"] = values.Select(id => key + "_id=" + id).ToList(), ["@default_lang"] = defaultLanguageId };
-        return new Dictionary<string, object> { ["@ids"] = values.Select(id => id.ToString()).ToList(), ["@default_lang"] = defaultLanguageId };
+            return new Dictionary<string, object> { ["queries"] = values.Select(id => key + "=" + id).ToList(), ["default_lang"] = defaultLanguageId };
+        return new Dictionary<string, object> { ["key"] = key, ["ids"] = values.Select(id => id.ToString()).ToList(), ["default_lang"] = defaultLanguageId };
     }
 
     public static string CategoryPage(SchemaInfo schema, bool storeFilter) =>
-        $"SELECT c.category_id, c.parent_id, c.image, c.sort_order, {Col(schema, "category", "type", "c", "'C'")}, {Col(schema, "category", "column", "c", "1")}, {Col(schema, "category", "status", "c", "1")}, {Col(schema, "category", "date_added", "c", "NULL")} FROM `{{p}}category` c{StoreJoin(storeFilter, "category_to_store", "category_id", "c")} WHERE c.category_id > @last ORDER BY c.category_id LIMIT @n";
+        $"SELECT c.category_id, c.parent_id, c.image, c.sort_order, {Col(schema, "category", "type", "c", "'C'")}, {Col(schema, "category", "column", "c", "1")}, {Col(schema, "category", "status", "c", "1")}, {Col(schema, "category", "date_added", "c", "NULL")}, {Col(schema, "category", "date_modified", "c", "NULL")}, {Col(schema, "category", "top", "c", "0")} FROM `{{p}}category` c{StoreJoin(storeFilter, "category_to_store", "category_id", "c")} WHERE c.category_id > @last ORDER BY c.category_id LIMIT @n";
     public static string CategoryDescriptions(SchemaInfo schema) =>
         $"SELECT category_id, language_id, name, description, {Col(schema, "category_description", "meta_title", null, "''")}, {Col(schema, "category_description", "meta_description")}, {Col(schema, "category_description", "meta_keyword")} FROM `{{p}}category_description` WHERE category_id IN (@ids)";
     public static string ManufacturerPage(SchemaInfo schema, bool storeFilter) => $"SELECT m.manufacturer_id, m.name, m.image, m.sort_order FROM `{{p}}manufacturer` m{StoreJoin(storeFilter && schema.HasManufacturerToStore, "manufacturer_to_store", "manufacturer_id", "m")} WHERE m.manufacturer_id > @last ORDER BY m.manufacturer_id LIMIT @n";
@@ -161,9 +162,10 @@ public static class OpenCartQueries
         $"{Col(schema, "product", "length", "p")}, {Col(schema, "product", "width", "p")}, {Col(schema, "product", "height", "p")}, p.weight, p.weight_class_id, p.length_class_id, " +
         "COALESCE(p.manufacturer_id, 0) AS manufacturer_id, p.image, p.price, p.tax_class_id, p.subtract, p.minimum, p.sort_order, " +
         Col(schema, "product", "status", "p") +
+        $", {Col(schema, "product", "jan", "p")}, {Col(schema, "product", "isbn", "p")}, {Col(schema, "product", "location", "p")}, {Col(schema, "product", "points", "p")}, {Col(schema, "product", "viewed", "p")}, {Col(schema, "product", "date_available", "p")}, {Col(schema, "product", "date_added", "p")}, {Col(schema, "product", "date_modified", "p")}" +
         " FROM `{p}product` p" + StoreJoin(storeFilter, "product_to_store", "product_id", "p") + " WHERE p.product_id > @last ORDER BY p.product_id LIMIT @n";
-    public static string ProductDescriptions(SchemaInfo schema) => $"SELECT product_id, language_id, name, {Col(schema, "product_description", "description", null, "''")}, {Col(schema, "product_description", "meta_title", null, "''")}, {Col(schema, "product_description", "meta_description")}, {Col(schema, "product_description", "meta_keyword")} FROM `{{p}}product_description` WHERE product_id IN (@ids)";
-    public static string ProductOptions(SchemaInfo schema) => "SELECT product_option_id, product_id, option_id, required" + (schema.HasProductOptionValueColumn ? ", value" : ", NULL AS value") + " FROM `{p}product_option` WHERE product_id IN (@ids)";
+    public static string ProductDescriptions(SchemaInfo schema) => $"SELECT product_id, language_id, name, {Col(schema, "product_description", "tag")}, {Col(schema, "product_description", "description", null, "''")}, {Col(schema, "product_description", "meta_title", null, "''")}, {Col(schema, "product_description", "meta_description")}, {Col(schema, "product_description", "meta_keyword")} FROM `{{p}}product_description` WHERE product_id IN (@ids)";
+    public static string ProductOptions(SchemaInfo schema) => "SELECT product_option_id, product_id, option_id, required, " + Col(schema, "product_option", "value") + " FROM `{p}product_option` WHERE product_id IN (@ids)";
     public static string ProductDiscounts(SchemaInfo schema) => $"SELECT product_discount_id, product_id, customer_group_id, quantity, priority, price, {Col(schema, "product_discount", "date_start")}, {Col(schema, "product_discount", "date_end")} FROM `{{p}}product_discount` WHERE product_id IN (@ids) ORDER BY product_id, priority, product_discount_id";
 
     public static string CustomerPage(SchemaInfo schema, bool storeFilter) =>
@@ -182,7 +184,7 @@ public static class OpenCartQueries
     public static string InformationPage(SchemaInfo schema, bool storeFilter) => $"SELECT i.information_id, {Col(schema, "information", "bottom", "i")}, i.sort_order, i.status FROM `{{p}}information` i{StoreJoin(storeFilter && schema.HasInformationToStore, "information_to_store", "information_id", "i")} WHERE i.information_id > @last ORDER BY i.information_id LIMIT @n";
     public static string InformationDescriptions(SchemaInfo schema) => $"SELECT information_id, language_id, title, description, {Col(schema, "information_description", "meta_title", null, "''")}, {Col(schema, "information_description", "meta_description")}, {Col(schema, "information_description", "meta_keyword")} FROM `{{p}}information_description` WHERE information_id IN (@ids)";
     public static string SeoUrlPage(SchemaInfo schema) => schema.HasSeoUrlKey
-        ? "SELECT " + Col(schema, "seo_url", "seo_url_id", null, "0") + ", store_id, language_id, `key`, `route`, keyword FROM `{p}seo_url` WHERE keyword <> '' AND route <> '' ORDER BY seo_url_id, language_id, keyword"
-        : schema.HasSeoUrl ? "SELECT seo_url_id, store_id, language_id, key, value AS route, keyword FROM `{p}seo_url` WHERE keyword <> '' AND route <> ''"
-        : "SELECT url_alias_id AS seo_url_id, 0 AS store_id, 0 AS language_id, 'alias' AS `key`, query AS route, keyword FROM `{p}url_alias` WHERE keyword <> ''";
+        ? "SELECT seo_url_id, store_id, language_id, `key`, `value`, keyword, " + Col(schema, "seo_url", "sort_order", null, "0") + " FROM `{p}seo_url` WHERE keyword <> '' AND seo_url_id > @last ORDER BY seo_url_id LIMIT @n"
+        : schema.HasSeoUrl ? "SELECT seo_url_id, store_id, language_id, `query`, keyword FROM `{p}seo_url` WHERE keyword <> '' AND seo_url_id > @last ORDER BY seo_url_id LIMIT @n"
+        : "SELECT url_alias_id AS seo_url_id, 0 AS store_id, 0 AS language_id, `query`, keyword FROM `{p}url_alias` WHERE keyword <> '' AND url_alias_id > @last ORDER BY url_alias_id LIMIT @n";
 }

@@ -63,7 +63,8 @@ public abstract partial class OpenCartSourceBase : IOpenCartSource
     [GeneratedRegex("^[A-Za-z0-9_]{0,32}$")]
     private static partial Regex PrefixPattern();
 
-    protected string ApplyPrefix(string sql) => (sql ?? string.Empty).Replace("#__", _prefix, StringComparison.Ordinal);
+    protected string ApplyPrefix(string sql) => (sql ?? string.Empty).Replace("#__", _prefix, StringComparison.Ordinal)
+        .Replace("{p}", _prefix, StringComparison.Ordinal).Replace("{prefix}", _prefix, StringComparison.Ordinal);
 
     protected static bool IsList(object value) => value is IEnumerable and not string and not byte[];
 
@@ -199,9 +200,14 @@ public abstract partial class OpenCartSourceBase : IOpenCartSource
         return ConvertValue<T>(row, row.FirstColumn);
     }
 
-    public virtual Task<(byte[] Data, string RelativePath, string Error)> GetFileAsync(SourceFileArea area, string relativePath, long maxBytes, bool probe, CancellationToken cancellationToken)
+    public virtual Task<(byte[] Bytes, string ContentType, string Error)> GetFileAsync(SourceFileArea area, string relativePath, long maxBytes, bool probe, CancellationToken cancellationToken)
     {
         return Task.FromResult<(byte[], string, string)>((null, null, "File access is not available for this source."));
+    }
+
+    public virtual Task<(bool Exists, long? FileSize, string Error)> ProbeFileAsync(SourceFileArea area, string relativePath, CancellationToken cancellationToken)
+    {
+        return Task.FromResult<(bool, long?, string)>((false, null, "File access is not available for this source."));
     }
 
     public abstract Task<SourcePing> PingAsync(CancellationToken cancellationToken);

@@ -1,5 +1,4 @@
 using System.Globalization;
-using MelveVo.Plugin.Misc.OpenCartMigrationToolkit.Domain.Infrastructure;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.WebUtilities;
 using Microsoft.Extensions.Primitives;

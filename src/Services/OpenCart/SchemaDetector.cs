@@ -18,7 +18,8 @@ public class SchemaDetector
         "product", "category", "customer", "order", "manufacturer", "information",
         "coupon", "review", "product_option", "language", "url_alias", "setting",
         "custom_field", "order_status", "cart", "product_description", "category_description",
-        "customer_group", "stock_status", "product_option_value"
+        "customer_group", "stock_status", "product_option_value", "store", "address", "product_discount",
+        "order_product", "order_total", "information_description", "seo_url", "coupon_history"
     };
 
     public virtual async Task<SchemaInfo> DetectAsync(IOpenCartSource source, SchemaFamily familyOverride, CancellationToken cancellationToken)
@@ -52,7 +53,7 @@ public class SchemaDetector
             const string columnsSql =
                 "SELECT CAST(TABLE_NAME AS CHAR) AS TABLE_NAME, CAST(COLUMN_NAME AS CHAR) AS COLUMN_NAME, " +
                 "CAST(COLUMN_TYPE AS CHAR) AS COLUMN_TYPE FROM information_schema.COLUMNS " +
-                "WHERE TABLE_SCHEMA = DATABASE() AND TABLE_NAME IN @tables;";
+                "WHERE TABLE_SCHEMA = DATABASE() AND TABLE_NAME IN (@tables);";
             var columnRows = await source.QueryAsync(columnsSql, new Dictionary<string, object?> { ["tables"] = tablesOfInterest }, cancellationToken);
             foreach (var row in columnRows)
             {

@@ -27,7 +27,7 @@ namespace MelveVo.Plugin.Misc.OpenCartMigrationToolkit.Services.OpenCart
         public string PrefixSuggestion { get; set; }
         public string Error { get; set; }
 
-        public bool IsSupported => Family != SchemaFamily.Unsupported;
+        public bool IsSupported => Family != SchemaFamily.Auto;
 
         public bool HasCustomerSalt => HasColumn("customer", "salt");
         public bool HasCustomerLanguage => HasColumn("customer", "language_id");
@@ -69,7 +69,7 @@ namespace MelveVo.Plugin.Misc.OpenCartMigrationToolkit.Services.OpenCart
         public bool HasZoneDescription => HasTable("zone_description");
         public bool HasStoreSsl => HasColumn("store", "ssl");
         public bool HasSeoUrl => HasTable("seo_url");
-        public bool HasSeoUrlKey => HasColumn("seo_url", "keyword");
+        public bool HasSeoUrlKey => HasColumn("seo_url", "key");
         public bool HasSeoUrlSortOrder => HasColumn("seo_url", "sort_order");
         public bool HasUrlAlias => HasTable("url_alias");
         public bool HasCouponUsesCustomerString =>
@@ -94,7 +94,7 @@ namespace MelveVo.Plugin.Misc.OpenCartMigrationToolkit.Services.OpenCart
         public string SettingKeyColumn =>
             HasColumn("setting", "key_col") ? "key_col" : "key";
 
-        public bool IsV4 => Family == SchemaFamily.Oc40 || Family == SchemaFamily.Oc41;
+        public bool IsV4 => Family == SchemaFamily.V40 || Family == SchemaFamily.V41;
 
         public bool HasTable(string table) => Tables.Contains(table);
 

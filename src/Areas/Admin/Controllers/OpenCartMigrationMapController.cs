@@ -119,7 +119,7 @@ public class OpenCartMigrationMapController : BaseAdminController
         if (string.IsNullOrEmpty(storeUrl) || map.SourceId <= 0)
             return null;
 
-        var slugSegment = family is SchemaFamily.OpenCart4x or SchemaFamily.OpenCart3x ? "/{0}_id={1}" : "/{0}={1}";
+        var slugSegment = family is SchemaFamily.V40 or SchemaFamily.V41 or SchemaFamily.V30 ? "/{0}_id={1}" : "/{0}={1}";
         var path = map.EntityType switch
         {
             OpenCartEntityType.Product when map.NopEntityName == "Product" => "product/product",
@@ -221,7 +221,7 @@ public class OpenCartMigrationMapController : BaseAdminController
         foreach (var store in await _storeService.GetAllStoresAsync())
             model.AvailableStores.Add(new SelectListItem(store.Name, store.Id.ToString()));
 
-        return View("~/Plugins/Misc.OpenCartMigrationToolkit/Areas/Admin/Views/OpenCartMigrationMap/List.cshtml", model);
+        return View($"{OpenCartMigrationDefaults.AreaAdminViewsPath}OpenCartMigrationMap/List.cshtml", model);
     }
 
     [HttpPost]

@@ -163,7 +163,7 @@ public class OpenCartMigrationOrderStatusController(
     {
         var model = await PrepareListModelAsync();
 
-        return View("~/Plugins/Misc.OpenCartMigrationToolkit/Areas/Admin/Views/Migration/OrderStatuses.cshtml", model);
+        return View($"{OpenCartMigrationDefaults.AreaAdminViewsPath}Migration/OrderStatuses.cshtml", model);
     }
 
     [HttpPost]

@@ -93,7 +93,7 @@ public class OpenCartMigrationRedirectController(
         IDictionary<int, string> stores, IDictionary<int, string> languages)
     {
         var currentTarget = redirect.NopEntityId > 0 && !string.IsNullOrEmpty(redirect.NopEntityName)
-            ? await _redirectService.GetEntityPathAsync(redirect.NopEntityName, redirect.NopEntityId, storeId: 0, redirect.LanguageId)
+            ? await _redirectService.GetEntityPathAsync(redirect.NopEntityName, redirect.NopEntityId, languageId: redirect.LanguageId)
             : null;
 
         return new RedirectModel
@@ -354,7 +354,7 @@ public class OpenCartMigrationRedirectController(
     [CheckPermission(StandardPermission.Configuration.MANAGE_PLUGINS)]
     public async Task<IActionResult> RefreshTargets()
     {
-        var updated = await _redirectService.RefreshTargetsAsync();
+        var updated = await _redirectService.RefreshTargetsAsync(null);
 
         _notificationService.SuccessNotification(
             string.Format(await _localizationService.GetResourceAsync("MelveVo.Misc.OpenCartMigration.Redirect.Refreshed"), updated));

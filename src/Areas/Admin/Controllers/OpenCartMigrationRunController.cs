@@ -86,7 +86,7 @@ public class OpenCartMigrationRunController : BaseAdminController
     /// True when the order numbers will come out empty: formatted mode with an unset prefix
     /// </summary>
     protected static bool HasEmptyOrderNumberPrefix(OpenCartMigrationSettings settings)
-        => settings.OrderNumberMode == OrderNumberMode.Formatted
+        => settings.OrderNumberMode == OrderNumberMode.PrefixedTimestamp
             && string.IsNullOrWhiteSpace(settings.OrderNumberPrefix);
 
     /// <summary>
@@ -180,7 +180,7 @@ public class OpenCartMigrationRunController : BaseAdminController
             try
             {
                 if (Enum.TryParse<SchemaFamily>(OpenCartJson.Str(OpenCartJson.Parse(run.SummaryJson), "SchemaFamily"), out var family) &&
-                    family != SchemaFamily.Unknown)
+                    family != SchemaFamily.Auto)
                     return await _localizationService.GetLocalizedEnumAsync(family);
             }
             catch (System.Text.Json.JsonException)
@@ -193,7 +193,7 @@ public class OpenCartMigrationRunController : BaseAdminController
 
         var connection = await _settingsService.GetLastConnectionAsync(run.StoreId);
 
-        return connection?.Success == true && connection.SchemaFamily != SchemaFamily.Unknown
+        return connection?.Success == true && connection.SchemaFamily != SchemaFamily.Auto
             ? connection.SchemaFamilyName
             : string.Empty;
     }
@@ -371,7 +371,7 @@ public class OpenCartMigrationRunController : BaseAdminController
         var customer = await _workContext.GetCurrentCustomerAsync();
 
         // A live probe only for the runs that read the source
-        var checkConnection = mode is MigrationRunMode.Analyze or MigrationRunMode.Import;
+        var checkConnection = mode is MigrationRunMode.Preview or MigrationRunMode.Import;
         var sourceName = await GetSourceNameAsync(settings, storeId, checkConnection);
 
         var run = await _runService.CreateRunAsync(storeId, sourceName, mode, steps, optionsJson, customer.Id);
@@ -465,7 +465,7 @@ public class OpenCartMigrationRunController : BaseAdminController
             {
                 StepTypeId = (int)stepType,
                 Name = await _localizationService.GetLocalizedEnumAsync(stepType),
-                Description = await ResourceAsync($"Plugin.Misc.OpenCartMigration.Steps.{stepType}"),
+                Description = await _localizationService.GetResourceAsync($"Plugin.Misc.OpenCartMigration.Steps.{stepType}"),
                 Selected = MigrationSteps.IsSelectedBySettings(settings, stepType) && missing.Count == 0,
                 Expected = count?.Count,
                 AtLeast = count?.AtLeast ?? false,
@@ -487,7 +487,7 @@ public class OpenCartMigrationRunController : BaseAdminController
         if (settings.Enabled is false)
             _notificationService.WarningNotification(await ResourceAsync("Notification.Disabled"));
 
-        return View("~/Plugins/Misc.MelveVo.OpenCartMigrationToolkit/Areas/Admin/Views/OpenCartMigrationRun/Index.cshtml", model);
+        return View($"{OpenCartMigrationDefaults.AreaAdminViewsPath}OpenCartMigrationRun/Index.cshtml", model);
     }
 
     /// <summary>
@@ -557,7 +557,7 @@ public class OpenCartMigrationRunController : BaseAdminController
 
         await ApplyOrderDatesAsync(settings, model);
 
-        var run = await CreateAndStartAsync(targetStoreId, model.DryRun ? MigrationRunMode.Analyze : MigrationRunMode.Import,
+        var run = await CreateAndStartAsync(targetStoreId, model.DryRun ? MigrationRunMode.Preview : MigrationRunMode.Import,
             steps, MigrationSettingsService.ToOptionsJson(settings));
 
         if (run is null)
@@ -717,7 +717,7 @@ public class OpenCartMigrationRunController : BaseAdminController
 
         var model = await PrepareProgressModelAsync(run);
 
-        return View("~/Plugins/Misc.MelveVo.OpenCartMigrationToolkit/Areas/Admin/Views/OpenCartMigrationRun/View.cshtml", model);
+        return View($"{OpenCartMigrationDefaults.AreaAdminViewsPath}OpenCartMigrationRun/View.cshtml", model);
     }
 
     /// <summary>
@@ -815,7 +815,7 @@ public class OpenCartMigrationRunController : BaseAdminController
 
         _notificationService.SuccessNotification(string.Format(await ResourceAsync("Message.ClearStarted"), run.Id));
 
-        return RedirectToAction("View");
+        return RedirectToAction("View", new { id = run.Id });
     }
 
     /// <summary>

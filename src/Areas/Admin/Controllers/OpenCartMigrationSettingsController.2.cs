@@ -22,7 +22,7 @@ public partial class OpenCartMigrationSettingsController : BaseAdminController
 {
     [AuthorizeAdmin]
     [AutoValidateAntiforgeryToken]
-    public async Task<IActionResult> Configure()
+    public async partial Task<IActionResult> Configure()
     {
         //install locale resources if necessary
         await InstallLocaleResources.UpdateAsync();

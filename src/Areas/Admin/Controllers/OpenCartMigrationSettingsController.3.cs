@@ -21,11 +21,7 @@ namespace MelveVo.Plugin.Misc.OpenCartMigrationToolkit.Areas.Admin.Controllers;
 [AutoValidateAntiforgeryToken]
 public partial class OpenCartMigrationSettingsController : BaseAdminController
 {
-    [HttpPost]
-    [AdminAntiForgery(true)]
-    [CheckPermission(StandardPermission.Configuration.MANAGE_SETTINGS)]
-    [ParameterBasedOnFormName("save-debug-settings", "actionType")]
-    public async Task<IActionResult> Configure(ConfigurationModel model)
+    public async partial Task<IActionResult> GenerateBridgeToken(ConfigurationModel model)
     {
         await SaveDebugSettingsAsync(model);
 

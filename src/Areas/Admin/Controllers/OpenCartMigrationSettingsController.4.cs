@@ -1,5 +1,6 @@
 using MelveVo.Plugin.Misc.OpenCartMigrationToolkit.Areas.Admin.Models;
 using MelveVo.Plugin.Misc.OpenCartMigrationToolkit.Domain;
+using MelveVo.Plugin.Misc.OpenCartMigrationToolkit.Infrastructure.Configuration;
 using MelveVo.Plugin.Misc.OpenCartMigrationToolkit.Services;
 using MelveVo.Plugin.Misc.OpenCartMigrationToolkit.Services.SeoMigration;
 using Microsoft.AspNetCore.Mvc.Rendering;
@@ -44,8 +45,8 @@ public partial class OpenCartMigrationSettingsController : BaseAdminController
         var migrationSettingsService = _migrationSettingsService;
         var connectionInfo = await migrationSettingsService.GetLastConnectionAsync(await _migrationSettingsService.GetTargetStoreIdAsync(storeScope));
 
-        var storeUnknownResource = await GetResourceAsync("Admin.Common.Unknown");
-        var storesResource = await GetResourceAsync("Admin.OpenCart.Migration.Source.ReadingStores");
+        var storeUnknownResource = await _localizationService.GetResourceAsync("Admin.Common.Unknown");
+        var storesResource = await _localizationService.GetResourceAsync("Admin.OpenCart.Migration.Source.ReadingStores");
         model.AvailableSourceStores.Add(new SelectListItem(storesResource, string.Empty));
 
         var defaultStore = connectionInfo?.Stores?.FirstOrDefault(store => store.StoreId == 0);
@@ -74,11 +75,11 @@ public partial class OpenCartMigrationSettingsController : BaseAdminController
                 model.SourceStoreId.ToString()));
         }
 
-        var languagesResource = await GetResourceAsync("Admin.OpenCart.Migration.Source.ReadingLanguages");
+        var languagesResource = await _localizationService.GetResourceAsync("Admin.OpenCart.Migration.Source.ReadingLanguages");
         model.AvailableSourceLanguages.Add(new SelectListItem(languagesResource, string.Empty));
 
-        var mappedToFormat = await GetResourceAsync("Admin.OpenCart.Migration.Source.MappedTo");
-        var autoOption = await GetResourceAsync("Admin.Common.Auto");
+        var mappedToFormat = await _localizationService.GetResourceAsync("Admin.OpenCart.Migration.Source.MappedTo");
+        var autoOption = await _localizationService.GetResourceAsync("Admin.Common.Auto");
 
         foreach (var language in connectionInfo?.Languages ?? new List<ConnectionLanguageModel>())
         {
@@ -103,13 +104,13 @@ public partial class OpenCartMigrationSettingsController : BaseAdminController
         foreach (var timeZone in TimeZoneInfo.GetSystemTimeZones())
             model.AvailableTimeZones.Add(new SelectListItem(timeZone.DisplayName, timeZone.Id));
 
-        var taxCategoriesResource = await GetResourceAsync("Admin.OpenCart.Migration.Source.ReadingTaxCategories");
+        var taxCategoriesResource = await _localizationService.GetResourceAsync("Admin.OpenCart.Migration.Source.ReadingTaxCategories");
         model.AvailableTaxCategories.Add(new SelectListItem(taxCategoriesResource, ConfigurationDefaults.DefaultStorePlaceholder));
 
         foreach (var taxCategory in await _taxCategoryService.GetAllTaxCategoriesAsync())
             model.AvailableTaxCategories.Add(new SelectListItem(taxCategory.Name, taxCategory.Id.ToString()));
 
-        var topicTemplatesResource = await GetResourceAsync("Admin.OpenCart.Migration.Source.ReadingTopicTemplates");
+        var topicTemplatesResource = await _localizationService.GetResourceAsync("Admin.OpenCart.Migration.Source.ReadingTopicTemplates");
         model.AvailableTopicTemplates.Add(new SelectListItem(topicTemplatesResource, ConfigurationDefaults.DefaultStorePlaceholder));
 
         foreach (var topicTemplate in await _topicTemplateService.GetAllTopicTemplatesAsync())
@@ -129,9 +130,9 @@ public partial class OpenCartMigrationSettingsController : BaseAdminController
             model.AvailableCustomerRoles.Add(new SelectListItem(model.DefaultCustomerRoleSystemName, model.DefaultCustomerRoleSystemName));
         }
 
-        var noRedirectStatusCodeResource = await GetResourceAsync("Admin.OpenCart.Migration.Seo.StatusCode.None");
+        var noRedirectStatusCodeResource = await _localizationService.GetResourceAsync("Admin.OpenCart.Migration.Seo.StatusCode.None");
         model.AvailableRedirectStatusCodes.Add(new SelectListItem(noRedirectStatusCodeResource, ((int)SeoRedirectStatusCode.NoRedirect).ToString()));
-        var permantenctRedirectStatusCodeResource = await GetResourceAsync("Admin.OpenCart.Migration.Seo.StatusCode.301");
+        var permantenctRedirectStatusCodeResource = await _localizationService.GetResourceAsync("Admin.OpenCart.Migration.Seo.StatusCode.301");
         model.AvailableRedirectStatusCodes.Add(new SelectListItem(permantenctRedirectStatusCodeResource, ((int)SeoRedirectStatusCode.Permanenct).ToString()));
     }
 }

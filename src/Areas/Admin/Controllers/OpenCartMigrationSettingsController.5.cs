@@ -14,11 +14,7 @@ namespace MelveVo.Plugin.Misc.OpenCartMigrationToolkit.Areas.Admin.Controllers
 {
     public partial class OpenCartMigrationSettingsController : BaseAdminController
     {
-        [HttpPost]
-        [AuthorizeAdmin]
-        [ValidateAntiForgeryToken]
-        [CheckPermission(StandardPermission.Configuration.MANAGE_PLUGINS)]
-        public async Task Configure(ConfigurationModel model)
+        protected async partial Task SaveDebugSettingsAsync(ConfigurationModel model)
         {
             // Logic to save settings
 

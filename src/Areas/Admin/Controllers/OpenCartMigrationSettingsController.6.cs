@@ -291,7 +291,7 @@ namespace MelveVo.Plugin.Misc.OpenCartMigrationToolkit.Areas.Admin.Controllers
             if (latest.PasswordMode == PasswordMode.FixedPasswordFromSetting && (latest.FixedPassword?.Length ?? 0) < 6)
             {
                 _notificationService.WarningNotification(
-                    await GetResourceAsync("Fox.OpenCartMigration.Configuration.FixedPassword.TooShort"), true);
+                    await _localizationService.GetResourceAsync("Fox.OpenCartMigration.Configuration.FixedPassword.TooShort"), true);
             }
         }
     }

@@ -12,7 +12,7 @@ using Nop.Core.Infrastructure;
 using Nop.Services.Common;
 using Nop.Services.Configuration;
 using Nop.Services.Customers;
-using Nop.Services.Extensions;
+using static Nop.Services.Extensions;
 using Nop.Services.Helpers;
 using Nop.Services.Localization;
 using Nop.Services.Messages;
@@ -130,182 +130,17 @@ namespace MelveVo.Plugin.Misc.OpenCartMigrationToolkit.Areas.Admin.Controllers
 
         protected async Task PrepareListsAsync(ConfigurationModel model, int storeScope)
         {
-            var stores = (await _migrationSettingsService.GetSourceStoresAsync(storeScope)).ToList();
-            model.DefaultLanguageItems.AddRange(stores
-                .Where(store => store.StoreId == 0)
-                .Select(store => new SelectListItem
-                {
-                    Text = store.Name,
-                    Value = store.StoreId.ToString(),
-                    Selected = store.StoreId == model.SourceStoreId,
-                }));
-
-            var storeItems = new List<SelectListItem>
-            {
-                new() { Text = await GetResourceAsync("SourceStore.Default"), Value = "0", Selected = model.SourceStoreId == 0 },
-            };
-            storeItems.AddRange(stores
-                .Where(store => store.StoreId > 0)
-                .Select(store => new SelectListItem
-                {
-                    Text = string.IsNullOrEmpty(store.Name) ? $"#{store.StoreId}" : store.Name,
-                    Value = store.StoreId.ToString(),
-                    Selected = store.StoreId == model.SourceStoreId,
-                }));
-            model.StoreItems.AddRange(storeItems);
-
-            var session = model.ConnectionInfo;
-            var selectedStore = stores.FirstOrDefault(store => model.SourceStoreId > 0 && store.StoreId == model.SourceStoreId);
-            model.DefaultLanguageCode = !string.IsNullOrEmpty(selectedStore?.DefaultLanguageCode)
-                ? selectedStore.DefaultLanguageCode!
-                : session?.DefaultLanguageCode ?? string.Empty;
-            model.DefaultLanguageName = !string.IsNullOrEmpty(selectedStore?.DefaultLanguageName)
-                ? selectedStore.DefaultLanguageName!
-                : session?.DefaultLanguageName ?? string.Empty;
-            model.DefaultCurrencyCode = !string.IsNullOrEmpty(selectedStore?.DefaultCurrencyCode)
-                ? selectedStore.DefaultCurrencyCode!
-                : session?.DefaultCurrencyCode ?? string.Empty;
-            model.DefaultCurrencyName = !string.IsNullOrEmpty(selectedStore?.DefaultCurrencyName)
-                ? selectedStore.DefaultCurrencyName!
-                : session?.DefaultCurrencyName ?? string.Empty;
-
-            var languageCodes = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
-
-            if (!string.IsNullOrEmpty(model.DefaultLanguageCode))
-                languageCodes.Add(model.DefaultLanguageCode);
-
-            foreach (var language in model.StoreLanguages)
-            {
-                if (!string.IsNullOrEmpty(language.Code))
-                    languageCodes.Add(language.Code);
-            }
-
-            var languageItems = new List<SelectListItem>
-            {
-                new()
-                {
-                    Text = await GetResourceAsync("SourceLanguage.Default"),
-                    Value = "0",
-                    Selected = string.IsNullOrEmpty(model.SourceLanguageCode),
-                },
-            };
-
-            languageItems.AddRange(languageCodes
-                .OrderBy(code =>
-                {
-                    var language = model.StoreLanguages.FirstOrDefault(language => string.Equals(language.Code, code, StringComparison.OrdinalIgnoreCase));
-
-                    return language?.Name ?? model.DefaultLanguageName;
-                })
-                .Select(code => model.StoreLanguages.FirstOrDefault(language => string.Equals(language.Code, code, StringComparison.OrdinalIgnoreCase)))
-                .Select(language => new SelectListItem
-                {
-                    Text = language?.Name ?? model.DefaultLanguageName,
-                    Value = language?.Code ?? model.DefaultLanguageCode,
-                    Selected = !string.IsNullOrEmpty(language?.Code)
-                        && string.Equals(language.Code, model.SourceLanguageCode, StringComparison.OrdinalIgnoreCase),
-                }));
-
-            model.LanguageItems.AddRange(languageItems);
-
-            model.CustomerRoleItems.AddRange((await _customerService.GetAllCustomerRolesAsync(showHidden: true))
-                .Where(role => !string.IsNullOrEmpty(role.SystemName) && role.SystemName != NopCustomerDefaults.GuestsRoleName && role.SystemName != NopCustomerDefaults.AdministratorsRoleName)
-                .Select(role => new SelectListItem
-                {
-                    Text = role.Name,
-                    Value = role.SystemName,
-                    Selected = role.SystemName == model.DefaultCustomerRoleSystemName,
-                }));
-
-            model.TaxCategoryItems.AddRange((await _taxCategoryService.GetAllTaxCategoriesAsync())
-                .Select(category => new SelectListItem
-                {
-                    Text = category.Name,
-                    Value = category.Id.ToString(),
-                    Selected = category.Id == model.DefaultTaxCategoryId,
-                }));
-
-            model.TopicTemplateItems.AddRange((await _topicTemplateService.GetAllTopicTemplatesAsync())
-                .Select(template => new SelectListItem
-                {
-                    Text = template.Name,
-                    Value = template.Id.ToString(),
-                    Selected = template.Id == model.TopicTemplateId,
-                }));
+            await PrepareConfigurationModelAsync(model, storeScope);
         }
 
-        protected async Task SaveDebugSettingsAsync(ConfigurationModel model)
-        {
-            var migrationSettings = await _migrationSettingsService.LoadAsync();
-            if (migrationSettings.showDebugInfo != model.ShowDebugInfo)
-            {
-                migrationSettings.showDebugInfo = model.ShowDebugInfo;
-                await _migrationSettingsService.SaveAsync(migrationSettings);
-            }
-        }
-
-        protected async Task SaveSettingsAsync(ConfigurationModel model)
-        {
-            var migrationSettings = await _migrationSettingsService.LoadAsync();
-            migrationSettings.DatabaseHost = model.DatabaseHost;
-            migrationSettings.DatabaseName = model.DatabaseName;
-            migrationSettings.DatabaseUsername = model.DatabaseUsername;
-            if (!string.IsNullOrEmpty(model.DatabasePassword))
-                migrationSettings.DatabasePassword = model.DatabasePassword;
-            migrationSettings.DatabasePort = model.DatabasePort;
-            migrationSettings.StorefrontUrl = model.StorefrontUrl;
-            migrationSettings.AdminUrl = model.AdminUrl;
-            migrationSettings.ConfigurationMode = (byte)model.ConfigurationMode;
-            await _migrationSettingsService.SaveAsync(migrationSettings);
-        }
+        protected partial Task SaveDebugSettingsAsync(ConfigurationModel model);
 
         #endregion Methods
 
         #region Methods (common)
 
         [CheckPermission(StandardPermission.Configuration.MANAGE_PLUGINS)]
-        public async Task<IActionResult> Configure()
-        {
-            var storeScope = await _storeContext.GetActiveStoreScopeConfigurationAsync();
-            var settings = await _migrationSettingsService.LoadAsync(storeScope);
-            var sourceStoreId = Math.Max(0, storeScope);
-            ConnectionInfoModel? cachedConnection = null;
-            var cachedValid = !IsPostBack && _migrationSettingsService.TryGetCachedValidConnection(settings, sourceStoreId, out cachedConnection);
-            var connectionInfo = cachedValid ? cachedConnection! : _checkedConnection;
-
-            var model = new ConfigurationModel
-            {
-                IsPostBack = IsPostBack,
-                DatabaseHost = settings.DatabaseHost,
-                DatabaseName = settings.DatabaseName,
-                DatabasePassword = settings.DatabasePassword,
-                DatabaseUsername = settings.DatabaseUsername,
-                DatabasePort = settings.DatabasePort,
-                BridgeToken = string.IsNullOrEmpty(settings.BridgeToken) ? OpenCartMigrationDefaults.BridgeTokenPlaceholder : settings.BridgeToken,
-                StorefrontUrl = settings.StorefrontUrl,
-                AdminUrl = settings.AdminUrl,
-                ConfigurationMode = (ConfigurationModeEnum)settings.ConfigurationMode,
-                ShowDebugInfo = settings.showDebugInfo,
-                SourceStoreId = sourceStoreId,
-                SourceLanguageCode = cachedValid && connectionInfo?.DefaultLanguageId is int defaultLanguageId && settings.DefaultLanguageId == defaultLanguageId
-                    ? settings.SourceLanguageCode ?? string.Empty
-                    : settings.DefaultLanguageId is null ? settings.SourceLanguageCode ?? string.Empty : string.Empty,
-                DefaultLanguageCode = connectionInfo?.DefaultLanguageCode ?? string.Empty,
-                DefaultLanguageName = connectionInfo?.DefaultLanguageName ?? string.Empty,
-                DefaultCurrencyCode = connectionInfo?.DefaultCurrencyCode ?? string.Empty,
-                DefaultCurrencyName = connectionInfo?.DefaultCurrencyName ?? string.Empty,
-                DefaultCustomerRoleSystemName = settings.DefaultCustomerRoleSystemName ?? OpenCartMigrationDefaults.CustomerRoleCustomers,
-                DefaultTaxCategoryId = settings.DefaultTaxCategoryId,
-                TopicTemplateId = settings.TopicTemplateId,
-                Stores = await connectionInfo.ToConnectionStoreModelListAsync(),
-                ConnectionInfo = connectionInfo,
-                BridgeHintHtml = $"{await GetResourceAsync("BridgeHint")} {OpenCartMigrationDefaults.CheckoutPreferencesBridgePath}",
-            };
-
-            await PrepareListsAsync(model, storeScope).ConfigureAwait(false);
-
-            return View("~/Plugins/MelveVo.Misc.OpenCartMigrationToolkit/Areas/Admin/Views/Configuration.cshtml", model);
-        }
+        public partial Task<IActionResult> Configure();
 
         [HttpPost, ActionName("Configure")]
         [FormValueRequired("save")]
@@ -364,17 +199,7 @@ namespace MelveVo.Plugin.Misc.OpenCartMigrationToolkit.Areas.Admin.Controllers
 
         [HttpPost]
         [CheckPermission(StandardPermission.Configuration.MANAGE_PLUGINS)]
-        public async Task<IActionResult> GenerateBridgeToken(ConfigurationModel model)
-        {
-            await SaveDebugSettingsAsync(model).ConfigureAwait(false);
-            await SaveSettingsAsync(model).ConfigureAwait(false);
-
-            var settings = await _migrationSettingsService.LoadAsync();
-            settings.BridgeToken = OpenCartMigrationDefaults.BridgeTokenPrefix + Guid.NewGuid().ToString("N").ToLowerInvariant();
-            await _migrationSettingsService.SaveAsync(settings);
-
-            return await Configure();
-        }
+        public partial Task<IActionResult> GenerateBridgeToken(ConfigurationModel model);
 
         [CheckPermission(StandardPermission.Configuration.MANAGE_PLUGINS)]
         public async Task<IActionResult> DownloadBridge()

@@ -184,7 +184,7 @@ public class AttributeMigrator : EntityMigratorBase
             await SaveNamesAsync(context, target, item => item.Name, json);
 
         await _services.MapService.SaveAsync(context.StoreId, OpenCartEntityType.AttributeGroup, row.SourceKey,
-            AttributeSlug(name), target.Id, context.Run.Id, createdByPlugin,
+            nameof(SpecificationAttributeGroup), target.Id, context.Run.Id, createdByPlugin,
             name, 0, null, hash);
 
         return inserted ? LoadResult.Inserted(target.Id) : LoadResult.Updated(target.Id);
@@ -295,7 +295,7 @@ public class AttributeMigrator : EntityMigratorBase
         var extra = new JsonObject { [SourceJsonKeys.NopId] = option.Id };
 
         await _services.MapService.SaveAsync(context.StoreId, OpenCartEntityType.Attribute, row.SourceKey,
-            AttributeSlug(name), target.Id, context.Run.Id, createdByPlugin,
+            nameof(SpecificationAttribute), target.Id, context.Run.Id, createdByPlugin,
             name, groupMapId, null, hash, extra.ToJsonString());
 
         return inserted ? LoadResult.Inserted(target.Id) : LoadResult.Updated(target.Id);
@@ -357,7 +357,7 @@ public class AttributeMigrator : EntityMigratorBase
             await SaveNamesAsync(context, target, item => item.Name, json);
 
         await _services.MapService.SaveAsync(context.StoreId, OpenCartEntityType.FilterGroup, row.SourceKey,
-            AttributeSlug(name), target.Id, context.Run.Id, createdByPlugin,
+            nameof(SpecificationAttribute), target.Id, context.Run.Id, createdByPlugin,
             name, 0, null, hash);
 
         return inserted ? LoadResult.Inserted(target.Id) : LoadResult.Updated(target.Id);
@@ -430,7 +430,7 @@ public class AttributeMigrator : EntityMigratorBase
             await SaveNamesAsync(context, target, item => item.Name, json);
 
         await _services.MapService.SaveAsync(context.StoreId, OpenCartEntityType.Filter, row.SourceKey,
-            AttributeSlug(name), target.Id, context.Run.Id, createdByPlugin,
+            nameof(SpecificationAttributeOption), target.Id, context.Run.Id, createdByPlugin,
             name, groupMapId, null, hash);
 
         return inserted ? LoadResult.Inserted(target.Id) : LoadResult.Updated(target.Id);
@@ -472,34 +472,34 @@ public class AttributeMigrator : EntityMigratorBase
         if (settings.ImportAttributes)
         {
             if (!IsPhaseDone(context, _phases[0], _phases))
-                await ExtractPagedAsync(context, _phases[0], OpenCartQueries.AttributeGroups,
-                    OpenCartQueries.AttributeGroupDescriptions,
+                await ExtractPagedAsync(context, _phases[0], OpenCartQueries.AttributeGroupPage,
+                    OpenCartColumns.AttributeGroupId,
                     (page) => BuildRowsAsync(context, page, OpenCartColumns.AttributeGroupId,
-                        null, OpenCartQueries.AttributeGroupDescriptionsByIds,
+                        null, OpenCartQueries.AttributeGroupDescriptions,
                         OpenCartEntityType.AttributeGroup, SourceKeys.AttributeGroup));
 
             if (!IsPhaseDone(context, _phases[1], _phases))
-                await ExtractPagedAsync(context, _phases[1], OpenCartQueries.Attributes,
-                    OpenCartQueries.AttributeDescriptions,
+                await ExtractPagedAsync(context, _phases[1], OpenCartQueries.AttributePage,
+                    OpenCartColumns.AttributeId,
                     (page) => BuildRowsAsync(context, page, OpenCartColumns.AttributeId,
-                        OpenCartColumns.AttributeGroupId, OpenCartQueries.AttributeDescriptionsByIds,
+                        OpenCartColumns.AttributeGroupId, OpenCartQueries.AttributeDescriptions,
                         OpenCartEntityType.Attribute, SourceKeys.Attribute));
         }
 
         if (filters)
         {
             if (!IsPhaseDone(context, _phases[2], _phases))
-                await ExtractPagedAsync(context, _phases[2], OpenCartQueries.FilterGroups,
-                    OpenCartQueries.FilterGroupDescriptions,
+                await ExtractPagedAsync(context, _phases[2], OpenCartQueries.FilterGroupPage,
+                    OpenCartColumns.FilterGroupId,
                     (page) => BuildRowsAsync(context, page, OpenCartColumns.FilterGroupId,
-                        null, OpenCartQueries.FilterGroupDescriptionsByIds,
+                        null, OpenCartQueries.FilterGroupDescriptions,
                         OpenCartEntityType.FilterGroup, SourceKeys.FilterGroup));
 
             if (!IsPhaseDone(context, _phases[3], _phases))
-                await ExtractPagedAsync(context, _phases[3], OpenCartQueries.Filters,
-                    OpenCartQueries.FilterDescriptions,
+                await ExtractPagedAsync(context, _phases[3], OpenCartQueries.FilterPage,
+                    OpenCartColumns.FilterId,
                     (page) => BuildRowsAsync(context, page, OpenCartColumns.FilterId,
-                        OpenCartColumns.FilterGroupId, OpenCartQueries.FilterDescriptionsByIds,
+                        OpenCartColumns.FilterGroupId, OpenCartQueries.FilterDescriptions,
                         OpenCartEntityType.Filter, SourceKeys.Filter));
         }
 

@@ -73,7 +73,7 @@ public class CouponMigrator : EntityMigratorBase
             result.AppendLine("Customers must be logged in to use this coupon.");
 
         var usesTotal = ParseUses(OpenCartJson.Str(coupon, "uses_total"));
-        var restrictions = OpenCartJson.Int(coupon, "restrictions") ?? 0;
+        var restrictions = OpenCartJson.Int(coupon, "uses_customer") ?? 0;
 
         if (usesTotal > 0)
             result.AppendLine(restrictions > 0 ? $"Redeemed {usesTotal} times overall." : $"Redeemed {usesTotal} time(s) overall.");
@@ -97,7 +97,7 @@ public class CouponMigrator : EntityMigratorBase
     /// </summary>
     protected static bool IsFixedRestricted(JsonElement coupon)
     {
-        if (string.Equals(OpenCartJson.Str(coupon, "type")?.Trim(), "F", StringComparison.OrdinalIgnoreCase))
+        if (!string.Equals(OpenCartJson.Str(coupon, "type")?.Trim(), "F", StringComparison.OrdinalIgnoreCase))
             return false;
 
         return OpenCartJson.Dec(coupon, "discount") > 0 && (OpenCartJson.Ids(coupon, "category_ids").Any() || OpenCartJson.Ids(coupon, "product_ids").Any());
@@ -108,17 +108,17 @@ public class CouponMigrator : EntityMigratorBase
     /// </summary>
     protected static void SetLimitation(Discount discount, JsonElement coupon)
     {
-        var restrictions = OpenCartJson.Int(coupon, "restrictions") ?? 0;
+        var restrictions = OpenCartJson.Int(coupon, "uses_customer") ?? 0;
         var usesTotal = ParseUses(OpenCartJson.Str(coupon, "uses_total"));
 
         if (restrictions > 0)
         {
-            discount.DiscountLimitation = DiscountLimitationType.NTimesOnly;
+            discount.DiscountLimitation = DiscountLimitationType.NTimesPerCustomer;
             discount.LimitationTimes = restrictions;
         }
         else if (usesTotal > 0)
         {
-            discount.DiscountLimitation = DiscountLimitationType.NTimesPerCustomer;
+            discount.DiscountLimitation = DiscountLimitationType.NTimesOnly;
             discount.LimitationTimes = usesTotal;
         }
         else
@@ -264,7 +264,7 @@ public class CouponMigrator : EntityMigratorBase
     /// </summary>
     protected async Task<LoadResult> LoadCouponAsync(MigrationContext context, MigrationStaging row, JsonElement json)
     {
-        var couponId = OpenCartJson.Long(json, "coupon_id") is { } id ? id : SourceKeys.Parse(row.SourceKey).entityId;
+        var couponId = OpenCartJson.Long(json, "coupon_id") is { } id ? id : SourceKeys.Parse(row.SourceKey).Id;
 
         var code = OpenCartJson.Str(json, "code")?.Trim();
 
@@ -359,16 +359,16 @@ public class CouponMigrator : EntityMigratorBase
 
         var schema = context.Schema;
 
-        await ExtractPagedAsync(context, "oc_coupon", "order_id", "coupon_id", async page =>
+        await ExtractPagedAsync(context, "coupon", OpenCartQueries.CouponPage, "coupon_id", async page =>
         {
             var ids = page.Select(row => row.Long("coupon_id")).ToList();
 
-            var products = schema.HasTable("oc_coupon_product")
-                ? (await ChildrenAsync(context, "oc_coupon_product", ids)).ToLookup(row => row.Long("coupon_id"))
+            var products = schema.HasTable("coupon_product")
+                ? (await ChildrenAsync(context, OpenCartQueries.CouponProducts, ids)).ToLookup(row => row.Long("coupon_id"))
                 : Array.Empty<OpenCartRow>().ToLookup(row => row.Long("product_id"));
 
-            var categories = schema.HasTable("oc_coupon_category")
-                ? (await ChildrenAsync(context, "oc_coupon_category", ids)).ToLookup(row => row.Long("coupon_id"))
+            var categories = schema.HasTable("coupon_category")
+                ? (await ChildrenAsync(context, OpenCartQueries.CouponCategories, ids)).ToLookup(row => row.Long("coupon_id"))
                 : Array.Empty<OpenCartRow>().ToLookup(row => row.Long("category_id"));
 
             var rows = new List<MigrationStaging>();
@@ -416,7 +416,7 @@ public class CouponMigrator : EntityMigratorBase
         await LoadRootsAsync(context, new[] { OpenCartEntityType.Coupon }, OpenCartMigrationDefaults.LoadBatchDefault, async batch =>
         {
             await _services.MapService.GetManyAsync(context.StoreId, batch.Select(row => row.SourceKey)
-                .Concat(batch.Select(row => SourceKeys.CouponShipping(SourceKeys.Parse(row.SourceKey).entityId))));
+                .Concat(batch.Select(row => SourceKeys.CouponShipping(SourceKeys.Parse(row.SourceKey).Id))));
         }, (row, json) => LoadCouponAsync(context, row, json));
     }
 

@@ -66,12 +66,12 @@ public class CustomerMigrator : EntityMigratorBase
                 var ids = page.Select(row => row.Long("customer_id")).ToList();
                 var addresses = await ChildrenAsync(context, OpenCartQueries.CustomerAddresses(schema), ids);
                 IList<OpenCartRow> wishlists = settings.ImportWishlists && schema.HasCustomerWishlistTable
-                    ? await ChildrenAsync(context, $"SELECT * FROM `{OpenCartDatabase.PrefixedName(context.Source!.Prefix, "customer_wishlist")}`", ids)
+                    ? await ChildrenAsync(context, OpenCartQueries.CustomerWishlists, ids)
                     : new List<OpenCartRow>();
                 IList<OpenCartRow> rewards = settings.ImportRewardPoints && schema.HasCustomerReward
-                    ? await ChildrenAsync(context, $"SELECT * FROM `{OpenCartDatabase.PrefixedName(context.Source!.Prefix, "customer_reward")}`", ids)
+                    ? await ChildrenAsync(context, OpenCartQueries.CustomerRewards, ids)
                     : new List<OpenCartRow>();
-                var orders = (await ChildrenAsync(context, $"SELECT `customer_id`, COUNT(*) AS orders FROM `{OpenCartDatabase.PrefixedName(context.Source!.Prefix, "order")}` WHERE `customer_id` {OpenCartQueries.InList(ids, 0).Substring("customer_id".Length + 1)} GROUP BY `customer_id`", ids))
+                var orders = (await ChildrenAsync(context, OpenCartQueries.CustomerOrderCounts, ids))
                     .GroupBy(row => row.Long("customer_id"))
                     .ToDictionary(group => group.Key, group => group.Sum(row => row.Long("orders")));
                 var addressesByCustomer = addresses.ToLookup(row => row.Long("customer_id"));
@@ -119,7 +119,7 @@ public class CustomerMigrator : EntityMigratorBase
     protected async Task<LoadResult> LoadCustomerAsync(MigrationContext context, MigrationStaging row, JsonElement json)
     {
         var settings = context.Settings;
-        var sourceId = OpenCartJson.Long(json, "customer_id") ?? SourceKeys.Parse(row.SourceKey).id;
+        var sourceId = OpenCartJson.Long(json, "customer_id") ?? SourceKeys.Parse(row.SourceKey).Id;
         var isActive = OpenCartJson.Bool(json, "status", true);
         if (!isActive && !settings.ImportInactiveCustomers) return LoadResult.Skipped("inactive-customer-not-selected");
 
@@ -127,12 +127,12 @@ public class CustomerMigrator : EntityMigratorBase
         if (!string.IsNullOrEmpty(email) && !CommonHelper.IsValidEmail(email) && !settings.AllowInvalidEmails)
         {
             await WarnAsync(context, $"Customer {email} ({sourceId}) has an invalid email address.", OpenCartEntityType.Customer, row.SourceKey, 0);
-            email = null;
+            return LoadResult.Skipped("invalid email");
         }
         var hasPlaceholderEmail = string.IsNullOrEmpty(email);
         if (hasPlaceholderEmail)
         {
-            email = $"{sourceId}{OpenCartMigrationDefaults.PlaceholderEmailDomain}";
+            email = $"{sourceId}@{OpenCartMigrationDefaults.PlaceholderEmailDomain}";
             await WarnOnceAsync(context, "customer.missing-email", "Some source customers have no email address. Deterministic placeholder email addresses were generated and marked in the admin comment.");
         }
 
@@ -212,7 +212,7 @@ public class CustomerMigrator : EntityMigratorBase
         await _customerService.UpdateCustomerAsync(customer);
         await SaveRolesAsync(context, customer, OpenCartJson.Int(json, "customer_group_id") ?? 0, updateExisting);
         if (isNewPassword) await SetPasswordAsync(context, customer);
-        if (settings.PasswordMode == PasswordMode.KeepLegacyHash && !hasPlaceholderEmail &&
+        if (settings.PasswordMode == PasswordMode.LegacyLogin && !hasPlaceholderEmail &&
             (isNewPassword || (wasCreated && !string.IsNullOrEmpty(await _services.GenericAttributeService.GetAttributeAsync<string>(customer, OpenCartMigrationDefaults.PasswordSchemeAttribute)))))
             await SaveLegacyPasswordAsync(context, customer, row.SourceKey, json, legacyScheme!);
 
@@ -353,7 +353,7 @@ public class CustomerMigrator : EntityMigratorBase
     protected async Task SaveLegacyPasswordAsync(MigrationContext context, Customer customer, string key, JsonElement json, string scheme)
     {
         var attributes = _services.GenericAttributeService;
-        if (scheme is "sha1-salt-hex" or "md5-salt-hex" or "legacy-sha1")
+        if (scheme is "sha1-salt-hex" or "md5-salt-hex" or "legacy-sha1" or "bcrypt")
         {
             await attributes.SaveAttributeAsync(customer, OpenCartMigrationDefaults.PasswordHashAttribute, OpenCartJson.Str(json, "password")?.Trim());
             await attributes.SaveAttributeAsync(customer, OpenCartMigrationDefaults.PasswordSaltAttribute, OpenCartJson.Str(json, "salt"));
@@ -372,7 +372,7 @@ public class CustomerMigrator : EntityMigratorBase
     public static bool ReadNewsletterFlag(MigrationMap? map)
     {
         if (string.IsNullOrEmpty(map?.ExtraJson)) return false;
-        try { return JsonNode.Parse(map.ExtraJson) is JsonObject j && j["__newsletter"] is JsonValue v && v.TryGetValue<bool>(out var b) && b; }
+        try { return JsonNode.Parse(map.ExtraJson) is JsonObject j && j["newsletter"] is JsonValue v && v.TryGetValue<bool>(out var b) && b; }
         catch (JsonException) { return false; }
     }
 
@@ -448,7 +448,7 @@ public class CustomerMigrator : EntityMigratorBase
                 await _addressService.UpdateAddressAsync(address);
             }
             await _services.MapService.SaveAsync(context.StoreId, OpenCartEntityType.Address, key, nameof(Address), address.Id, context.Run.Id,
-                createdByPlugin: map?.CreatedByPlugin ?? inserted, parentEntityId: customer.Id);
+                createdByPlugin: map?.CreatedByPlugin ?? inserted, parentNopEntityId: customer.Id);
             if (OpenCartJson.Bool(item, "__primary", false) || (defaultAddress == null && addressId == OpenCartJson.Long(json, "__default_address_id").GetValueOrDefault()))
                 defaultAddress = address;
         }
@@ -494,7 +494,7 @@ public class CustomerMigrator : EntityMigratorBase
             };
             await _shoppingCartItemRepository.InsertAsync(cartItem, false);
             await _services.MapService.SaveAsync(context.StoreId, OpenCartEntityType.Wishlist, key, nameof(ShoppingCartItem), cartItem.Id, context.Run.Id,
-                createdByPlugin: true, parentEntityId: customer.Id);
+                createdByPlugin: true, parentNopEntityId: customer.Id);
             count++;
         }
         return count;
@@ -526,7 +526,7 @@ public class CustomerMigrator : EntityMigratorBase
                 await _rewardPointService.UpdateRewardPointsHistoryEntryAsync(entry);
             }
             await _services.MapService.SaveAsync(context.StoreId, OpenCartEntityType.CustomerReward, key, nameof(RewardPointsHistory), entryId, context.Run.Id,
-                createdByPlugin: true, parentEntityId: customer.Id);
+                createdByPlugin: true, parentNopEntityId: customer.Id);
         }
     }
 
@@ -571,14 +571,14 @@ public class CustomerMigrator : EntityMigratorBase
     protected static JsonObject BuildAddress(MigrationContext context, OpenCartRow row, long defaultAddressId)
     {
         var node = OpenCartJson.Put(new JsonObject(), row,
-            ("firstname", "__first_name"), ("lastname", "__last_name"), ("email", "__email"), ("company", "company"),
-            ("address_1", "__address_1_fallback"), ("address_2", "__address_2_fallback"), ("city", "__city_fallback"),
-            ("postcode", "__zip_fallback"), ("country_id", "__country_id"), ("zone_id", "__state_id"), ("telephone", "__phone_fallback"));
+            ("address_id", "address_id"), ("firstname", "firstname"), ("lastname", "lastname"), ("company", "company"),
+            ("address_1", "address_1"), ("address_2", "address_2"), ("city", "city"),
+            ("postcode", "postcode"), ("country_id", "country_id"), ("zone_id", "zone_id"), ("telephone", "__phone_fallback"));
         var country = context.Source?.GetCountry(row.Int("country_id", 0));
         var zone = context.Source?.GetZone(row.Int("zone_id", 0));
-        node["__country_code2"] = country?.IsoCode2;
-        node["__state_code"] = zone?.Code;
-        node["__state_name"] = zone?.Name;
+        node["iso_code_2"] = country?.IsoCode2;
+        node["zone_code"] = zone?.Code;
+        node["zone_name"] = zone?.Name;
         node["__primary"] = row.Bool("__primary", false) || (defaultAddressId > 0 && row.Long("address_id") == defaultAddressId);
         return node;
     }
@@ -586,8 +586,8 @@ public class CustomerMigrator : EntityMigratorBase
     protected static JsonObject BuildCustomer(MigrationContext context, OpenCartRow row, IEnumerable<OpenCartRow> addresses, IEnumerable<OpenCartRow> wishlist, IEnumerable<OpenCartRow> rewards, long orders)
     {
         var node = OpenCartJson.Put(new JsonObject(), row,
-            ("customer_id", "__source_id"), ("customer_group_id", "customer_group_id"), ("store_id", "source_store_id"), ("language_id", "language_id"),
-            ("firstname", "__first_name"), ("lastname", "__last_name"), ("email", "__email"), ("telephone", "__phone_fallback"),
+            ("customer_id", "customer_id"), ("customer_group_id", "customer_group_id"), ("store_id", "store_id"), ("language_id", "language_id"),
+            ("firstname", "firstname"), ("lastname", "lastname"), ("email", "email"), ("telephone", "telephone"),
             ("fax", "fax"), ("password", "password"), ("salt", "salt"), ("cart", "cart"), ("wishlist", "__wishlist_raw"),
             ("newsletter", "newsletter"), ("ip", "ip"), ("status", "status"), ("safe", "safe"), ("token", "token"),
             ("custom_field", "custom_field"), ("date_added", "date_added"), ("__default_address_id", "address_id"));
@@ -597,7 +597,7 @@ public class CustomerMigrator : EntityMigratorBase
             node["password"] = "[" + OpenCartPasswordVerifier.Detect(row.Str("password"), row.Str("salt")) + "; redacted in dry run]";
             node["salt"] = null;
         }
-        var defaultAddressId = row.Long("__default_address_id", 0);
+        var defaultAddressId = row.Long("address_id", 0);
         var projectedAddresses = new JsonArray();
         foreach (var address in addresses) projectedAddresses.Add(BuildAddress(context, address, defaultAddressId));
         node["addresses"] = projectedAddresses;

@@ -26,13 +26,13 @@ public class InformationMigrator : TopicMigratorBase
         var schema = context.Schema;
 
         await ExtractPagedAsync(context, "information_list",
-            OpenCartQueries.InformationPage(schema, context.StoreFilter), "p.information_id",
+            OpenCartQueries.InformationPage(schema, context.StoreFilter), "information_id",
             async page =>
             {
                 var ids = page.Select(item => item.Long("information_id")).ToList();
                 var descriptions = await ChildrenAsync(context, OpenCartQueries.InformationDescriptions(schema), ids);
                 var stores = schema.HasInformationToStore
-                    ? await ChildrenAsync(context, "SELECT * FROM oc_information_to_store", ids)
+                    ? await ChildrenAsync(context, OpenCartQueries.InformationStores, ids)
                     : [];
                 var keywords = await ReadKeywordsAsync(context, "information_id", ids);
                 var descriptionsByInformation = descriptions.ToLookup(item => item.Long("information_id"));
@@ -158,7 +158,7 @@ public class InformationMigrator : TopicMigratorBase
             topic.DisplayOrder = OpenCartJson.Int(json, "sort_order").GetValueOrDefault();
         }
 
-        var body = EntityMigratorBase.DefaultText(context, localized, "description");
+        var body = EntityMigratorBase.DefaultText(context, localized, "meta_title");
         topic.Title = title;
         topic.Body = EntityMigratorBase.Body(context, EntityMigratorBase.DefaultText(context, localized, "description"));
         topic.MetaTitle = CommonHelper.EnsureMaximumLength(HtmlHelper.SingleLine(string.IsNullOrWhiteSpace(body) ? title! : body), 400);

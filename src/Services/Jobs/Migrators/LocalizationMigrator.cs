@@ -314,25 +314,25 @@ public class LocalizationMigrator : EntityMigratorBase
 
         foreach (var group in source.CustomerGroups)
         {
-            rows.Add(NewRow(context, OpenCartEntityType.CustomerGroup, SourceKeys.CustomerGroup(group.Id), position: position++,
+            rows.Add(NewRow(context, OpenCartEntityType.CustomerGroup, SourceKeys.CustomerGroup(group.Id), null, position++,
                 json: new System.Text.Json.Nodes.JsonObject { ["customer_group_id"] = group.Id, ["name"] = group.Name, ["sort_order"] = group.SortOrder }.ToCompactJson()));
         }
 
         foreach (var taxClass in source.TaxClasses)
         {
-            rows.Add(NewRow(context, OpenCartEntityType.TaxClass, SourceKeys.TaxClass(taxClass.Id), position: position++,
+            rows.Add(NewRow(context, OpenCartEntityType.TaxClass, SourceKeys.TaxClass(taxClass.Id), null, position++,
                 json: new System.Text.Json.Nodes.JsonObject { ["tax_class_id"] = taxClass.Id, ["name"] = taxClass.Name }.ToCompactJson()));
         }
 
         foreach (var currency in source.Currencies.Where(currency => !string.Equals(currency.Code, source.DefaultCurrencyCode, StringComparison.OrdinalIgnoreCase)))
         {
-            rows.Add(NewRow(context, OpenCartEntityType.Currency, SourceKeys.Currency(currency.Id), position: position++,
+            rows.Add(NewRow(context, OpenCartEntityType.Currency, SourceKeys.Currency(currency.Id), null, position++,
                 json: new System.Text.Json.Nodes.JsonObject { ["currency_id"] = currency.Id, ["code"] = currency.Code, ["title"] = currency.Title, ["value"] = currency.Value, ["status"] = currency.Status }.ToCompactJson()));
         }
 
         foreach (var language in source.Languages)
         {
-            rows.Add(NewRow(context, OpenCartEntityType.Language, SourceKeys.Language(language.Id), position: position++,
+            rows.Add(NewRow(context, OpenCartEntityType.Language, SourceKeys.Language(language.Id), null, position++,
                 json: new System.Text.Json.Nodes.JsonObject { ["language_id"] = language.Id, ["code"] = language.Code, ["name"] = language.Name }.ToCompactJson()));
         }
 
@@ -342,7 +342,7 @@ public class LocalizationMigrator : EntityMigratorBase
             var iso2 = row.Str("iso_code_2")?.Trim();
             if (!string.IsNullOrEmpty(iso2))
             {
-                rows.Add(NewRow(context, OpenCartEntityType.Country, SourceKeys.Country(iso2), position: position++,
+                rows.Add(NewRow(context, OpenCartEntityType.Country, SourceKeys.Country(iso2), null, position++,
                     json: OpenCartJson.Put(new System.Text.Json.Nodes.JsonObject(), row, ("country_id", "country_id"), ("iso_code_2", "iso_code_2"), ("iso_code_3", "iso_code_3"), ("name", "name"), ("status", "status"))
                         .ToCompactJson()));
             }
@@ -350,7 +350,7 @@ public class LocalizationMigrator : EntityMigratorBase
 
         foreach (var row in await context.Db.QueryAsync(OpenCartQueries.UsedZones(context.Schema), Parameters(context), context.CancellationToken))
         {
-            rows.Add(NewRow(context, OpenCartEntityType.Zone, SourceKeys.Zone(row.Long("zone_id")), position: position++,
+            rows.Add(NewRow(context, OpenCartEntityType.Zone, SourceKeys.Zone(row.Long("zone_id")), null, position++,
                 json: OpenCartJson.Put(new System.Text.Json.Nodes.JsonObject(), row, ("zone_id", "zone_id"), ("country_id", "country_id"), ("name", "name"), ("code", "code"))
                     .ToCompactJson()));
         }

@@ -19,6 +19,10 @@ public class ManufacturerMigrator : EntityMigratorBase
 {
     #region Fields
 
+    protected const string ColManufacturerId = "manufacturer_id";
+    protected const string JsonKeywords = "keywords";
+    protected const string LoadedToTable = nameof(Manufacturer);
+
     protected readonly CatalogSettings _catalogSettings;
     protected readonly IManufacturerService _manufacturerService;
     protected readonly IManufacturerTemplateService _manufacturerTemplateService;
@@ -47,7 +51,7 @@ public class ManufacturerMigrator : EntityMigratorBase
         var ids = page.Select(row => row.Long(ColManufacturerId)).ToList();
 
         IList<OpenCartRow> stores = context.Schema.HasManufacturerToStore
-            ? await ChildrenAsync(context, "manufacturer_to_store", ids)
+            ? await ChildrenAsync(context, OpenCartQueries.ManufacturerStores, ids)
             : new List<OpenCartRow>();
         var storesByManufacturer = stores.ToLookup(row => row.Long("manufacturer_id"));
 
@@ -86,7 +90,7 @@ public class ManufacturerMigrator : EntityMigratorBase
 
         if (picture is null || imageMap!.ExtraJson != path)
         {
-            var image = (await DownloadImagesAsync(context, [path])).TryGetValue(path!, out var downloaded) ? downloaded : (null, null, "not downloaded");
+            (byte[] Data, string MimeType, string Error) image = (await DownloadImagesAsync(context, [path])).TryGetValue(path!, out var downloaded) ? downloaded : (null, null, "not downloaded");
             if (image.Data is null)
             {
                 await WarnAsync(context, $"Manufacturer image '{path}' of '{manufacturer.Name}' not imported: {image.Error}",
@@ -100,7 +104,7 @@ public class ManufacturerMigrator : EntityMigratorBase
                     : await UpdatePictureAsync(picture.Id, image.Data!, image.MimeType!, manufacturer.Name!, altAttribute);
 
                 await _services.MapService.SaveAsync(context.StoreId, OpenCartEntityType.ManufacturerImage, imageKey, LoadedToTable,
-                    picture.Id, context.Run.Id, createdByPlugin: true, nopEntityIdExtra: manufacturer.Id, extraJson: path);
+                    picture.Id, context.Run.Id, createdByPlugin: true, parentNopEntityId: manufacturer.Id, extraJson: path);
             }
         }
 
@@ -125,7 +129,7 @@ public class ManufacturerMigrator : EntityMigratorBase
     {
         var settings = context.Settings;
 
-        var manufacturerId = OpenCartJson.Long(json, ColManufacturerId) ?? SourceKeys.Parse(row.SourceKey).entityId;
+        var manufacturerId = OpenCartJson.Long(json, ColManufacturerId) ?? SourceKeys.Parse(row.SourceKey).Id;
         var name = HtmlHelper.SingleLine(Decode(OpenCartJson.Str(json, "name")));
         if (string.IsNullOrEmpty(name)) name = $"Manufacturer #{manufacturerId}";
         name = CommonHelper.EnsureMaximumLength(name, 400);
@@ -205,7 +209,7 @@ public class ManufacturerMigrator : EntityMigratorBase
             await _manufacturerService.InsertManufacturerAsync(manufacturer);
 
             await _services.MapService.SaveAsync(context.StoreId, OpenCartEntityType.Manufacturer, row.SourceKey, LoadedToTable,
-                manufacturer.Id, context.Run.Id, createdByPlugin: createdByPlugin, seName: keyword ?? string.Empty, contentHash: string.Empty);
+                manufacturer.Id, context.Run.Id, createdByPlugin: createdByPlugin, keyword: keyword ?? string.Empty, contentHash: string.Empty);
         }
         else
             await _manufacturerService.UpdateManufacturerAsync(manufacturer);

@@ -59,10 +59,7 @@ public class CategoryMigrator : EntityMigratorBase
     /// </summary>
     protected async Task<IDictionary<long, long>> ReadParentsAsync(MigrationContext context)
     {
-        var rows = await context.Db.QueryAsync(
-            $"SELECT {OpenCartQueries.Column(context, "category_id")}, {OpenCartQueries.Column(context, "parent_id")} " +
-            $"FROM {OpenCartQueries.Table(context, "category")}",
-            Parameters(context, null), context.CancellationToken);
+        var rows = await context.Db.QueryAsync(OpenCartQueries.CategoryParents, Parameters(context, null), context.CancellationToken);
 
         return rows.GroupBy(row => row.Long("category_id"))
             .ToDictionary(group => group.Key, group => group.First().Long("parent_id"));
@@ -100,12 +97,12 @@ public class CategoryMigrator : EntityMigratorBase
             .ToLookup(row => row.Long("category_id"));
 
         var paths = parents == null
-            ? (await ChildrenAsync(context, OpenCartQueries.CategoryPaths(schema), ids)).ToLookup(row => row.Long("category_id"))
+            ? (await ChildrenAsync(context, OpenCartQueries.CategoryPaths, ids)).ToLookup(row => row.Long("category_id"))
             : new List<OpenCartRow>().ToLookup(row => row.Long("category_id"));
 
         var stores = !schema.HasTable("category_to_store")
             ? new List<OpenCartRow>().ToLookup(row => row.Long("category_id"))
-            : (await ChildrenAsync(context, OpenCartQueries.CategoryStores(schema), ids)).ToLookup(row => row.Long("category_id"));
+            : (await ChildrenAsync(context, OpenCartQueries.CategoryStores, ids)).ToLookup(row => row.Long("category_id"));
 
         var keywords = await ReadKeywordsAsync(context, "category_id", ids);
 
@@ -120,7 +117,7 @@ public class CategoryMigrator : EntityMigratorBase
             var json = new JsonObject().Put(row,
                 ("category_id", "category_id"), ("parent_id", "parent_id"), ("image", "image"), ("top", "top"),
                 ("sort_order", "sort_order"), ("status", "status"), ("date_added", "date_added"), ("date_modified", "date_modified"),
-                ("column", "column_count"));
+                ("column", "column"));
 
             var path = parents == null
                 ? paths[oldId].OrderBy(item => item.Int("level")).Select(item => item.Long("path_id")).Where(pathId => pathId > 0).ToList()
@@ -640,7 +637,7 @@ public class CategoryMigrator : EntityMigratorBase
 
         IDictionary<long, long>? parents = context.Schema.HasCategoryPath ? null : await ReadParentsAsync(context);
 
-        await ExtractPagedAsync(context, "category", OpenCartQueries.CategoryPage(context.Schema, context.StoreFilter), "c.category_id",
+        await ExtractPagedAsync(context, "category", OpenCartQueries.CategoryPage(context.Schema, context.StoreFilter), "category_id",
             page => BuildRowsAsync(context, page, parents));
 
         await EndExtractAsync(context);

@@ -24,14 +24,14 @@ public partial class ProductMigrator : EntityMigratorBase
         {
             var optionId = option.Long("option_id");
             var objOption = OpenCartJson.Put(new JsonObject(), option,
-                ("productOptionId", "product_option_id"),
-                ("optionId", "option_id"),
+                ("product_option_id", "product_option_id"),
+                ("option_id", "option_id"),
                 ("value", "value"),
                 ("required", "required"));
             if (catalog.TryGetValue(optionId, out var cat))
             {
                 objOption["type"] = cat.Str("type");
-                objOption["sortOrder"] = cat.Int("sort_order");
+                objOption["sort_order"] = cat.Int("sort_order");
             }
             objOption["names"] = optionNames.TryGetValue(optionId, out var names) ? names.DeepClone() : new JsonObject();
             var values = new JsonArray();
@@ -39,25 +39,26 @@ public partial class ProductMigrator : EntityMigratorBase
             {
                 var valueId = value.Long("option_value_id");
                 var objV = OpenCartJson.Put(new JsonObject(), value,
-                    ("productOptionId", "product_option_id"),
-                    ("optionValueId", "option_value_id"),
+                    ("product_option_value_id", "product_option_value_id"),
+                    ("option_value_id", "option_value_id"),
                     ("quantity", "quantity"),
                     ("subtract", "subtract"),
                     ("price", "price"),
-                    ("pricePrefix", "price_prefix"),
+                    ("price_prefix", "price_prefix"),
                     ("points", "points"),
-                    ("pointsPrefix", "points_prefix"),
+                    ("points_prefix", "points_prefix"),
                     ("weight", "weight"),
-                    ("weightPrefix", "weight_prefix"));
+                    ("weight_prefix", "weight_prefix"));
                 if (catalogValues.TryGetValue(valueId, out var cv))
                 {
-                    objV["sortOrder"] = cv.Int("sort_order");
+                    objV["sort_order"] = cv.Int("sort_order");
                     objV["optionId"] = cv.Str("option_id");
+                    objV["image"] = cv.Str("image");
                 }
                 objV["names"] = valueNames.TryGetValue(valueId, out var valueNameSet) ? valueNameSet.DeepClone() : new JsonObject();
                 values.Add(objV);
             }
-            objOption["optionValues"] = values;
+            objOption["product_option_value"] = values;
             result.Add(objOption);
         }
         return result;

@@ -30,9 +30,9 @@ public class OptionMigrator : EntityMigratorBase
         await BeginExtractAsync(context);
         await ExtractPagedAsync(
             context,
-            OpenCartMigrationDefaults.OptionQuery,
-            OpenCartMigrationDefaults.OptionCountQuery,
-            "oc_option.sql",
+            "option",
+            OpenCartQueries.OptionPage,
+            "option_id",
             page => BuildRowsAsync(context, page));
         await EndExtractAsync(context);
     }
@@ -58,10 +58,10 @@ public class OptionMigrator : EntityMigratorBase
     protected async Task<IList<MigrationStaging>> BuildRowsAsync(MigrationContext context, IList<OpenCartRow> page)
     {
         var ids = page.Select(row => row.Long("option_id")).ToList();
-        var names = GetNames(await ChildrenAsync(context, OpenCartMigrationDefaults.OptionDescriptionQuery, ids), "option_id");
-        var values = (await ChildrenAsync(context, OpenCartMigrationDefaults.OptionValueQuery, ids))
+        var names = GetNames(await ChildrenAsync(context, OpenCartQueries.OptionDescriptions, ids), "option_id");
+        var values = (await ChildrenAsync(context, OpenCartQueries.OptionValues, ids))
             .ToLookup(row => row.Long("option_id"));
-        var valueNames = GetNames(await ChildrenAsync(context, OpenCartMigrationDefaults.OptionValueDescriptionQuery, ids), "option_value_id");
+        var valueNames = GetNames(await ChildrenAsync(context, OpenCartQueries.OptionValueDescriptions, ids), "option_value_id");
         var rows = new List<MigrationStaging>();
         var extracted = context.Step.Extracted;
 
@@ -79,7 +79,7 @@ public class OptionMigrator : EntityMigratorBase
             {
                 var valueId = valueRow.Long("option_value_id");
                 var value = OpenCartJson.Put(new JsonObject(), valueRow,
-                    ("id", "option_value_id"),
+                    ("value_id", "option_value_id"),
                     ("sort_order", "sort_order"),
                     ("image", "image"));
                 value["names"] = valueNames.TryGetValue(valueId, out var valueNameJson) ? valueNameJson.DeepClone() : new JsonObject();
@@ -102,7 +102,7 @@ public class OptionMigrator : EntityMigratorBase
         await _services.MapService.PreloadAsync(context.StoreId, OpenCartEntityType.OptionValue);
         await _services.MapService.PreloadAsync(context.StoreId, OpenCartEntityType.OptionValueImage);
 
-        await LoadRootsAsync(context, [OpenCartEntityType.Option], OpenCartMigrationDefaults.LoadBatchDefault, null, LoadOptionAsync);
+        await LoadRootsAsync(context, [OpenCartEntityType.Option], OpenCartMigrationDefaults.LoadBatchDefault, null, (row, json) => LoadOptionAsync(context, row, json));
     }
 
     protected async Task<LoadResult> LoadOptionAsync(MigrationContext context, MigrationStaging row, JsonElement json)
@@ -120,8 +120,8 @@ public class OptionMigrator : EntityMigratorBase
         if (map?.NopEntityId > 0)
             attribute = await _productAttributeService.GetProductAttributeByIdAsync(map.NopEntityId);
 
-        if (attribute != null && !ShouldUpdate(context, map, jsonHash: jsonHash))
-            return LoadResult.Skipped(nopEntityId: attribute.Id);
+        if (attribute != null && !ShouldUpdate(context, map, null, jsonHash))
+            return LoadResult.Skipped(null, attribute.Id);
 
         var (resolvedAttribute, attributeCreated) = await GetAttributeAsync(context, map, name);
         attribute = resolvedAttribute;
@@ -129,7 +129,7 @@ public class OptionMigrator : EntityMigratorBase
         var mapExtra = new JsonObject { ["option_type"] = optionType };
         if (map is null || map.NopEntityId != attribute.Id)
             await _services.MapService.SaveAsync(context.StoreId, OpenCartEntityType.Option, row.SourceKey, null,
-                attribute.Id, context.Run.Id, createdByPlugin, name, jsonHash: string.Empty, extraJson: mapExtra.ToJsonString());
+                attribute.Id, context.Run.Id, createdByPlugin, name, contentHash: string.Empty, extraJson: mapExtra.ToJsonString());
 
         if (createdByPlugin && attribute.Name != name && !attributeCreated)
         {
@@ -149,7 +149,7 @@ public class OptionMigrator : EntityMigratorBase
         await SaveValuesAsync(context, attribute, createdByPlugin, name, OpenCartJson.Arr(json, "values").ToList());
 
         await _services.MapService.SaveAsync(context.StoreId, OpenCartEntityType.Option, row.SourceKey, null,
-            attribute.Id, context.Run.Id, createdByPlugin, name, jsonHash: jsonHash, extraJson: mapExtra.ToJsonString());
+            attribute.Id, context.Run.Id, createdByPlugin, name, contentHash: jsonHash, extraJson: mapExtra.ToJsonString());
         return attributeCreated ? LoadResult.Inserted(attribute.Id) : LoadResult.Updated(attribute.Id);
     }
 
@@ -157,8 +157,8 @@ public class OptionMigrator : EntityMigratorBase
     {
         if (map?.NopEntityId > 0)
         {
-            var attribute = await _productAttributeService.GetProductAttributeByIdAsync(map.NopEntityId);
-            if (attribute != null) return (attribute, false);
+            var mapped = await _productAttributeService.GetProductAttributeByIdAsync(map.NopEntityId);
+            if (mapped != null) return (mapped, false);
         }
 
         var byName = await context.GetOrAddAsync("options:by-name",

@@ -10,7 +10,7 @@ namespace MelveVo.Plugin.Misc.OpenCartMigrationToolkit.Services.Jobs.Migrators;
 
 public partial class OrderMigrator : EntityMigratorBase
 {
-    protected override async Task<IList<MigrationStaging>> BuildPageAsync(MigrationContext context, IList<OpenCartRow> page)
+    protected async Task<IList<MigrationStaging>> BuildPageAsync(MigrationContext context, IList<OpenCartRow> page)
     {
         var schema = context.Schema;
         var ids = page.Select(row => row.Long(OpenCartColumns.OrderId)).ToList();
@@ -41,14 +41,14 @@ public partial class OrderMigrator : EntityMigratorBase
                 (OrderMigrationAttributes.Commission, "commission"), (OrderMigrationAttributes.MarketingId, "marketing_id"),
                 (OrderMigrationAttributes.TrackingCode, "tracking"), (OrderMigrationAttributes.LanguageCode, OpenCartColumns.Code),
                 (OrderMigrationAttributes.CurrencyCode, OpenCartColumns.CurrencyCode), (OrderMigrationAttributes.CurrencyValue, OpenCartColumns.CurrencyValue),
-                (OrderMigrationAttributes.CreatedOn, OpenCartColumns.DateAdded), (OrderMigrationAttributes.LastModified, "date_modified"));
+                (OrderMigrationAttributes.CreatedOn, OpenCartColumns.DateAdded), (OrderMigrationAttributes.LastModified, "date_modified"), ("ip", "ip"));
 
-            var (paymentCode, paymentTitle) = ParseMethod(r.Str(OrderMigrationAttributes.PaymentCode), r.Str(OrderMigrationAttributes.PaymentMethod));
-            var (shippingCode, shippingTitle) = ParseMethod(r.Str(OrderMigrationAttributes.ShippingCode), r.Str(OrderMigrationAttributes.ShippingMethod));
-            snapshot[OrderMigrationAttributes.PaymentAddress] = BuildAddress(context, r, "payment");
+            var (paymentTitle, paymentCode) = ParseMethod(r.Str(OrderMigrationAttributes.PaymentMethod), r.Str(OrderMigrationAttributes.PaymentCode));
+            var (shippingTitle, shippingCode) = ParseMethod(r.Str(OrderMigrationAttributes.ShippingMethod), r.Str(OrderMigrationAttributes.ShippingCode));
+            snapshot[OrderMigrationAttributes.PaymentAddress] = BuildAddress(context, r, "payment_");
             snapshot[OrderMigrationAttributes.PaymentMethodCode] = paymentCode;
             snapshot[OrderMigrationAttributes.PaymentMethodTitle] = paymentTitle;
-            snapshot[OrderMigrationAttributes.ShippingAddress] = BuildAddress(context, r, "shipping");
+            snapshot[OrderMigrationAttributes.ShippingAddress] = BuildAddress(context, r, "shipping_");
             snapshot[OrderMigrationAttributes.ShippingMethodCode] = shippingCode;
             snapshot[OrderMigrationAttributes.ShippingMethodTitle] = shippingTitle;
 
@@ -80,17 +80,17 @@ public partial class OrderMigrator : EntityMigratorBase
 
             var historyLines = new JsonArray();
             foreach (var entry in history[id])
-                historyLines.Add(OpenCartJson.Put(new JsonObject(), entry, (OrderMigrationAttributes.OrderId, "order_history_id"), (OrderMigrationAttributes.StatusId, "order_status_id"),
+                historyLines.Add(OpenCartJson.Put(new JsonObject(), entry, ("order_history_id", "order_history_id"), (OrderMigrationAttributes.StatusId, "order_status_id"),
                     (OrderMigrationAttributes.Notify, OrderMigrationAttributes.Notify), (OrderMigrationAttributes.Comment, OrderMigrationAttributes.Comment), (OrderMigrationAttributes.CreatedOn, OpenCartColumns.DateAdded)));
 
             var couponLines = new JsonArray();
             foreach (var coupon in coupons[id])
-                couponLines.Add(OpenCartJson.Put(new JsonObject(), coupon, (OrderMigrationAttributes.OrderId, OrderMigrationAttributes.OrderCouponId),
+                couponLines.Add(OpenCartJson.Put(new JsonObject(), coupon, (OrderMigrationAttributes.OrderCouponId, OrderMigrationAttributes.OrderCouponId),
                     (OrderMigrationAttributes.CouponId, "coupon_id"), (OrderMigrationAttributes.CustomerId, OpenCartColumns.CustomerId), (OrderMigrationAttributes.Amount, OrderMigrationAttributes.Amount), (OrderMigrationAttributes.CreatedOn, OpenCartColumns.DateAdded)));
 
             var voucherLines = new JsonArray();
             foreach (var voucher in vouchers[id])
-                voucherLines.Add(OpenCartJson.Put(new JsonObject(), voucher, (OrderMigrationAttributes.OrderId, OrderMigrationAttributes.OrderVoucherId),
+                voucherLines.Add(OpenCartJson.Put(new JsonObject(), voucher, (OrderMigrationAttributes.OrderVoucherId, OrderMigrationAttributes.OrderVoucherId),
                     (OrderMigrationAttributes.VoucherId, "voucher_id"), (OrderMigrationAttributes.Amount, OrderMigrationAttributes.Amount), (OrderMigrationAttributes.CreatedOn, OpenCartColumns.DateAdded)));
 
             snapshot[OrderMigrationAttributes.Histories] = historyLines;

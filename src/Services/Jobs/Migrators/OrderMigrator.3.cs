@@ -99,15 +99,15 @@ public partial class OrderMigrator : EntityMigratorBase
                 return mappedCustomer;
 
             //the registered customer was not migrated: fall back to the guest by email
-            await WarnOnceAsync(context, "orders of customers that were not migrated were assigned a guest customer",
-                OpenCartMigrationDefaults.WarnCodeOrderCustomerNotMigratedPrefix);
+            await WarnOnceAsync(context, OpenCartMigrationDefaults.WarnCodeOrderCustomerNotMigratedPrefix,
+                "orders of customers that were not migrated were assigned a guest customer");
         }
 
         var email = OpenCartJson.Str(order, OpenCartJsonKeys.C287)?.Trim().ToLowerInvariant();
         var hasEmail = !string.IsNullOrEmpty(email) && CommonHelper.IsValidEmail(email);
         if (!hasEmail)
         {
-            await WarnOnceAsync(context, "orders without a valid email were assigned a placeholder guest customer", OpenCartMigrationDefaults.WarnCodeOrderInvalidEmailPlaceholder);
+            await WarnOnceAsync(context, OpenCartMigrationDefaults.WarnCodeOrderInvalidEmailPlaceholder, "orders without a valid email were assigned a placeholder guest customer");
 
             email = $"{OpenCartMigrationDefaults.PlaceholderEmailPrefix}{orderId}@{OpenCartMigrationDefaults.PlaceholderEmailDomain}";
         }
@@ -144,7 +144,7 @@ public partial class OrderMigrator : EntityMigratorBase
             await _customerService.UpdateCustomerAsync(customer);
         }
 
-        await _services.MapService.SaveAsync(context.StoreId, OpenCartEntityType.Customer, key, OpenCartMigrationDefaults.OrderCompatibilityTimestampKeyPrefix, customer.Id, context.Run.Id, createdByPlugin, email);
+        await _services.MapService.SaveAsync(context.StoreId, OpenCartEntityType.GuestCustomer, key, OpenCartMigrationDefaults.OrderCompatibilityTimestampKeyPrefix, customer.Id, context.Run.Id, createdByPlugin, email);
 
         return customer;
     }

@@ -28,14 +28,14 @@ public partial class OrderMigrator : EntityMigratorBase
         var toUtc = OpenCartJson.FromUtc(settings.OrdersToDateUtc, context.TimeZone);
         var parameters = new Dictionary<string, object>();
         if (fromUtc.HasValue)
-            parameters["from"] = fromUtc.Value;
+            parameters["from_date"] = fromUtc.Value;
         if (toUtc.HasValue)
-            parameters["to"] = toUtc.Value;
+            parameters["to_date"] = toUtc.Value;
 
         await ExtractPagedAsync(context, "Order",
             OpenCartQueries.OrderPage(context.Schema, context.StoreFilter, settings.ImportMissingOrders,
                 fromUtc.HasValue, toUtc.HasValue),
-            "o.order_id", async rows => await BuildPageAsync(context, rows), parameters);
+            "order_id", async rows => await BuildPageAsync(context, rows), parameters);
 
         await EndExtractAsync(context);
     }
@@ -111,14 +111,14 @@ public partial class OrderMigrator : EntityMigratorBase
     protected static OrderTotals ComputeTotals(JsonElement order, IList<JsonElement> lines)
     {
         var totals = OpenCartJson.Arr(order, "totals").ToList();
-        var lineTotal = lines.Sum(line => (OpenCartJson.Dec(line, "total") ?? 0m) * Math.Max(1, OpenCartJson.Int(line, "quantity") ?? 1));
+        var lineTotal = lines.Sum(line => (OpenCartJson.Dec(line, "tax") ?? 0m) * Math.Max(1, OpenCartJson.Int(line, "quantity") ?? 1));
         var subTotal = totals.Any(total => TotalCode(total) == "sub_total")
-            ? SumTotals(totals, "subTotal")
+            ? SumTotals(totals, "sub_total")
             : lines.Sum(line => OpenCartJson.Dec(line, "price_tax") ?? (OpenCartJson.Dec(line, "price") ?? 0m)
                                 * Math.Max(1, OpenCartJson.Int(line, "quantity") ?? 1));
         var orderTotal = SumTotals(totals, "total");
-        var shipping = SumTotals(totals, "shippingTotal");
-        var taxTotal = orderTotal > 0m ? Math.Max(0m, shipping - lineTotal) : 0m;
+        var shipping = SumTotals(totals, "shipping");
+        var taxTotal = SumTotals(totals, "tax");
 
         var taxAmounts = new List<(decimal Rate, decimal Amount)>();
         foreach (var total in totals.Where(total => TotalCode(total) == "tax"))
@@ -133,20 +133,24 @@ public partial class OrderMigrator : EntityMigratorBase
         }
 
         var otherTotals = totals.Where(total => !_knownTotalCodes.Contains(TotalCode(total))).ToList();
-        var creditTotal = totals.Where(total => TotalCode(total) == "credit")
+        var couponTotal = totals.Where(total => TotalCode(total) == "coupon")
             .Sum(total => Math.Abs(OpenCartJson.Dec(total, "value") ?? 0m));
-        var discountTotal = totals.Where(total => TotalCode(total) is "coupon" or "voucher" or "reward")
+        var discountTotal = totals.Where(total => TotalCode(total) is "credit" or "voucher" or "reward")
                                 .Sum(total => Math.Abs(OpenCartJson.Dec(total, "value") ?? 0m))
                             + otherTotals.Where(total => (OpenCartJson.Dec(total, "value") ?? 0m) < 0m)
                                 .Sum(total => Math.Abs(OpenCartJson.Dec(total, "value") ?? 0m));
         var chargeTotal = otherTotals.Where(total => (OpenCartJson.Dec(total, "value") ?? 0m) > 0m)
             .Sum(total => OpenCartJson.Dec(total, "value") ?? 0m);
-        var shippingInclTax = totals.Any(total => TotalCode(total) == "shipping")
-            ? SumTotals(totals, "shipping_total")
-            : OpenCartJson.Dec(order, "shipping_total") ?? 0m;
+        var shippingTax = Math.Max(0m, taxTotal - lineTotal);
         var taxByRate = taxAmounts.GroupBy(item => item.Rate)
             .Select(group => (group.Key, group.Sum(item => item.Amount))).ToList();
-        return new OrderTotals(subTotal, lineTotal, orderTotal, taxTotal, shipping, taxByRate, creditTotal,
-            discountTotal, chargeTotal, shippingInclTax);
+        return new OrderTotals(subTotal, lineTotal, shipping, shippingTax, taxTotal, taxByRate, couponTotal,
+            discountTotal, chargeTotal, orderTotal);
     }
+
+    protected static string TotalCode(JsonElement total) =>
+        OpenCartJson.Str(total, "code")?.Trim().ToLowerInvariant() ?? string.Empty;
+
+    protected static decimal SumTotals(IEnumerable<JsonElement> totals, string code) =>
+        totals.Where(total => TotalCode(total) == code).Sum(total => OpenCartJson.Dec(total, "value") ?? 0m);
 }

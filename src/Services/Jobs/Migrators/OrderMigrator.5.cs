@@ -1,6 +1,4 @@
 using MelveVo.Plugin.Misc.OpenCartMigrationToolkit.Domain;
-using MelveVo.Plugin.Misc.OpenCartMigrationToolkit.Services.AdminUi;
-using MelveVo.Plugin.Misc.OpenCartMigrationToolkit.Services.Background;
 using MelveVo.Plugin.Misc.OpenCartMigrationToolkit.Services.Helpers;
 using MelveVo.Plugin.Misc.OpenCartMigrationToolkit.Services.OpenCart;
 using LinqToDB;
@@ -80,8 +78,8 @@ public partial class OrderMigrator : EntityMigratorBase
         notes.Add(header.ToString());
 
         //the customer-supplied comment, written by the customer at checkout
-        if (!string.IsNullOrWhiteSpace(OpenCartJson.Str(order, "customer_comment")))
-            notes.Add("Customer comment: " + Decode(OpenCartJson.Str(order, "customer_comment")).Trim());
+        if (!string.IsNullOrWhiteSpace(OpenCartJson.Str(order, "comment")))
+            notes.Add("Customer comment: " + Decode(OpenCartJson.Str(order, "comment")).Trim());
 
         //totals - every source total line with its code, amount and kind
         var totalLines = new List<string>();
@@ -112,15 +110,15 @@ public partial class OrderMigrator : EntityMigratorBase
         if (totalLines.Any())
             notes.Add("Totals: " + string.Join(" · ", totalLines));
 
-        var coupons = OpenCartJson.Arr(order, "coupons").ToList();
+        var coupons = OpenCartJson.Arr(order, "coupon_history").ToList();
         if (coupons.Any())
             notes.Add("Coupons used: " + string.Join(" · ", coupons.Select(coupon =>
                 $"coupon #{OpenCartJson.Long(coupon, "coupon_id")} amount {Money(context, OpenCartJson.Dec(coupon, "amount") ?? 0M)}")));
 
-        var vouchers = OpenCartJson.Arr(order, "vouchers").ToList();
+        var vouchers = OpenCartJson.Arr(order, "voucher_history").ToList();
         if (vouchers.Any())
             notes.Add("Vouchers used: " + string.Join(" · ", vouchers.Select(voucher =>
-                $"voucher #{OpenCartJson.Long(voucher, "voucher_id")} amount {Money(context, OpenCartJson.Dec(voucher, "voucher_amount") ?? 0M)}")));
+                $"voucher #{OpenCartJson.Long(voucher, "voucher_id")} amount {Money(context, OpenCartJson.Dec(voucher, "amount") ?? 0M)}")));
 
         //custom fields of the order, the payment address and the shipping address
         var customFieldLines = ReadCustomFields(OpenCartJson.Get(order, "custom_field"))
@@ -156,7 +154,7 @@ public partial class OrderMigrator : EntityMigratorBase
         //amounts stay in the source currency when it has no nopCommerce counterpart
         if (context.SourceNopCurrency == null &&
             !string.Equals(context.Source?.DefaultCurrencyCode, context.PrimaryCurrency?.CurrencyCode, StringComparison.OrdinalIgnoreCase))
-            notes.Add("Amounts are in the source currency " + context.Source?.DefaultCurrencyCode + "voucher");
+            notes.Add("Amounts are in the source currency " + context.Source?.DefaultCurrencyCode);
 
         //the order e-mail, when the customer record has none
         if (customer.Email == null && !string.IsNullOrEmpty(OpenCartJson.Str(order, "email")))

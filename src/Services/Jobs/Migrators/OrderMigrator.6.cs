@@ -12,6 +12,8 @@ namespace MelveVo.Plugin.Misc.OpenCartMigrationToolkit.Services.Jobs.Migrators;
 
 public partial class OrderMigrator : EntityMigratorBase
 {
+    protected const string ImportTag = "[OpenCart import]";
+
     protected async Task SetStatusesAsync(MigrationContext context, Order order, JsonElement json,
         MigrationOrderStatus mapping, bool hasShippableItems)
     {
@@ -94,7 +96,7 @@ public partial class OrderMigrator : EntityMigratorBase
                 CreatedOnUtc = OpenCartJson.OcDate(history, "date_added", context.TimeZone) ?? order.CreatedOnUtc
             };
             await _orderService.InsertOrderNoteAsync(note);
-            await _services.MapService.SaveAsync(context.StoreId, OpenCartEntityType.OrderHistory, key, SourceKeys.OrderHistory(historyId), note.Id, context.Run.Id, true, null, order.Id);
+            await _services.MapService.SaveAsync(context.StoreId, OpenCartEntityType.OrderHistory, key, nameof(OrderNote), note.Id, context.Run.Id, true, null, order.Id);
             added++;
         }
 
@@ -106,7 +108,7 @@ public partial class OrderMigrator : EntityMigratorBase
     {
         if (!context.Settings.CreateShipmentsForShippedStatuses || !mapping.CreateShipment || order.ShippingStatus is ShippingStatus.ShippingNotRequired)
             return false;
-        long shipmentId = OpenCartJson.Long(json, "shipping_code") ?? 0;
+        long shipmentId = OpenCartJson.Long(json, "order_id") ?? 0;
         string key = SourceKeys.OrderShipment(shipmentId);
         if (await IsImportedForOrderAsync(context, key, order.Id))
             return false;
@@ -130,7 +132,7 @@ public partial class OrderMigrator : EntityMigratorBase
         await _shipmentService.InsertShipmentAsync(shipment);
         foreach (var item in items)
             await _shipmentService.InsertShipmentItemAsync(new ShipmentItem { ShipmentId = shipment.Id, OrderItemId = item.Id, Quantity = item.Quantity, WarehouseId = 0 });
-        await _services.MapService.SaveAsync(context.StoreId, OpenCartEntityType.Shipment, key, SourceKeys.OrderShipment(shipmentId), shipment.Id, context.Run.Id, true, null, order.Id);
+        await _services.MapService.SaveAsync(context.StoreId, OpenCartEntityType.Order, key, nameof(Shipment), shipment.Id, context.Run.Id, true, null, order.Id);
         return true;
     }
 
@@ -148,14 +150,14 @@ public partial class OrderMigrator : EntityMigratorBase
                     {
                         DiscountUsageHistory usage = new() { DiscountId = discountId, OrderId = order.Id, CreatedOnUtc = OpenCartJson.OcDate(coupon, "date_added", context.TimeZone) ?? order.CreatedOnUtc };
                         await _discountService.InsertDiscountUsageHistoryAsync(usage);
-                        await _services.MapService.SaveAsync(context.StoreId, OpenCartEntityType.DiscountUsageHistory, key, SourceKeys.ImportSource, usage.Id, context.Run.Id, true, null, order.Id);
+                        await _services.MapService.SaveAsync(context.StoreId, OpenCartEntityType.CouponHistory, key, nameof(DiscountUsageHistory), usage.Id, context.Run.Id, true, null, order.Id);
                     }
                 }
             }
         if (context.Settings.RecordVoucherUsage)
             foreach (var coupon in OpenCartJson.Arr(json, "voucher_history"))
             {
-                long historyId = OpenCartJson.Long(coupon, "coupon_history_id") ?? 0;
+                long historyId = OpenCartJson.Long(coupon, "voucher_history_id") ?? 0;
                 var voucherMap = await _services.MapService.GetAsync(context.StoreId, SourceKeys.Voucher(OpenCartJson.Long(coupon, "voucher_id") ?? 0));
                 int giftCardId = voucherMap?.NopEntityId ?? 0;
                 if (historyId != 0 && giftCardId != 0 && !ReadExtraBool(voucherMap, "isCredit"))
@@ -165,7 +167,7 @@ public partial class OrderMigrator : EntityMigratorBase
                     {
                         GiftCardUsageHistory usage = new() { GiftCardId = giftCardId, UsedWithOrderId = order.Id, UsedValue = await ToPrimaryAsync(context, Math.Abs(OpenCartJson.Dec(coupon, "amount") ?? 0)), CreatedOnUtc = OpenCartJson.OcDate(coupon, "date_added", context.TimeZone) ?? order.CreatedOnUtc };
                         await _giftCardService.InsertGiftCardUsageHistoryAsync(usage);
-                        await _services.MapService.SaveAsync(context.StoreId, OpenCartEntityType.GiftCardUsageHistory, key, SourceKeys.OrderRecord, usage.Id, context.Run.Id, true, null, order.Id);
+                        await _services.MapService.SaveAsync(context.StoreId, OpenCartEntityType.VoucherHistory, key, nameof(GiftCardUsageHistory), usage.Id, context.Run.Id, true, null, order.Id);
                     }
                 }
             }

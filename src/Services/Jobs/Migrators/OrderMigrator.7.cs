@@ -123,7 +123,7 @@ public partial class OrderMigrator : EntityMigratorBase
             context.StoreId,
             OpenCartEntityType.Order,
             row.SourceKey,
-            "order",
+            nameof(Order),
             order.Id,
             context.Run.Id,
             true,

@@ -16,7 +16,7 @@ namespace MelveVo.Plugin.Misc.OpenCartMigrationToolkit.Services.Jobs.Migrators;
 
 public partial class OrderMigrator : EntityMigratorBase
 {
-    protected override async Task<LoadResult> LoadOneAsync(MigrationContext context, MigrationStaging row, JsonElement json)
+    protected async Task<LoadResult> LoadOrderAsync(MigrationContext context, MigrationStaging row, JsonElement json)
     {
         var settings = context.Settings;
         var sourceOrderId = OpenCartJson.Long(json, "order_id") ?? SourceKeys.Parse(row.SourceKey).Item2;
@@ -40,8 +40,8 @@ public partial class OrderMigrator : EntityMigratorBase
             return await UpdateOrderAsync(context, order!, row, json, status, contentHash, ReadStockAdjusted(map));
 
         if (!isNew)
-            await LogAsync(context, MigrationLogLevel.Information,
-                $"Importing order OC {sourceOrderId} as a placeholder shell (stock deducted once, per line, as each line resolves later in this run or a later one).", entityType: OpenCartEntityType.Order, sourceKey: row.SourceKey, nopEntityId: order!.Id);
+            await LogAsync(context, MigrationLogLevel.Info,
+                $"Importing order OC {sourceOrderId} as a placeholder shell (stock deducted once, per line, as each line resolves later in this run or a later one).", entityType: OpenCartEntityType.Order, key: row.SourceKey, nopEntityId: order!.Id);
 
         if (context.SourceNopCurrency is null && !string.Equals(context.Source?.DefaultCurrencyCode, context.PrimaryCurrency?.CurrencyCode, StringComparison.OrdinalIgnoreCase))
             await WarnOnceAsync(context, "order-import-stores-default-currency",
@@ -59,8 +59,8 @@ public partial class OrderMigrator : EntityMigratorBase
 
         if (isNew)
         {
-            var paymentBlock = OpenCartJson.Get(json, "payment_custom_field");
-            var shippingBlock = OpenCartJson.Get(json, "shipping_custom_field");
+            var paymentBlock = OpenCartJson.Get(json, OrderMigrationAttributes.PaymentAddress);
+            var shippingBlock = OpenCartJson.Get(json, OrderMigrationAttributes.ShippingAddress);
             var saveToPayment = paymentBlock.HasValue && AddressHelper.HasContent(paymentBlock.Value);
             var saveToShipping = shippingBlock.HasValue && AddressHelper.HasContent(shippingBlock.Value);
             var billing = await SaveAddressAsync(context, saveToPayment ? paymentBlock : (saveToShipping ? shippingBlock : null), json, customer);
@@ -71,7 +71,7 @@ public partial class OrderMigrator : EntityMigratorBase
 
             var email = OpenCartJson.Str(json, "email")?.Trim() ?? string.Empty;
             var hasEmail = needsShipping && email.StartsWith("mailto:", StringComparison.OrdinalIgnoreCase);
-            var voucherCode = OpenCartJson.Str(json, "voucher_code")?.Trim();
+            var voucherCode = OpenCartJson.Str(json, OrderMigrationAttributes.PaymentMethodCode)?.Trim();
 
             var customValues = new CustomValues
             {
@@ -155,7 +155,7 @@ public partial class OrderMigrator : EntityMigratorBase
 
             await _orderService.InsertOrderAsync(nopOrder);
             await _services.MapService.SaveAsync(context.StoreId, OpenCartEntityType.Order, row.SourceKey,
-                "order", nopOrder.Id, context.Run.Id, success: true, description: nopOrder.CustomOrderNumber, contentHash: string.Empty);
+                nameof(Order), nopOrder.Id, context.Run.Id, true, nopOrder.CustomOrderNumber, contentHash: string.Empty);
 
             if (string.IsNullOrEmpty(nopOrder.CustomOrderNumber))
             {
@@ -204,7 +204,7 @@ public partial class OrderMigrator : EntityMigratorBase
             if (!string.IsNullOrEmpty(item.Key))
             {
                 await _services.MapService.SaveAsync(context.StoreId, OpenCartEntityType.OrderProduct, item.Key,
-                    "order_product", item.Item.Id, context.Run.Id, true, null, nopOrder.Id);
+                    nameof(OrderItem), item.Item.Id, context.Run.Id, true, null, nopOrder.Id);
             }
         }
 
@@ -235,8 +235,8 @@ public partial class OrderMigrator : EntityMigratorBase
 
             stockAdjusted = true;
             await _services.MapService.SaveAsync(context.StoreId, OpenCartEntityType.Order, row.SourceKey,
-                "order", nopOrder.Id, context.Run.Id, success: true,
-                extra: new JsonObject { ["stockadjusted"] = true }.ToJsonString());
+                nameof(Order), nopOrder.Id, context.Run.Id, true,
+                extraJson: new JsonObject { ["stockAdjusted"] = true }.ToJsonString());
         }
 
         if (items.Any(item => item.IsPlaceholder))
@@ -255,8 +255,8 @@ public partial class OrderMigrator : EntityMigratorBase
         }
 
         await _services.MapService.SaveAsync(context.StoreId, OpenCartEntityType.Order, row.SourceKey,
-            "order", nopOrder.Id, context.Run.Id, success: true, description: nopOrder.CustomOrderNumber,
-            sourceUpdatedOn: dateModified, contentHash: contentHash, extra: BuildExtra(json, stockAdjusted));
+            nameof(Order), nopOrder.Id, context.Run.Id, true, nopOrder.CustomOrderNumber,
+            sourceModifiedUtc: dateModified, contentHash: contentHash, extraJson: BuildExtra(json, stockAdjusted));
 
         return LoadResult.Inserted(nopOrder.Id);
     }

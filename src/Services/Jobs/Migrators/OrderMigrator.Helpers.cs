@@ -29,7 +29,7 @@ public partial class OrderMigrator : EntityMigratorBase
             {
                 if (!context.Settings.PlaceholderProductsForDeletedProducts)
                 {
-                    await WarnAsync(context, $"'{Decode(OpenCartJson.Str(line, "name"))}' order line references a missing product and was skipped. order_id={OpenCartJson.Long(order, "order_product_id")}.", OpenCartEntityType.OrderProduct, sourceKey);
+                    await WarnAsync(context, $"'{Decode(OpenCartJson.Str(line, "name"))}' order line references a missing product and was skipped. order_id={OpenCartJson.Long(order, "order_id")}.", OpenCartEntityType.OrderProduct, sourceKey);
                     continue;
                 }
                 product = await GetPlaceholderProductAsync(context, line);

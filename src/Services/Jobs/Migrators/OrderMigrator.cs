@@ -16,7 +16,7 @@ namespace MelveVo.Plugin.Misc.OpenCartMigrationToolkit.Services.Jobs.Migrators;
 /// <summary>
 /// Migrates OpenCart orders into nopCommerce.
 /// </summary>
-public class OrderMigrator : EntityMigratorBase
+public partial class OrderMigrator : EntityMigratorBase
 {
     protected readonly IAddressService _addressService;
     protected readonly ICustomerService _customerService;
@@ -102,22 +102,22 @@ public class OrderMigrator : EntityMigratorBase
         var target = OpenCartJson.Put(new JsonObject(), row,
             (nameof(Address.FirstName),     prefix + "firstname"),
             (nameof(Address.LastName),      prefix + "lastname"),
-            (nameof(Address.Address1),      prefix + nameof(Address.Address1)),
-            (nameof(Address.Address2),      prefix + "address_2"),
+            ("address_1",                   prefix + "address_1"),
+            ("address_2",                   prefix + "address_2"),
             (nameof(Address.City),          prefix + "city"),
-            ("PostalCode",                  prefix + "PostalCode"),
-            (nameof(Address.Company),       prefix + nameof(Address.Company)),
+            ("postcode",                    prefix + "postcode"),
+            (nameof(Address.Company),       prefix + "company"),
             (nameof(Address.PhoneNumber),   prefix + nameof(Address.PhoneNumber)),
-            (nameof(Address.CountryId),     prefix + "country_id"),
+            ("country_id",                  prefix + "country_id"),
             ("country_code",                prefix + "country_code"),
-            (nameof(Address.StateProvinceId), prefix + "zone_id"),
+            ("zone_id",                     prefix + "zone_id"),
             ("PaymentMethodCode",           prefix + "payment_method_code"));
 
         var country = context.Source?.GetCountry(row.Int(prefix + "country_id"));
         var zone = context.Source?.GetZone(row.Int(prefix + "zone_id"));
 
-        target["CountryCode"] = country?.IsoCode2;
-        target["StateProvinceCode"] = zone?.Code;
+        target["iso_code_2"] = country?.IsoCode2;
+        target["zone_code"] = zone?.Code;
 
         return target;
     }
@@ -146,12 +146,13 @@ public class OrderMigrator : EntityMigratorBase
         {
             options_array.Add(OpenCartJson.Put(new JsonObject(), option_row,
                 ("Product_Option_ID", "product_option_id"),
-                ("Option_Name",       "option_name"),
+                ("Product_Option_Value_ID", "product_option_value_id"),
+                ("Name",              "name"),
                 ("Price",             "Price"),
                 ("Value",             "Value"),
                 ("Type",              "Type")));
         }
-        target["Options"] = options_array;
+        target["option"] = options_array;
 
         return target;
     }

@@ -30,18 +30,18 @@ public partial class ProductMigrator : EntityMigratorBase
     /// <param name="row">The staged source row being processed.</param>
     /// <param name="json">The source product data.</param>
     /// <returns>A load result with the Nop record ID and any skip message.</returns>
-    protected override async Task<LoadResult> LoadEntityAsync(MigrationContext context, MigrationStaging row, JsonElement json)
+    protected async Task<LoadResult> LoadProductAsync(MigrationContext context, MigrationStaging row, JsonElement json)
     {
         var settings = context.Settings;
         var sourceId = OpenCartJson.Long(json, "product_id") ?? SourceKeys.Parse(row.SourceKey).Item2;
         var baseProductId = OpenCartJson.Long(json, "main_product_id") ?? 0;
-        var combination = OpenCartJson.Get(json, "combination");
+        var combination = OpenCartJson.Get(json, Fields.Descriptions);
         var code = HtmlHelper.Code(Decode(OpenCartJson.Str(json, "model")));
-        var defaultName = HtmlHelper.SingleLine(DefaultText(context, combination, "title"));
+        var defaultName = HtmlHelper.SingleLine(DefaultText(context, combination, "name"));
         if (baseProductId > 0 && settings.VariantMode == VariantMode.SkipVariants)
             return LoadResult.Skipped($"Variant product {baseProductId} is skipped by the current variant setting.", 0);
 
-        if (OpenCartJson.Arr(json, "recurrings").Any() && settings.SkipRecurringProducts)
+        if (OpenCartJson.Arr(json, Fields.Rewards).Any() && settings.SkipRecurringProducts)
         {
             await WarnAsync(context, $"Product {defaultName ?? code ?? sourceId.ToString()} skipped because it has recurring options.", OpenCartEntityType.Product, row.SourceKey, 0);
             return LoadResult.Skipped("Product has recurring options.", 0);
@@ -55,7 +55,7 @@ public partial class ProductMigrator : EntityMigratorBase
         }
 
         var keyword = CategoryMigrator.GetKeyword(context, json);
-        var dateAvailable = OpenCartJson.OcDate(json, "date_available", context.TimeZone);
+        var dateAvailable = OpenCartJson.OcDate(json, Fields.DateModified, context.TimeZone);
         var contentHash = TextHelper.GetHash(row.Json);
         var existingMap = await _services.MapService.GetAsync(context.StoreId, row.SourceKey);
         var product = existingMap is null ? null : await _productService.GetProductByIdAsync(existingMap.NopEntityId);
@@ -73,7 +73,7 @@ public partial class ProductMigrator : EntityMigratorBase
 
         var forceReimport = product is not null && string.IsNullOrEmpty(existingMap!.ContentHash);
         if (forceReimport)
-            await LogAsync(context, MigrationLogLevel.Info, $"Product {defaultName} has no content hash recorded in migration map, forcing re-import.", entityType: OpenCartEntityType.Product, sourceKey: row.SourceKey, targetRecordId: product!.Id);
+            await LogAsync(context, MigrationLogLevel.Info, $"Product {defaultName} has no content hash recorded in migration map, forcing re-import.", entityType: OpenCartEntityType.Product, key: row.SourceKey, nopEntityId: product!.Id);
 
         var createdByPlugin = existingMap == null || existingMap.CreatedByPlugin;
         if (product == null && existingMap == null)
@@ -82,7 +82,7 @@ public partial class ProductMigrator : EntityMigratorBase
             if (product != null)
             {
                 createdByPlugin = false;
-                await LogAsync(context, MigrationLogLevel.Info, $"Product {defaultName} already exists in nopCommerce, skipping import: {product.Name}", entityType: OpenCartEntityType.Product, sourceKey: row.SourceKey, targetRecordId: product.Id);
+                await LogAsync(context, MigrationLogLevel.Info, $"Product {defaultName} already exists in nopCommerce, skipping import: {product.Name}", entityType: OpenCartEntityType.Product, key: row.SourceKey, nopEntityId: product.Id);
             }
         }
 
@@ -142,7 +142,7 @@ public partial class ProductMigrator : EntityMigratorBase
 
         if (settings.ImportTags)
         {
-            var tags = (DefaultText(context, combination, "meta_keyword") ?? string.Empty).Split(',', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries).Select(tag => CommonHelper.EnsureMaximumLength(tag, 400)!).Distinct(StringComparer.OrdinalIgnoreCase).ToArray();
+            var tags = (DefaultText(context, combination, "tag") ?? string.Empty).Split(',', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries).Select(tag => CommonHelper.EnsureMaximumLength(tag, 400)!).Distinct(StringComparer.OrdinalIgnoreCase).ToArray();
             if (!createdByPlugin)
             {
                 var existingTags = (await _productTagService.GetAllProductTagsByProductIdAsync(product.Id)).Select(tag => tag.Name);
@@ -158,8 +158,8 @@ public partial class ProductMigrator : EntityMigratorBase
         await SaveSpecificationsAsync(context, product, sourceId, json);
         var specialDealTimestamp = await SaveTierPricesAsync(context, product, json, price, specialPriceEnd);
         await SaveStoreMappingAsync(context, product);
-        await SaveLocalizedAsync(context, product, _ => product.Name, combination, "title", text => CommonHelper.EnsureMaximumLength(HtmlHelper.SingleLine(text), 400));
-        await SaveLocalizedAsync(context, product, _ => product.FullDescription, combination, "description", HtmlHelper.Sanitize);
+        await SaveLocalizedAsync(context, product, _ => product.Name, combination, "name", text => CommonHelper.EnsureMaximumLength(HtmlHelper.SingleLine(text), 400));
+        await SaveLocalizedAsync(context, product, _ => product.FullDescription, combination, "description", text => Body(context, text));
         if (settings.GenerateShortDescription)
             await SaveLocalizedAsync(context, product, _ => product.ShortDescription, combination, "description", text => HtmlHelper.ShortText(HtmlHelper.Sanitize(text, true), 400));
 
@@ -169,7 +169,7 @@ public partial class ProductMigrator : EntityMigratorBase
 
         var metadata = new JsonObject { ["model"] = code, ["sku"] = product.Sku, ["main_product_id"] = baseProductId, ["combination_index"] = OpenCartJson.TryGet(json, "combination_index", out var combinationIndex) && combinationIndex.ValueKind == JsonValueKind.Object && combinationIndex.EnumerateObject().Any() ? JsonNode.Parse(combinationIndex.GetRawText()) : null, ["next_earliest_after"] = specialDealTimestamp };
 
-        await _services.MapService.SaveAsync(context.StoreId, OpenCartEntityType.Product, row.SourceKey, TableNames.Products, product.Id, context.Run.Id, createdByPlugin, keyword ?? string.Empty, 0, dateAvailable, contentHash, details: metadata.ToJsonString());
+        await _services.MapService.SaveAsync(context.StoreId, OpenCartEntityType.Product, row.SourceKey, TableNames.Products, product.Id, context.Run.Id, createdByPlugin, keyword ?? string.Empty, 0, dateAvailable, contentHash, extraJson: metadata.ToJsonString());
 
         return insert | forceReimport ? LoadResult.Inserted(product.Id) : LoadResult.Updated(product.Id);
     }

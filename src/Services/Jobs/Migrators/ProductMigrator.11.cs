@@ -1,6 +1,5 @@
 using System.Text.Json;
 using MelveVo.Plugin.Misc.OpenCartMigrationToolkit.Domain;
-using MelveVo.Plugin.Misc.OpenCartMigrationToolkit.Services.Migration;
 using MelveVo.Plugin.Misc.OpenCartMigrationToolkit.Services.OpenCart;
 using Nop.Core;
 using Nop.Data;
@@ -9,6 +8,8 @@ namespace MelveVo.Plugin.Misc.OpenCartMigrationToolkit.Services.Jobs.Migrators;
 
 public partial class ProductMigrator : EntityMigratorBase
 {
+    public override Task PostLoadAsync(MigrationContext context) => BackfillReciprocalRelatedAsync(context);
+
     /// <summary>
     /// Backfill pass for related-product links. Walks this run's staged product rows and, for each
     /// product that was actually migrated, links it to its related products that also exist in nop.
@@ -20,7 +21,7 @@ public partial class ProductMigrator : EntityMigratorBase
     {
         var settings = context.Settings;
         var importRelated = settings.ImportRelatedProducts;
-        var linkVariantMasters = settings.VariantMode == VariantImportMode.SeparateProducts
+        var linkVariantMasters = settings.VariantMode == VariantMode.SeparateProducts
             && (context.Schema?.HasProductMaster ?? false);
 
         if (!importRelated && !linkVariantMasters)
@@ -87,6 +88,6 @@ public partial class ProductMigrator : EntityMigratorBase
         }
 
         if (addedTotal > 0)
-            await LogAsync(context, MigrationLogLevel.Information, $"{addedTotal} related-product links backfilled onto nop products.");
+            await LogAsync(context, MigrationLogLevel.Info, $"{addedTotal} related-product links backfilled onto nop products.");
     }
 }

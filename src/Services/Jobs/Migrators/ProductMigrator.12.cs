@@ -17,11 +17,11 @@ public partial class ProductMigrator : EntityMigratorBase
     /// <summary>
     /// Reconciles attribute mappings and modifier values using the existing option/value maps
     /// </summary>
-    private async Task<bool> UpsertAttributeOptionsAsync(MigrationContext context, Product product, JsonElement json, decimal regularPrice, IList<string> comment)
+    private async Task<bool> SaveOptionsAsync(MigrationContext context, Product product, JsonElement json, decimal regularPrice, IList<string> comment)
     {
         var settings = context.Settings;
 
-        var options = OpenCartJson.Arr(json, "option").ToList();
+        var options = OpenCartJson.Arr(json, Table.ProductOption).ToList();
 
         if (!options.Any())
             return false;
@@ -39,7 +39,7 @@ public partial class ProductMigrator : EntityMigratorBase
             var productOptionId = OpenCartJson.Long(option, "product_option_id") ?? 0;
             var optionId = OpenCartJson.Long(option, "option_id") ?? 0;
             var type = OpenCartJson.Str(option, "type")?.Trim().ToLowerInvariant() ?? "";
-            var optionValue = OpenCartJson.Get(option, "value");
+            var optionValue = OpenCartJson.Get(option, "names");
             var attributeName = HtmlHelper.SingleLine(DefaultText(context, optionValue)) ?? $"option:{optionId}";
             attributeName = CommonHelper.EnsureMaximumLength(attributeName, 400);
             
@@ -53,7 +53,7 @@ public partial class ProductMigrator : EntityMigratorBase
             {
                 foreach (var value in valueElements)
                 {
-                    var valueText = DefaultText(context, OpenCartJson.Get(value, "value"))?.Trim();
+                    var valueText = DefaultText(context, OpenCartJson.Get(value, "names"))?.Trim();
 
                     var pictureId = await GetOptionValuePictureIdAsync(context, OpenCartJson.Long(value, "option_value_id") ?? 0, OpenCartJson.Str(value, "image"), $"{attributeName}:{valueText}".Trim());
 
@@ -71,7 +71,7 @@ public partial class ProductMigrator : EntityMigratorBase
 
             var matchingMapping = optionMap == null
                 ? null
-                : existingMappings.FirstOrDefault(mapping => mapping.Id == optionMap.NopId);
+                : existingMappings.FirstOrDefault(mapping => mapping.Id == optionMap.NopEntityId);
 
             matchingMapping ??= existingMappings
                 .FirstOrDefault(mapping => mapping.ProductAttributeId == attribute.Id
@@ -106,8 +106,8 @@ public partial class ProductMigrator : EntityMigratorBase
 
             claimed.Add(matchingMapping.Id);
 
-            await _services.MapService.SaveAsync(context.StoreId, OpenCartEntityType.AttributeOption, optionKey, "ProductAttributeMapping", matchingMapping.Id,
-                context.Run.Id, translatable: true, parentId: product.Id);
+            await _services.MapService.SaveAsync(context.StoreId, OpenCartEntityType.ProductOption, optionKey, "ProductAttributeMapping", matchingMapping.Id,
+                context.Run.Id, true, parentNopEntityId: product.Id);
 
             if (!matchingMapping.ShouldHaveValues() && settings.TranslateAttributes)
                 await SaveLocalizedAsync(context, matchingMapping, x => x.TextPrompt, optionValue, null, text => GetTextPrompt(type, HtmlHelper.SingleLine(text)));
@@ -131,7 +131,7 @@ public partial class ProductMigrator : EntityMigratorBase
                 var productOptionValueId = OpenCartJson.Long(value, "product_option_value_id") ?? 0;
                 var optionValueId = OpenCartJson.Long(value, "option_value_id") ?? 0;
 
-                var valueElement = OpenCartJson.Get(value, "value");
+                var valueElement = OpenCartJson.Get(value, "names");
                 var valueName = HtmlHelper.SingleLine(DefaultText(context, valueElement)) ?? $"value:{optionValueId}";
                 valueName = CommonHelper.EnsureMaximumLength(valueName, 400);
 
@@ -140,7 +140,7 @@ public partial class ProductMigrator : EntityMigratorBase
 
                 var matchingValue = valueMap == null
                     ? null
-                    : existingValues.FirstOrDefault(v => v.Id == valueMap.NopId);
+                    : existingValues.FirstOrDefault(v => v.Id == valueMap.NopEntityId);
 
                 matchingValue ??= existingValues
                     .FirstOrDefault(v => string.Equals(v.Name, valueName, StringComparison.OrdinalIgnoreCase) && !claimedValues.Contains(v.Id));
@@ -156,7 +156,7 @@ public partial class ProductMigrator : EntityMigratorBase
                 };
 
                 var regularPriceDelta = await ToPrimaryAsync(context, OpenCartJson.Dec(value, "price") ?? 0);
-                var baseWeightDelta = await ConvertWeightAsync(context, OpenCartJson.Dec(value, "weight") ?? 0, topProductOptionId);
+                var baseWeightDelta = await ConvertWeightAsync(context, OpenCartJson.Dec(value, "weight") ?? 0, OpenCartJson.Int(json, "weight_class_id") ?? 0);
 
                 matchingValue.Name = valueName;
                 matchingValue.DisplayOrder = OpenCartJson.Int(value, "sort_order") ?? 0;
@@ -189,8 +189,8 @@ public partial class ProductMigrator : EntityMigratorBase
                 
                 claimedValues.Add(matchingValue.Id);
 
-                await _services.MapService.SaveAsync(context.StoreId, OpenCartEntityType.AttributeValue, valueKey, "ProductAttributeValue", matchingValue.Id,
-                    context.Run.Id, translatable: true, parentId: matchingMapping.Id);
+                await _services.MapService.SaveAsync(context.StoreId, OpenCartEntityType.ProductOptionValue, valueKey, "ProductAttributeValue", matchingValue.Id,
+                    context.Run.Id, true, parentNopEntityId: matchingMapping.Id);
 
                 if (settings.TranslateAttributes)
                     await SaveLocalizedAsync(context, matchingValue, x => x.Name, valueElement, null, text => CommonHelper.EnsureMaximumLength(HtmlHelper.SingleLine(text), 400));

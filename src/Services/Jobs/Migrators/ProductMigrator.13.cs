@@ -7,7 +7,9 @@ namespace MelveVo.Plugin.Misc.OpenCartMigrationToolkit.Services.Jobs.Migrators;
 
 public partial class ProductMigrator : EntityMigratorBase
 {
-    private async Task ImportProductAsync(MigrationContext context, long productId, System.Text.Json.JsonElement json, Product product)
+    protected const string ProductSpecificationEntityName = nameof(ProductSpecificationAttribute);
+
+    private async Task SaveSpecificationsAsync(MigrationContext context, Product product, long productId, System.Text.Json.JsonElement json)
     {
         var settings = context.Settings;
 

@@ -30,33 +30,33 @@ public partial class ProductMigrator : EntityMigratorBase
         var tags = (await ChildrenIfAsync(
                 context,
                 settings.ImportTags && !schema.HasColumn(Table.ProductDescription, "tag") && schema.HasTable(Table.ProductTag),
-                Table.ProductTag,
+                OpenCartQueries.ProductTags,
                 ids))
             .ToLookup(static row => (row.Long("product_id"), row.Int("language_id")));
-        var images = (await ChildrenIfAsync(context, schema.HasTable(Table.ProductImage), Table.ProductImage, ids))
+        var images = (await ChildrenIfAsync(context, schema.HasTable(Table.ProductImage), OpenCartQueries.ProductImages, ids))
             .ToLookup(static row => row.Long("product_id"));
-        var categories = (await ChildrenIfAsync(context, schema.HasTable(Table.ProductToCategory), Table.ProductToCategory, ids))
+        var categories = (await ChildrenIfAsync(context, schema.HasTable(Table.ProductToCategory), OpenCartQueries.ProductCategories, ids))
             .ToLookup(static row => row.Long("product_id"));
-        var stores = (await ChildrenIfAsync(context, schema.HasTable(Table.ProductToStore), Table.ProductToStore, ids))
+        var stores = (await ChildrenIfAsync(context, schema.HasTable(Table.ProductToStore), OpenCartQueries.ProductStores, ids))
             .ToLookup(static row => row.Long("product_id"));
-        var related = (await ChildrenIfAsync(context, settings.ImportRelatedProducts && schema.HasTable(Table.ProductRelated), Table.ProductRelated, ids))
+        var related = (await ChildrenIfAsync(context, settings.ImportRelatedProducts && schema.HasTable(Table.ProductRelated), OpenCartQueries.ProductRelated, ids))
             .ToLookup(static row => row.Long("product_id"));
         var options = await ChildrenIfAsync(context, settings.ImportOptions && schema.HasTable(Table.ProductOption), OpenCartQueries.ProductOptions(schema), ids);
-        var optionValues = (await ChildrenIfAsync(context, options.Any() && schema.HasTable(Table.ProductOptionValue), Table.ProductOptionValue, ids))
-            .ToLookup(static row => row.Long("product_id"));
+        var optionValues = (await ChildrenIfAsync(context, options.Any() && schema.HasTable(Table.ProductOptionValue), OpenCartQueries.ProductOptionValues, ids))
+            .ToLookup(static row => row.Long("product_option_id"));
         var optionsByProduct = options.ToLookup(static row => row.Long("product_id"));
         var optionIds = options.Select(static row => row.Long("option_id")).Distinct().ToList();
-        var catalog = (await ChildrenAsync(context, Table.Option, optionIds))
+        var catalog = (await ChildrenAsync(context, OPTIONS_BY_IDS_SQL, optionIds))
             .GroupBy(static row => row.Long("option_id")).ToDictionary(static group => group.Key, static group => group.First());
-        var optionNames = GetNames(await ChildrenIfAsync(context, schema.HasTable(Table.OptionDescription), Table.OptionDescription, optionIds), "name");
-        var catalogValues = (await ChildrenIfAsync(context, schema.HasTable(Table.OptionValue), Table.OptionValue, optionIds))
+        var optionNames = GetNames(await ChildrenIfAsync(context, schema.HasTable(Table.OptionDescription), OpenCartQueries.OptionDescriptions, optionIds), "option_id");
+        var catalogValues = (await ChildrenIfAsync(context, schema.HasTable(Table.OptionValue), OpenCartQueries.OptionValues, optionIds))
             .GroupBy(static row => row.Long("option_value_id")).ToDictionary(static group => group.Key, static group => group.First());
-        var valueNames = GetNames(await ChildrenIfAsync(context, schema.HasTable(Table.OptionValueDescription), Table.OptionValueDescription, optionIds), "name");
-        var attributes = (await ChildrenIfAsync(context, settings.ImportAttributes && schema.HasTable(Table.ProductAttribute), Table.ProductAttribute, ids))
+        var valueNames = GetNames(await ChildrenIfAsync(context, schema.HasTable(Table.OptionValueDescription), OpenCartQueries.OptionValueDescriptions, optionIds), "option_value_id");
+        var attributes = (await ChildrenIfAsync(context, settings.ImportAttributes && schema.HasTable(Table.ProductAttribute), OpenCartQueries.ProductAttributes, ids))
             .ToLookup(static row => row.Long("product_id"));
-        var filters = (await ChildrenIfAsync(context, settings.ImportFilters && schema.HasFilters, Table.ProductFilter, ids))
+        var filters = (await ChildrenIfAsync(context, settings.ImportFilters && schema.HasFilters, OpenCartQueries.ProductFilters, ids))
             .ToLookup(static row => row.Long("product_id"));
-        var specials = (await ChildrenIfAsync(context, schema.HasProductSpecial, Table.ProductSpecial, ids))
+        var specials = (await ChildrenIfAsync(context, schema.HasProductSpecial, OpenCartQueries.ProductSpecials, ids))
             .ToLookup(static row => row.Long("product_id"));
         var discounts = (await ChildrenIfAsync(
                 context,
@@ -64,13 +64,13 @@ public partial class ProductMigrator : EntityMigratorBase
                 OpenCartQueries.ProductDiscounts(schema),
                 ids))
             .ToLookup(static row => row.Long("product_id"));
-        var downloads = (await ChildrenIfAsync(context, schema.HasDownload, Table.ProductDownload, ids))
+        var downloads = (await ChildrenIfAsync(context, schema.HasDownload, OpenCartQueries.ProductDownloads, ids))
             .ToLookup(static row => row.Long("product_id"));
-        var recurring = (await ChildrenIfAsync(context, schema.HasRecurring, Table.ProductRecurring, ids))
-            .Concat(await ChildrenIfAsync(context, schema.HasProfile, Table.Recurring, ids))
-            .Concat(await ChildrenIfAsync(context, schema.HasSubscription, Table.Subscription, ids))
+        var recurring = (await ChildrenIfAsync(context, schema.HasRecurring, OpenCartQueries.ProductRecurring, ids))
+            .Concat(await ChildrenIfAsync(context, schema.HasProfile, OpenCartQueries.ProductProfiles, ids))
+            .Concat(await ChildrenIfAsync(context, schema.HasSubscription, OpenCartQueries.ProductSubscriptions, ids))
             .ToLookup(static row => row.Long("product_id"));
-        var rewards = (await ChildrenIfAsync(context, schema.HasTable(Table.ProductReward), Table.ProductReward, ids))
+        var rewards = (await ChildrenIfAsync(context, schema.HasTable(Table.ProductReward), PRODUCT_REWARDS_SQL, ids))
             .ToLookup(static row => row.Long("product_id"));
         var variantTexts = await ReadVariantTextsAsync(context, page);
         var keywords = await ReadKeywordsAsync(context, "product_id", ids);
@@ -81,7 +81,7 @@ public partial class ProductMigrator : EntityMigratorBase
         {
             var id = row.Long("product_id");
             var data = OpenCartJson.Put(new JsonObject(), row,
-                ("id", "product_id"), ("model", "model"), ("sku", "sku"), ("upc", "upc"), ("ean", "ean"),
+                ("product_id", "product_id"), ("model", "model"), ("sku", "sku"), ("upc", "upc"), ("ean", "ean"),
                 ("jan", "jan"), ("isbn", "isbn"), ("mpn", "mpn"), ("location", "location"), ("quantity", "quantity"),
                 ("stock_status_id", "stock_status_id"), ("manufacturer_id", "manufacturer_id"),
                 ("vendor_id", "vendor_id"), ("tax_class_id", "tax_class_id"),
@@ -108,38 +108,38 @@ public partial class ProductMigrator : EntityMigratorBase
 
             data["descriptions"] = descriptionsNode;
             data[Table.Image] = new JsonArray(images[id].Select(static image => OpenCartJson.Put(new JsonObject(), image,
-                ("image", "image"), ("sort_order", "sort_order"), ("extension_id", "extension_id"))).ToArray());
-            data[Table.ProductToCategory] = ToJsonArray(categories[id].Select(static item => item.Long("category_id")).Distinct());
+                ("product_image_id", "product_image_id"), ("image", "image"), ("sort_order", "sort_order"), ("extension_id", "extension_id"))).ToArray());
+            data["categories"] = ToJsonArray(categories[id].Select(static item => item.Long("category_id")).Distinct());
             data[Table.ProductToStore] = ToJsonArray(stores[id].Select(static item => item.Long("store_id")).Distinct());
             data["related"] = ToJsonArray(related[id].Select(static item => item.Long("related_id")).Distinct());
             data[Table.ProductOption] = BuildOptions(optionsByProduct[id], optionValues, catalog, optionNames, catalogValues, valueNames);
-            data[Table.ProductAttribute] = new JsonArray(attributes[id].GroupBy(static item => item.Long("attribute_id")).Select(static group =>
+            data["attributes"] = new JsonArray(attributes[id].GroupBy(static item => item.Long("attribute_id")).Select(static group =>
             {
                 var textValues = new JsonObject();
                 foreach (var attribute in group) textValues[attribute.Int("language_id").ToString()] = attribute.Str("text");
                 return new JsonObject { ["attribute_id"] = group.Key, ["text"] = textValues };
             }).ToArray());
-            data[Table.ProductFilter] = ToJsonArray(filters[id].Select(static item => item.Long("filter_id")).Distinct());
+            data["filters"] = ToJsonArray(filters[id].Select(static item => item.Long("filter_id")).Distinct());
             var specialsNode = new JsonArray();
             foreach (var special in specials[id])
-                specialsNode.Add(OpenCartJson.Put(new JsonObject(), special, ("id", "product_special_id"), ("group_id", "customer_group_id"), ("priority", "priority"),
+                specialsNode.Add(OpenCartJson.Put(new JsonObject(), special, ("product_special_id", "product_special_id"), ("customer_group_id", "customer_group_id"), ("priority", "priority"),
                     ("price", "price"), ("date_start", "date_start"), ("date_end", "date_end")));
             var quantityDiscounts = new JsonArray();
             foreach (var discount in discounts[id])
             {
                 var special = discount.Bool("is_special");
-                var node = OpenCartJson.Put(new JsonObject(), discount, ("id", "product_discount_id"), ("group_id", "customer_group_id"), ("quantity", "quantity"), ("priority", "priority"),
+                var node = OpenCartJson.Put(new JsonObject(), discount, ("product_discount_id", "product_discount_id"), ("customer_group_id", "customer_group_id"), ("quantity", "quantity"), ("priority", "priority"),
                     ("price", "price"), ("date_start", "date_start"), ("date_end", "date_end"), ("is_special", "is_special"));
                 if (special) specialsNode.Add(node);
                 else if (settings.ImportQuantityDiscounts) quantityDiscounts.Add(node);
             }
 
-            data["specials"] = specialsNode;
-            data["discounts"] = quantityDiscounts;
+            data["product_specials"] = specialsNode;
+            data[Fields.Discounts] = quantityDiscounts;
             data["downloads"] = new JsonArray(downloads[id].Select(static download => OpenCartJson.Put(new JsonObject(), download,
-                ("download_id", "download_id"), ("sort_order", "sort_order"), ("upload_type", "upload_type"), ("file", "file"), ("size", "size"))).ToArray());
+                ("download_id", "download_id"), ("filename", "filename"), ("mask", "mask"), ("name", "name"))).ToArray());
             data["profiles"] = new JsonArray(recurring[id].Select(static plan => OpenCartJson.Put(new JsonObject(), plan,
-                ("recurring_id", "recurring_id"), ("profile_id", "recurring_id"))).ToArray());
+                ("recurring_id", "plan_id"), ("profile_id", "plan_id"))).ToArray());
             data["rewards"] = new JsonArray(rewards[id].Select(static reward => OpenCartJson.Put(new JsonObject(), reward, ("group_id", "customer_group_id"), ("points", "points"))).ToArray());
             if (variantTexts.TryGetValue(id, out var variantText)) data["variant_texts"] = variantText;
             data[Table.ProductUrl] = KeywordsNode(keywords, id);

@@ -82,7 +82,7 @@ public partial class ProductMigrator : EntityMigratorBase
             context,
             "product",
             OpenCartQueries.ProductPage(context.Schema, context.StoreFilter),
-            "product",
+            "product_id",
             page => BuildRowsAsync(context, page));
 
         await EndExtractAsync(context);

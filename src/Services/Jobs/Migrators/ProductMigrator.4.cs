@@ -21,7 +21,7 @@ public partial class ProductMigrator : EntityMigratorBase
 
         var images = GetImages(productId, json);
         var currentKeys = images
-            .Select(p => p.key)
+            .Select(p => p.SourceKey)
             .ToHashSet(StringComparer.Ordinal);
         var existingPictures = (await _productService.GetProductPicturesByProductIdAsync(product.Id)).ToList();
         var pictures = new Dictionary<string, int>(StringComparer.Ordinal);
@@ -82,7 +82,7 @@ public partial class ProductMigrator : EntityMigratorBase
                     context.StoreId,
                     OpenCartEntityType.ProductImage,
                     key,
-                    SourceKeys.NopId,
+                    nameof(Picture),
                     pictureId,
                     context.Run.Id,
                     true,
@@ -126,7 +126,7 @@ public partial class ProductMigrator : EntityMigratorBase
                 context.StoreId,
                 OpenCartEntityType.ProductImage,
                 productPicture.PictureId,
-                SourceKeys.NopId);
+                nameof(Picture));
 
             if (map is not null && map.ParentNopEntityId == product.Id && !currentKeys.Contains(map.SourceKey))
             {
@@ -217,7 +217,7 @@ public partial class ProductMigrator : EntityMigratorBase
                 context.StoreId,
                 OpenCartEntityType.OptionValueImage,
                 key,
-                SourceKeys.NopId,
+                nameof(Picture),
                 picture.Id,
                 context.Run.Id,
                 true,

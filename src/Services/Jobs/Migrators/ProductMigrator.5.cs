@@ -42,7 +42,7 @@ public partial class ProductMigrator : EntityMigratorBase
         {
             var values = await _productAttributeParser.ParseProductAttributeValuesAsync(attributesXml, 0);
             if (!requiredIds.All(mappingId => values.Any(value => value.ProductAttributeMappingId == mappingId))) continue;
-            var key = string.Join(",", values.Select(value => value.Id).OrderBy(id => id));
+            var key = string.Join(".", values.Select(value => value.Id).OrderBy(id => id));
             if (!keys.Add(key)) continue;
             var generatedValues = values.Where(value => byValueId.TryGetValue(value.Id, out var ov) && ov.Subtract).Select(value => byValueId[value.Id].Quantity).ToList();
             if (productSubtract) generatedValues.Add(productQuantity);

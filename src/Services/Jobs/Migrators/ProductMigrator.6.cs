@@ -101,7 +101,7 @@ namespace MelveVo.Plugin.Misc.OpenCartMigrationToolkit.Services.Jobs.Migrators
                     await _downloadService.InsertDownloadAsync(download);
 
                     await _services.MapService.SaveAsync(context.StoreId, OpenCartEntityType.Download, key,
-                        destinationTable: "Download", destinationEntityId: download.Id, migrationRunId: context.Run.Id, hasChanged: true, sourceTimestampUtc: null, sourceTable: null, sourceJson: filename);
+                        "Download", download.Id, context.Run.Id, true);
                 }
 
                 if (downloadId == 0)
@@ -158,11 +158,11 @@ namespace MelveVo.Plugin.Misc.OpenCartMigrationToolkit.Services.Jobs.Migrators
         /// <param name="regularPrice">The product regular price.</param>
         /// <param name="discounts">if set to <c>true</c> the discounts will be included with the specials.</param>
         /// <returns>A task that represents the read result of prices to be added.</returns>
-        protected async Task<IList<(string sourceKey, OpenCartEntityType type, int customerRoleId, int minQuantity, int quantity, decimal price, DateTime? startDate, DateTime? endDate)>>
+        protected async Task<IList<(string Key, OpenCartEntityType EntityType, int CustomerGroup, int MinQuantity, int Quantity, decimal Price, DateTime? StartUtc, DateTime? EndUtc)>>
             GetPriceItemsAsync(MigrationContext context, JsonElement json, decimal regularPrice, bool discounts)
         {
-            var items = new List<(string sourceKey, OpenCartEntityType type, int customerRoleId, int minQuantity, int quantity, decimal price,
-                DateTime? startDate, DateTime? endDate)>();
+            var items = new List<(string Key, OpenCartEntityType EntityType, int CustomerGroup, int MinQuantity, int Quantity, decimal Price,
+                DateTime? StartUtc, DateTime? EndUtc)>();
 
             foreach (var special in OpenCartJson.Arr(json, "product_specials"))
             {
@@ -178,9 +178,9 @@ namespace MelveVo.Plugin.Misc.OpenCartMigrationToolkit.Services.Jobs.Migrators
             if (!discounts)
                 return items;
 
-            foreach (var special in OpenCartJson.Arr(json, "product_discounts"))
+            foreach (var special in OpenCartJson.Arr(json, Fields.Discounts))
             {
-                items.Add((SourceKeys.ProductDiscount(OpenCartJson.Long(special, "product_special_id").GetValueOrDefault()),
+                items.Add((SourceKeys.ProductDiscount(OpenCartJson.Long(special, "product_discount_id").GetValueOrDefault()),
                     OpenCartEntityType.ProductDiscount,
                     OpenCartJson.Int(special, "customer_group_id").GetValueOrDefault(),
                     Math.Max(1, OpenCartJson.Int(special, "minimum").GetValueOrDefault(1)),
@@ -242,9 +242,9 @@ namespace MelveVo.Plugin.Misc.OpenCartMigrationToolkit.Services.Jobs.Migrators
             var defaultGroupId = context.Source?.DefaultCustomerGroupId ?? 0;
 
             var (sKey, _, _, _, _, price, _, _) = (await GetPriceItemsAsync(context, json, regularPrice, false))
-                .Where(item => item.customerRoleId == defaultGroupId && !IsDated(item.startDate, item.endDate))
-                .OrderBy(item => item.quantity)
-                .ThenBy(item => item.price)
+                .Where(item => item.CustomerGroup == defaultGroupId && !IsDated(item.StartUtc, item.EndUtc))
+                .OrderBy(item => item.Quantity)
+                .ThenBy(item => item.Price)
                 .FirstOrDefault();
 
             if (string.IsNullOrEmpty(sKey))

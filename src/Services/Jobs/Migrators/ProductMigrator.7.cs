@@ -87,7 +87,7 @@ public partial class ProductMigrator : EntityMigratorBase
                 await _productService.UpdateTierPriceAsync(tierPrice);
             }
 
-            await _services.MapService.SaveAsync(context.StoreId, item.EntityType, item.Key, "TierPrice", tierPrice.Id, context.Run.Id, parentNopEntityId: product.Id);
+            await _services.MapService.SaveAsync(context.StoreId, item.EntityType, item.Key, "TierPrice", tierPrice.Id, context.Run.Id, true, parentNopEntityId: product.Id);
 
             if (item.EndUtc.HasValue && (saleEndUtc == null || item.EndUtc.Value < saleEndUtc.Value))
             {
@@ -103,14 +103,14 @@ public partial class ProductMigrator : EntityMigratorBase
     {
         public ProductAttributeMapping? Mapping { get; set; }
         public string? Type { get; set; }
-        public List<(ProductAttributeValue Value, int SubtractStock, bool PriceUpdated)> Values { get; } = new();
+        public List<(ProductAttributeValue Nop, int Quantity, bool Subtract)> Values { get; } = new();
     }
 
     #endregion
 
     #region Utilities
 
-    internal static IEnumerable<long> ParseLongs(JsonNode? node)
+    internal static IEnumerable<long> IdsFromNode(JsonNode? node)
     {
         if (node is not JsonArray array)
         {

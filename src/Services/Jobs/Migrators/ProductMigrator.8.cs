@@ -18,7 +18,7 @@ public partial class ProductMigrator : EntityMigratorBase
 {
     #region Methods
 
-    public async Task<decimal> FillAsync(MigrationContext context, JsonElement json, Product product, string name, bool isNew, IList<string> comment)
+    public async Task<decimal> FillProductAsync(MigrationContext context, Product product, JsonElement json, string name, bool isNew, IList<string> comment)
     {
         var settings = context.Settings;
 
@@ -119,6 +119,12 @@ public partial class ProductMigrator : EntityMigratorBase
         product.Deleted = false;
         product.CreatedOnUtc = OpenCartJson.OcDate(json, Fields.DateAdded, context.TimeZone) ?? DateTime.UtcNow;
         return product.Price;
+    }
+
+    protected async Task<int> GetSimpleProductTemplateIdAsync()
+    {
+        var templates = await _productTemplateService.GetAllProductTemplatesAsync();
+        return (templates.FirstOrDefault(template => template.ViewPath == "ProductTemplate.Simple") ?? templates.FirstOrDefault())?.Id ?? 0;
     }
 
     #endregion

@@ -6,7 +6,6 @@ using System.Text.Json.Nodes;
 using System.Threading.Tasks;
 using MelveVo.Plugin.Misc.OpenCartMigrationToolkit.Domain;
 using MelveVo.Plugin.Misc.OpenCartMigrationToolkit.Services.Helpers;
-using MelveVo.Plugin.Misc.OpenCartMigrationToolkit.Services.Logging;
 using MelveVo.Plugin.Misc.OpenCartMigrationToolkit.Services.OpenCart;
 using LinqToDB;
 using LinqToDB.Data;
@@ -44,7 +43,7 @@ namespace MelveVo.Plugin.Misc.OpenCartMigrationToolkit.Services.Jobs.Migrators
 {
     public partial class ProductMigrator : EntityMigratorBase
     {
-        private async Task<ProductAttribute> ResolveTextAttributeAsync(
+        private async Task<ProductAttribute> GetProductAttributeAsync(
             MigrationContext context,
             long optionId,
             string name,
@@ -99,14 +98,13 @@ namespace MelveVo.Plugin.Misc.OpenCartMigrationToolkit.Services.Jobs.Migrators
 
             await _services.MapService.SaveAsync(
                 context.StoreId,
-                OpenCartEntityType.ProductAttribute,
+                OpenCartEntityType.Option,
                 sourceKey,
-                context.Constants.ProductAttribute.TextOptionTest,
+                nameof(ProductAttribute),
                 textAttr.Id,
                 context.Run.Id,
-                dedupe: created,
-                dedupeName: name,
-                paramsJson: new JsonObject { [Elements.Type] = type }.ToJsonString());
+                created,
+                extraJson: new JsonObject { [Elements.Type] = type }.ToJsonString());
 
             return textAttr;
         }

@@ -66,7 +66,7 @@ public partial class ProductMigrator : EntityMigratorBase
             var id = row.Long(idColumn);
             if (!map.TryGetValue(id, out var names))
                 map[id] = names = [];
-            names[row.Int("lang").ToString()] = row.Str("name");
+            names[row.Int("language_id").ToString()] = row.Str("name");
         }
         return map;
     }

@@ -39,7 +39,7 @@ public class ReturnMigrator(MigrationServices services,
         string value = (status ?? string.Empty).Trim().ToLowerInvariant();
         if (value.Contains("pending"))
             return ReturnRequestStatus.Pending;
-        if (value.Contains("awaiting packages"))
+        if (value.Contains("awaiting"))
             return ReturnRequestStatus.ReturnAuthorized;
         if (value.Contains("received"))
         {
@@ -47,11 +47,11 @@ public class ReturnMigrator(MigrationServices services,
             return noRefund ? ReturnRequestStatus.ItemsRepaired : ReturnRequestStatus.ItemsRefunded;
         }
         if (value.Contains("refunded"))
-            return ReturnRequestStatus.Cancelled;
+            return ReturnRequestStatus.ItemsRefunded;
         if (value.Contains("complete"))
-            return ReturnRequestStatus.RequestRejected;
-        if (value.Contains("cancel"))
             return ReturnRequestStatus.Received;
+        if (value.Contains("cancel"))
+            return ReturnRequestStatus.Cancelled;
 
         return ReturnRequestStatus.Pending;
     }
@@ -263,7 +263,7 @@ public class ReturnMigrator(MigrationServices services,
 
         JsonObject storeJson = new JsonObject
         {
-            ["return_id"] = sourceOrderId,
+            ["return_id"] = sourceId,
             ["source_status"] = source,
             ["requested_action"] = action
         };
@@ -281,19 +281,19 @@ public class ReturnMigrator(MigrationServices services,
         await BeginExtractAsync(context);
 
         IDictionary<long, string> reasons = await ReadNamesAsync(context, "return_reason",
-            "SELECT return_reason_id, name FROM `{prefix}return_reason`", "return_reason_id");
+            OpenCartQueries.ReturnReasons, "return_reason_id");
         IDictionary<long, string> actions = await ReadNamesAsync(context, "return_action",
-            "SELECT return_action_id, name FROM `{prefix}return_action`", "return_action_id");
+            OpenCartQueries.ReturnActions, "return_action_id");
         IDictionary<long, string> statuses = await ReadNamesAsync(context, "return_status",
-            "SELECT return_status_id, name FROM `{prefix}return_status`", "return_status_id");
+            OpenCartQueries.ReturnStatuses, "return_status_id");
 
         await ExtractPagedAsync(context,
-            "return", "return_id", "date_added, return_id",
+            "return", OpenCartQueries.ReturnPage, "return_id",
             async page =>
             {
                 List<long> ids = [.. page.Select(row => row.Long("return_id"))];
                 ILookup<long, OpenCartRow> children = context.Schema.HasTable("return_history")
-                    ? (await ChildrenAsync(context, "return_history", ids)).ToLookup(row => row.Long("return_id"))
+                    ? (await ChildrenAsync(context, OpenCartQueries.ReturnHistory, ids)).ToLookup(row => row.Long("return_id"))
                     : Array.Empty<OpenCartRow>().ToLookup(row => row.Long("return_id"));
 
                 List<MigrationStaging> staging = [];
@@ -303,14 +303,14 @@ public class ReturnMigrator(MigrationServices services,
                     long id = row.Long("return_id");
                     JsonObject json = OpenCartJson.Put(new JsonObject(), row,
                         ("return_id", "return_id"), ("order_id", "order_id"), ("product_id", "product_id"),
-                        ("customer_id", "store_customer_id"), ("firstname", "return_firstname"),
-                        ("lastname", "return_lastname"), ("email", "return_email"),
-                        ("telephone", "return_telephone"), ("customer_id_was_zero", "return_customer_id_was_zero"),
+                        ("customer_id", "customer_id"), ("firstname", "firstname"),
+                        ("lastname", "lastname"), ("email", "email"),
+                        ("telephone", "telephone"), ("customer_id_was_zero", "return_customer_id_was_zero"),
                         ("product", "product"), ("model", "model"), ("quantity", "quantity"),
                         ("opened", "opened"), ("return_reason_id", "return_reason_id"),
                         ("return_action_id", "return_action_id"), ("return_status_id", "return_status_id"),
                         ("comment", "comment"), ("date_ordered", "date_ordered"),
-                        ("date_added", "date_added"), ("date_updated", "date_updated"));
+                        ("date_added", "date_added"), ("date_updated", "date_modified"));
                     json["reason"] = Lookup(reasons, row.Long("return_reason_id"));
                     json["action"] = Lookup(actions, row.Long("return_action_id"));
                     json["status"] = Lookup(statuses, row.Long("return_status_id"));

@@ -73,8 +73,8 @@ public class ReviewMigrator : EntityMigratorBase
     {
         await BeginExtractAsync(context);
 
-        await ExtractPagedAsync(context, Plugin.ServiceTextNoReviews,
-            OpenCartQueries.ReviewPage(!context.Settings.ImportUnapprovedReviews), Plugin.ServiceTextNoReviews, page =>
+        await ExtractPagedAsync(context, "review",
+            OpenCartQueries.ReviewPage(!context.Settings.ImportUnapprovedReviews), "review_id", page =>
         {
             var rows = new List<MigrationStaging>();
             var order = context.Step.Extracted;
@@ -82,17 +82,17 @@ public class ReviewMigrator : EntityMigratorBase
             foreach (var row in page)
             {
                 var document = OpenCartJson.Put(new JsonObject(), row,
-                    ("review_id", "ReviewId"),
-                    ("product_id", "ProductId"),
-                    ("customer_id", "CustomerId"),
+                    ("review_id", "review_id"),
+                    ("product_id", "product_id"),
+                    ("customer_id", "customer_id"),
                     ("author", "author"),
                     ("rating", "rating"),
                     ("text", "text"),
                     ("date_added", "date_added"),
-                    ("date_modified", "DateModified"),
-                    ("status", "Status"));
+                    ("date_modified", "date_modified"),
+                    ("status", "status"));
 
-                rows.Add(NewRow(context, OpenCartEntityType.Review, SourceKeys.Review(row.Long("ReviewId", 0L)),
+                rows.Add(NewRow(context, OpenCartEntityType.Review, SourceKeys.Review(row.Long("review_id", 0L)),
                     null, order++, OpenCartJson.ToCompactJson(document)));
             }
 
@@ -189,8 +189,8 @@ public class ReviewMigrator : EntityMigratorBase
         {
             await _productReviewRepository.InsertAsync(exists);
             await _services.MapService.SaveAsync(context.StoreId, OpenCartEntityType.Review, row.SourceKey,
-                MigrationMapKinds.Review, exists.Id, context.Run.Id, createdByPlugin: true,
-                migrationProcessId: productId, sourceHash: string.Empty);
+                MigrationMapKinds.Review, exists.Id, context.Run.Id, true,
+                parentNopEntityId: productId, contentHash: string.Empty);
         }
         else
         {
@@ -205,8 +205,8 @@ public class ReviewMigrator : EntityMigratorBase
             ["status"] = OpenCartJson.Bool(json, "status")
         };
         await _services.MapService.SaveAsync(context.StoreId, OpenCartEntityType.Review, row.SourceKey,
-            MigrationMapKinds.Review, exists.Id, context.Run.Id, map?.CreatedByPlugin ?? true, migrationProcessId: productId,
-            sourceUpdatedAtUtc: by, sourceHash: sourceHash, extraJson: map_.ToJsonString());
+            MigrationMapKinds.Review, exists.Id, context.Run.Id, map?.CreatedByPlugin ?? true, parentNopEntityId: productId,
+            sourceModifiedUtc: by, contentHash: sourceHash, extraJson: map_.ToJsonString());
 
         return isNew ? LoadResult.Inserted(exists.Id) : LoadResult.Updated(exists.Id);
     }
@@ -250,8 +250,8 @@ public class ReviewMigrator : EntityMigratorBase
 
         await _customerService.UpdateCustomerAsync(customer);
 
-        await _services.MapService.SaveAsync(context.StoreId, OpenCartEntityType.Customer, key, MigrationMapKinds.ReviewCustomer,
-            customer.Id, context.Run.Id, createdByPlugin: true, migrationProcessId: 0, sourceName: CommonHelper.EnsureMaximumLength(author ?? string.Empty, 400));
+        await _services.MapService.SaveAsync(context.StoreId, OpenCartEntityType.ReviewAuthor, key, MigrationMapKinds.ReviewCustomer,
+            customer.Id, context.Run.Id, true, keyword: CommonHelper.EnsureMaximumLength(author ?? string.Empty, 400));
 
         return customer;
     }

@@ -116,7 +116,7 @@ public class SeoUrlMigrator : EntityMigratorBase
         if (context.Schema.HasSeoUrlKey)
         {
             siblings = await context.Db.QueryAsync(SegmentLookupSql,
-                Parameters(context, new()
+                Parameters(context, new Dictionary<string, object>()
                 {
                     ["keys"] = candidates.Select(item => item.Key).Distinct().ToList(),
                     ["values"] = candidates.Select(item => item.Value).Distinct().ToList()
@@ -125,7 +125,7 @@ public class SeoUrlMigrator : EntityMigratorBase
         else
         {
             siblings = await context.Db.QueryAsync(SlugLookupSql,
-                Parameters(context, new()
+                Parameters(context, new Dictionary<string, object>()
                 {
                     ["queries"] = candidates.Select(item => $"{item.Key}={item.Value}").Distinct().ToList()
                 }), context.CancellationToken);
@@ -163,7 +163,7 @@ public class SeoUrlMigrator : EntityMigratorBase
 
         if (context.Schema.HasCategoryPath)
         {
-            IList<OpenCartRow> paths = await ChildrenAsync(context, "category_path", categoryIds);
+            IList<OpenCartRow> paths = await ChildrenAsync(context, OpenCartQueries.CategoryPaths, categoryIds);
             foreach (IGrouping<long, OpenCartRow> group in paths.GroupBy(item => item.Long("path_id")))
             {
                 result[group.Key] = group
@@ -219,7 +219,7 @@ public class SeoUrlMigrator : EntityMigratorBase
         if (!ancestorIds.Any())
             return result;
 
-        IDictionary<long, IDictionary<int, string>> keywords = await ReadKeywordsAsync(context, "category", ancestorIds);
+        IDictionary<long, IDictionary<int, string>> keywords = await ReadKeywordsAsync(context, "category_id", ancestorIds);
         foreach ((SeoUrlRow item, long id) in categories)
         {
             if (!ancestors.TryGetValue(id, out IList<long> ids) || !ids.Any())
@@ -309,7 +309,7 @@ public class SeoUrlMigrator : EntityMigratorBase
                 foreach (string route in GetEntityRoutes(entityType.Value))
                 {
                     routeKeyword = FindSegmentKeyword(segmentRows, "route",
-                        value => OpenCartUrl.NormalizeRoute(value) == route, item.LanguageId, item.StoreId, false);
+                        value => OpenCartUrl.NormalizeRoute(value) == OpenCartUrl.NormalizeRoute(route), item.LanguageId, item.StoreId, false);
                     if (routeKeyword is not null)
                         break;
                 }
@@ -429,10 +429,10 @@ public class SeoUrlMigrator : EntityMigratorBase
             ["base_keyword"] = value,
             ["route"] = route
         };
-        await _services.MapService.SaveAsync(context.StoreId, OpenCartEntityType.SeoUrl, key,
+        await _services.MapService.SaveAsync(context.StoreId, OpenCartEntityType.SeoRoute, key,
             OpenCartMigrationDefaults.EntityAppliedOptions, 0, context.Run.Id, false, keyword,
-            json: OpenCartJson.ToCompactJson(payload), languageId: languageId);
-        return existing is null ? LoadResult.Inserted() : LoadResult.Updated();
+            extraJson: OpenCartJson.ToCompactJson(payload), languageId: languageId);
+        return existing is null ? LoadResult.Inserted(0) : LoadResult.Updated(0);
     }
 
     protected async Task<LoadResult> LoadLanguageAsync(MigrationContext context, string keyword, string value, int ocLanguageId)
@@ -445,7 +445,7 @@ public class SeoUrlMigrator : EntityMigratorBase
         int nopLanguageId = language.NopLanguage?.Id ?? 0;
         await _services.MapService.SaveAsync(context.StoreId, OpenCartEntityType.Language, SourceKeys.Language(language.Id),
             OpenCartMigrationDefaults.KeywordType, nopLanguageId, context.Run.Id, false, keyword,
-            json: OpenCartJson.ToCompactJson(new JsonObject { ["language_id"] = language.Code }),
+            extraJson: OpenCartJson.ToCompactJson(new JsonObject { ["source_code"] = language.Code }),
             languageId: nopLanguageId);
         return LoadResult.Updated(nopLanguageId);
     }
@@ -489,7 +489,7 @@ public class SeoUrlMigrator : EntityMigratorBase
         string hash = Helpers.TextHelper.GetHash($"{row.Json}|{entityName}|{entityId}|{settings.LocalizedSlugs}|{settings.MaterializeRedirectRows}");
         MigrationMap existingRow = await _services.MapService.GetAsync(context.StoreId, row.SourceKey);
         if (existingRow is not null && !ShouldUpdate(context, existingRow, null, hash))
-            return LoadResult.Skipped(mappingId: existingRow.NopEntityId);
+            return LoadResult.Skipped(null, existingRow.NopEntityId);
         bool isNew = existingRow is null || string.IsNullOrEmpty(existingRow.ContentHash);
 
         bool slugSaved = false;
@@ -547,7 +547,7 @@ public class SeoUrlMigrator : EntityMigratorBase
         };
         await _services.MapService.SaveAsync(context.StoreId, OpenCartEntityType.SeoUrl, row.SourceKey,
             OpenCartMigrationDefaults.EntityMigration, redirectId, context.Run.Id, created, keyword, contentHash: hash,
-            json: OpenCartJson.ToCompactJson(appliedOptions), languageId: languageId);
+            extraJson: OpenCartJson.ToCompactJson(appliedOptions), languageId: languageId);
         return isNew ? LoadResult.Inserted(redirectId) : LoadResult.Updated(redirectId);
     }
 
@@ -602,12 +602,12 @@ public class SeoUrlMigrator : EntityMigratorBase
         {
             string target = MigrationRedirectService.GetFixedTarget(path);
             if ((await _redirectService.UpsertAsync(context.StoreId, OpenCartMigrationDefaults.FixedRoutePathPrefix + path, target,
-                    RedirectKind.Fixed, null, 0, 0, context.Run.Id)).Created)
+                    RedirectKind.Fixed, null, 0, 0, context.Run.Id)).Inserted)
                 created++;
         }
 
         if ((await _redirectService.UpsertAsync(context.StoreId, "/manual-address-add.php", "/customer/addresses",
-                RedirectKind.Fixed, null, 0, 0, context.Run.Id)).Created)
+                RedirectKind.Fixed, null, 0, 0, context.Run.Id)).Inserted)
             created++;
 
         await _redirectService.ClearCacheAsync();

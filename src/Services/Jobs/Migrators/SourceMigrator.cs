@@ -212,7 +212,7 @@ public class SourceMigrator : EntityMigratorBase
 
         context.Files = FileSourceOptions.Create(settings, context.Db, source);
 
-        if (settings.DownloadImages && context.Files.GetMode(SourceFileArea.Image) == SourceFileMode.Disabled &&
+        if (settings.DownloadImages && context.Files.GetMode(SourceFileArea.Image) == ImageSource.StoreUrl &&
             OpenCartFileDownloader.BuildImageUrl(context.Files.StoreUrl, "placeholder.png") == null)
         {
             await WarnAsync(context, "No source file access is configured, so product images will be located on the source shop's own public address. Relocated or private images may not download, provide the source folder, URL or FTP access to resolve them.");

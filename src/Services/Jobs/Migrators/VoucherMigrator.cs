@@ -49,14 +49,14 @@ public class VoucherMigrator(MigrationServices services, IGiftCardService giftCa
     {
         await BeginExtractAsync(context);
 
-        await ExtractPagedAsync(context, "oc_voucher", "voucher_id", "Voucher", async page =>
+        await ExtractPagedAsync(context, "voucher", OpenCartQueries.VoucherPage, "voucher_id", async page =>
         {
             var ids = page.Select(row => row.Long("voucher_id")).ToList();
 
             //the redeemed amount is the sum of the history entries
             var amounts = context.Schema.HasVoucherHistory
-                ? (await ChildrenAsync(context, "oc_voucher_history", ids)).GroupBy(row => row.Long("voucher_id"))
-                .ToDictionary(group => group.Key, group => group.Sum(row => row.Dec("amount")))
+                ? (await ChildrenAsync(context, OpenCartQueries.VoucherUsage, ids)).GroupBy(row => row.Long("voucher_id"))
+                .ToDictionary(group => group.Key, group => group.Sum(row => row.Dec("used")))
                 : new Dictionary<long, decimal>();
 
             var rows = new List<MigrationStaging>();
@@ -70,7 +70,8 @@ public class VoucherMigrator(MigrationServices services, IGiftCardService giftCa
                     ("id", "voucher_id"), ("order", "order_id"), ("code", "code"), ("senderName", "from_name"),
                     ("senderEmail", "from_email"), ("recipientName", "to_name"), ("recipientEmail", "to_email"),
                     ("themeId", "voucher_theme_id"), ("message", "message"), ("amount", "amount"), ("date_added", "date_added"),
-                    ("statusId", "status"), ("themeName", "voucher_theme_name"));
+                    ("statusId", "order_status_id"), ("themeName", "voucher_theme_name"));
+                entity["disabled"] = row.Int("status", 1) == 0;
 
                 entity["redeemed"] = amounts.TryGetValue(id, out var redeemed) ? redeemed : 0;
 
@@ -91,7 +92,7 @@ public class VoucherMigrator(MigrationServices services, IGiftCardService giftCa
         await LoadRootsAsync(context, [OpenCartEntityType.Voucher], OpenCartMigrationDefaults.LoadBatchDefault, async batch =>
         {
             await _services.MapService.GetManyAsync(context.StoreId, batch.Select(row => row.SourceKey));
-        }, LoadVoucherAsync);
+        }, (row, json) => LoadVoucherAsync(context, row, json));
     }
 
     /// <summary>
@@ -102,7 +103,7 @@ public class VoucherMigrator(MigrationServices services, IGiftCardService giftCa
         if (IsCurrencyBlocked(context))
             return LoadResult.Skipped("Blocked by a currency conversion failure.");
 
-        var sourceId = OpenCartJson.Long(json, "id") ?? SourceKeys.Parse(row.SourceKey).sourceId;
+        var sourceId = OpenCartJson.Long(json, "id") ?? SourceKeys.Parse(row.SourceKey).Id;
         var code = OpenCartJson.Str(json, "code")?.Trim();
 
         if (string.IsNullOrEmpty(code))
@@ -150,7 +151,7 @@ public class VoucherMigrator(MigrationServices services, IGiftCardService giftCa
 
         giftCard.GiftCardType = GiftCardType.Virtual;
         giftCard.Amount = await ToPrimaryAsync(context, balanceApplied ? Math.Max(0, amount + redeemed) : amount);
-        giftCard.IsGiftCardActivated = OpenCartJson.Bool(json, "disabled") && amount + redeemed > 0 && activated;
+        giftCard.IsGiftCardActivated = !OpenCartJson.Bool(json, "disabled") && amount + redeemed > 0 && activated;
         giftCard.RecipientName = CommonHelper.EnsureMaximumLength(HtmlHelper.SingleLine(EntityMigratorBase.Decode(OpenCartJson.Str(json, "recipientName"))), 1000);
         giftCard.RecipientEmail = CommonHelper.EnsureMaximumLength(OpenCartJson.Str(json, "recipientEmail")?.Trim(), 1000);
         giftCard.SenderName = CommonHelper.EnsureMaximumLength(HtmlHelper.SingleLine(EntityMigratorBase.Decode(OpenCartJson.Str(json, "senderName"))), 1000);
@@ -160,7 +161,7 @@ public class VoucherMigrator(MigrationServices services, IGiftCardService giftCa
         if (isNew)
         {
             await _giftCardService.InsertGiftCardAsync(giftCard);
-            await _services.MapService.SaveAsync(context.StoreId, OpenCartEntityType.Voucher, row.SourceKey, "GiftCard", giftCard.Id, context.Run.Id, true, giftCard.GiftCardCouponCode, sourceHash: string.Empty);
+            await _services.MapService.SaveAsync(context.StoreId, OpenCartEntityType.Voucher, row.SourceKey, "GiftCard", giftCard.Id, context.Run.Id, true, giftCard.GiftCardCouponCode, contentHash: string.Empty);
         }
         else
         {
@@ -168,7 +169,7 @@ public class VoucherMigrator(MigrationServices services, IGiftCardService giftCa
         }
 
         var extra = new JsonObject { ["code"] = code, ["amount"] = amount, ["redeemed"] = redeemed, ["order"] = orderId, ["currencyCode"] = context.Source?.DefaultCurrencyCode, ["usageRecorded"] = balanceApplied };
-        await _services.MapService.SaveAsync(context.StoreId, OpenCartEntityType.Voucher, row.SourceKey, "GiftCard", giftCard.Id, context.Run.Id, map?.CreatedByPlugin ?? true, giftCard.GiftCardCouponCode, sourceHash: hash, extraJson: extra.ToJsonString());
+        await _services.MapService.SaveAsync(context.StoreId, OpenCartEntityType.Voucher, row.SourceKey, "GiftCard", giftCard.Id, context.Run.Id, map?.CreatedByPlugin ?? true, giftCard.GiftCardCouponCode, contentHash: hash, extraJson: extra.ToJsonString());
 
         return isNew ? LoadResult.Inserted(giftCard.Id) : LoadResult.Updated(giftCard.Id);
     }

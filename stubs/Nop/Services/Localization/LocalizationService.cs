@@ -84,8 +84,10 @@ public class LocalizationService : ILocalizationService
         _staticCacheManager = staticCacheManager;
     }
 
-    /// <summary>The admin works in the first language (by display order); there is no language switch in the stand-in.</summary>
-    protected virtual async Task<int> GetWorkingLanguageIdAsync() =>
+    protected int? _workingLanguageId;
+
+    /// <summary>The admin works in the first language (by display order); there is no language switch in the stand-in. Kept for the scope.</summary>
+    protected virtual async Task<int> GetWorkingLanguageIdAsync() => _workingLanguageId ??=
         (await _languageRepository.Table.OrderBy(l => l.DisplayOrder).ThenBy(l => l.Id).FirstOrDefaultAsync())?.Id ?? 0;
 
     protected virtual Task<Dictionary<string, string>> GetAllResourcesAsync(int languageId) =>

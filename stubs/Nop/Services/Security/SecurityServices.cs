@@ -80,7 +80,7 @@ public class EncryptionService : IEncryptionService
 {
     protected readonly string _encryptionKey;
 
-    public EncryptionService(IConfiguration configuration)
+    public EncryptionService(IConfiguration configuration = null)
     {
         _encryptionKey = configuration?["Security:EncryptionKey"] is { Length: > 0 } key ? key : "stand-in-encryption-key";
     }

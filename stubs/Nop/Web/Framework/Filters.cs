@@ -81,8 +81,8 @@ public sealed class CheckPermissionAttribute : TypeFilterAttribute
 }
 
 /// <summary>
-/// Validates the anti-forgery token of admin POSTs. Being an anti-forgery policy, the one nearest to the action wins over
-/// class-level ones (also over [AutoValidateAntiforgeryToken]), so [AdminAntiForgery(true)] on an action turns validation off there.
+/// Validates the anti-forgery token of admin POSTs. Its filter is an anti-forgery policy ordered like [AutoValidateAntiforgeryToken]'s,
+/// so the one nearest to the action is the effective policy: [AdminAntiForgery(true)] on an action turns validation off there.
 /// </summary>
 [AttributeUsage(AttributeTargets.Class | AttributeTargets.Method, AllowMultiple = false)]
 public sealed class AdminAntiForgeryAttribute : TypeFilterAttribute
@@ -90,6 +90,7 @@ public sealed class AdminAntiForgeryAttribute : TypeFilterAttribute
     public AdminAntiForgeryAttribute(bool ignore = false) : base(typeof(AdminAntiForgeryFilter))
     {
         Arguments = [ignore];
+        Order = 1000;
     }
 
     private class AdminAntiForgeryFilter(bool ignoreFilter, IAntiforgery antiforgery) : IAsyncAuthorizationFilter, IAntiforgeryPolicy

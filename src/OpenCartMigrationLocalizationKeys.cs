@@ -1,0 +1,11 @@
+namespace MelveVo.Plugin.Misc.OpenCartMigrationToolkit;
+
+/// <summary>
+/// Resource key suffixes (under OpenCartMigrationDefaults.ResourcePrefix) of the settings page
+/// </summary>
+public static class OpenCartMigrationLocalizationKeys
+{
+    public const string TestUrlRequired = "Fields.TestUrl.Required";
+
+    public const string RegenerateBridgeTokenSuccess = "Notification.BridgeTokenRegenerated";
+}
