@@ -171,7 +171,7 @@ public static class OpenCartQueries
     public static string CustomerPage(SchemaInfo schema, bool storeFilter) =>
         "SELECT c.customer_id, c.firstname, c.lastname, c.email, " + Col(schema, "customer", "telephone", "c") + ", c.password, " + Col(schema, "customer", "salt", "c") + ", c.newsletter, " +
         $"{Col(schema, "customer", "ip", "c")}, {Col(schema, "customer", "safe", "c")}, c.status, {Col(schema, "customer", "customer_group_id", "c", "0")}, " +
-        Col(schema, "customer", "token", "c") +
+        Col(schema, "customer", "token", "c") + ", " + Col(schema, "customer", "address_id", "c", "0") +
         ", c.date_added FROM `{p}customer` c WHERE customer_id > @last" + (storeFilter ? " AND store_id = @store" : string.Empty) + " ORDER BY customer_id LIMIT @n";
     public static string CustomerAddresses(SchemaInfo schema) => "SELECT a.address_id, a.customer_id, a.firstname, a.lastname, " + Col(schema, "address", "company", "a", "''") + ", a.address_1, a.city, a.postcode, a.country_id, " + Col(schema, "address", "zone_id", "a", "0", "zone_id") + " FROM `{p}address` a";
 

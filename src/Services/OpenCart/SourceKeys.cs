@@ -294,7 +294,7 @@ public static class SourceKeys
     /// </summary>
     /// <param name="id">Source coupon history identifier</param>
     /// <returns>Coupon history key</returns>
-    public static string CouponHistory(long id) => Of("product_option_value", id);
+    public static string CouponHistory(long id) => Of("coupon_history", id);
 
     /// <summary>
     /// Builds a voucher key

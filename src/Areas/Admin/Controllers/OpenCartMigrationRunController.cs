@@ -179,7 +179,7 @@ public class OpenCartMigrationRunController : BaseAdminController
         if (!string.IsNullOrEmpty(run.SummaryJson))
             try
             {
-                if (Enum.TryParse<SchemaFamily>(OpenCartJson.Str(OpenCartJson.Parse(run.SummaryJson), "SchemaFamily"), out var family) &&
+                if (Enum.TryParse<SchemaFamily>(OpenCartJson.Str(OpenCartJson.Parse(run.SummaryJson), "sourceFamily"), out var family) &&
                     family != SchemaFamily.Auto)
                     return await _localizationService.GetLocalizedEnumAsync(family);
             }

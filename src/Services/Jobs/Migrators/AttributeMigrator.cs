@@ -81,10 +81,10 @@ public class AttributeMigrator : EntityMigratorBase
             var id = row.Long(idColumn);
 
             var json = OpenCartJson.Put(new JsonObject(),
-                row, (SourceJsonKeys.SourceId, idColumn), (SourceJsonKeys.LanguageId, OpenCartColumns.LanguageId));
+                row, (idColumn, idColumn), (OpenCartColumns.SortOrder, OpenCartColumns.SortOrder), (SourceJsonKeys.LanguageId, OpenCartColumns.LanguageId));
 
             if (!string.IsNullOrEmpty(groupColumn))
-                json[SourceJsonKeys.ParentId] = row.Long(groupColumn);
+                json[groupColumn] = row.Long(groupColumn);
 
             var names = new JsonObject();
             foreach (var description in descriptions[id])

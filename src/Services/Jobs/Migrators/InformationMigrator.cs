@@ -88,7 +88,7 @@ public class InformationMigrator : TopicMigratorBase
             if (string.IsNullOrWhiteSpace(map.ExtraJson) || map.NopEntityId == 0) continue;
             var json = OpenCartJson.Parse(map.ExtraJson);
             if (OpenCartJson.Bool(json, "bottom"))
-                bottom.Add($"{OpenCartJson.Str(json, "id")} ({OpenCartJson.Str(json, "title")})");
+                bottom.Add($"{OpenCartJson.Str(json, "system_name")} ({OpenCartJson.Str(json, "title")})");
         }
 
         if (!bottom.Any()) return;

@@ -128,7 +128,7 @@ public class OptionMigrator : EntityMigratorBase
         var createdByPlugin = map?.NopEntityId == attribute.Id ? map.CreatedByPlugin : attributeCreated;
         var mapExtra = new JsonObject { ["option_type"] = optionType };
         if (map is null || map.NopEntityId != attribute.Id)
-            await _services.MapService.SaveAsync(context.StoreId, OpenCartEntityType.Option, row.SourceKey, null,
+            await _services.MapService.SaveAsync(context.StoreId, OpenCartEntityType.Option, row.SourceKey, nameof(ProductAttribute),
                 attribute.Id, context.Run.Id, createdByPlugin, name, contentHash: string.Empty, extraJson: mapExtra.ToJsonString());
 
         if (createdByPlugin && attribute.Name != name && !attributeCreated)
@@ -148,7 +148,7 @@ public class OptionMigrator : EntityMigratorBase
 
         await SaveValuesAsync(context, attribute, createdByPlugin, name, OpenCartJson.Arr(json, "values").ToList());
 
-        await _services.MapService.SaveAsync(context.StoreId, OpenCartEntityType.Option, row.SourceKey, null,
+        await _services.MapService.SaveAsync(context.StoreId, OpenCartEntityType.Option, row.SourceKey, nameof(ProductAttribute),
             attribute.Id, context.Run.Id, createdByPlugin, name, contentHash: jsonHash, extraJson: mapExtra.ToJsonString());
         return attributeCreated ? LoadResult.Inserted(attribute.Id) : LoadResult.Updated(attribute.Id);
     }
@@ -230,7 +230,7 @@ public class OptionMigrator : EntityMigratorBase
             var picture = existing is null
                 ? await InsertPictureAsync(bytes, mime, defaultName, defaultName)
                 : await UpdatePictureAsync(existing.Id, bytes, mime, defaultName, title);
-            await _services.MapService.SaveAsync(context.StoreId, OpenCartEntityType.OptionValueImage, key, null,
+            await _services.MapService.SaveAsync(context.StoreId, OpenCartEntityType.OptionValueImage, key, nameof(Picture),
                 picture.Id, context.Run.Id, true, extraJson: path);
             pictures[id] = picture.Id;
         }
@@ -313,7 +313,7 @@ public class OptionMigrator : EntityMigratorBase
                 nopEntityId = predefinedValue.Id;
             }
 
-            await _services.MapService.SaveAsync(context.StoreId, OpenCartEntityType.OptionValue, valueKey, null,
+            await _services.MapService.SaveAsync(context.StoreId, OpenCartEntityType.OptionValue, valueKey, nameof(PredefinedProductAttributeValue),
                 nopEntityId,
                 context.Run.Id, createdByPlugin, valueName, attribute.Id, extraJson: valueExtra.ToJsonString());
         }
