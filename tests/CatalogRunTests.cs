@@ -1,95 +1,90 @@
 using MelveVo.Plugin.Misc.OpenCartMigrationToolkit.Domain;
 using MelveVo.Plugin.Misc.OpenCartMigrationToolkit.Services;
-using Microsoft.Extensions.DependencyInjection;
-using Nop.Core.Domain.Directory;
-using Nop.Core.Domain.Menus;
-using Nop.Data;
-using Nop.Services.Configuration;
 
 namespace MelveVo.Plugin.Misc.OpenCartMigrationToolkit.Tests;
 
-/// <summary>A run of the catalog steps over the sample shop, started from the dashboard (MySQL, install-default settings).</summary>
-public class CatalogRun : HostFactory, IAsyncLifetime
+[Collection(nameof(ShopRun))]
+public class CatalogRunTests(ShopRun run)
 {
-    public static readonly MigrationStepType[] Steps =
-    [
-        MigrationStepType.Localization, MigrationStepType.Categories, MigrationStepType.Manufacturers,
-        MigrationStepType.Options, MigrationStepType.Attributes, MigrationStepType.Products
-    ];
+    private Task<long> Count(string sql, params (string, object)[] parameters) => run.CountAsync(sql, parameters);
 
-    public MigrationRun Run { get; private set; }
-    public IList<MigrationStep> RunSteps { get; private set; }
+    private async Task<int> MapsAsync(OpenCartEntityType type) => (await run.Get<MigrationMapService>().GetByTypeAsync(run.Run.StoreId, type)).Count;
 
-    public T Get<T>() => Services.CreateScope().ServiceProvider.GetRequiredService<T>();
-
-    /// <summary>Starts a run of the catalog steps on the dashboard and waits for it to end.</summary>
-    public async Task<MigrationRun> StartAndWaitAsync()
-    {
-        var client = Admin.Client(this);
-        var response = await client.PostFormAsync("/Admin/OpenCartMigrationToolkit/Dashboard", "/Admin/OpenCartMigrationRun/Start",
-            Steps.Select(step => new KeyValuePair<string, string>("Steps", ((int)step).ToString())));
-        var answer = await response.Content.ReadAsStringAsync();
-        var runId = int.Parse(System.Text.RegularExpressions.Regex.Match(answer, "\"runId\":(\\d+)").Groups[1].Value);
-        var runs = Get<MigrationRunService>();
-        for (var waited = 0; waited < 600; waited++)
-        {
-            var run = await runs.GetRunByIdAsync(runId);
-            if (MigrationRunService.IsFinal(run))
-                return run;
-            await Task.Delay(500);
-        }
-        throw new TimeoutException(answer);
-    }
-
-    public async Task InitializeAsync()
-    {
-        var settingsService = Get<MigrationSettingsService>();
-        var settings = await settingsService.LoadAsync();
-        var shop = Shop.Settings(SourceTransport.MySql);
-        settings.Enabled = true;
-        (settings.Transport, settings.DbHost, settings.DbPort, settings.DbName, settings.DbUser, settings.DbPassword, settings.TablePrefix, settings.StoreUrl) =
-            (shop.Transport, shop.DbHost, shop.DbPort, shop.DbName, shop.DbUser, shop.DbPassword, shop.TablePrefix, shop.StoreUrl);
-        await Get<ISettingService>().SaveSettingAsync(settings);
-
-        // what a fresh nopCommerce install has and the host's seed leaves out: a published main menu, the countries
-        await Get<IRepository<Menu>>().InsertAsync(new Menu { Name = "Main menu", MenuTypeId = (int)MenuType.Main, Published = true });
-        foreach (var (name, iso2, iso3) in new[] { ("United States", "US", "USA"), ("United Kingdom", "GB", "GBR"), ("Germany", "DE", "DEU") })
-            await Get<IRepository<Country>>().InsertAsync(new Country { Name = name, TwoLetterIsoCode = iso2, ThreeLetterIsoCode = iso3, Published = true, AllowsBilling = true, AllowsShipping = true });
-
-        Run = await StartAndWaitAsync();
-        RunSteps = await Get<MigrationRunService>().GetStepsAsync(Run.Id);
-    }
-
-    Task IAsyncLifetime.DisposeAsync() => Task.CompletedTask;
-
-    /// <summary>Number of rows matching the SQL.</summary>
-    public Task<long> CountAsync(string sql, params (string, object)[] parameters) => ScalarAsync<long>(sql, parameters);
-}
-
-public class CatalogRunTests(CatalogRun run) : IClassFixture<CatalogRun>
-{
     [Fact]
-    public async Task Dump()
+    public async Task SourceStepWritesTheSummaryAndTheRunCompletes()
     {
-        var logs = await run.Get<MigrationLogService>().GetLastAsync(run.Run.Id, 200);
-        var text = $"run {run.Run.Status} {run.Run.SummaryJson}\n" +
-            string.Join("\n", run.RunSteps.Select(s => $"{s.StepType} {s.Status} ext={s.Extracted} ok={s.Succeeded} upd={s.Updated} skip={s.Skipped} fail={s.Failed} {s.LastError} {s.Message}")) + "\n" +
-            string.Join("\n", logs.OrderBy(l => l.Id).Select(l => $"[{l.StepTypeId}/{l.LogLevelId}] {l.SourceKey} {l.Message} {l.Details}"));
-        await using var connection = new MySqlConnector.MySqlConnection(run.ConnectionString);
-        await connection.OpenAsync();
-        foreach (var table in new[] { "Category", "Manufacturer", "Product", "ProductPicture", "Picture", "TierPrice", "ProductAttribute", "ProductAttributeMapping", "ProductAttributeValue", "PredefinedProductAttributeValue", "ProductAttributeCombination",
-                     "SpecificationAttributeGroup", "SpecificationAttribute", "SpecificationAttributeOption", "ProductSpecificationAttribute", "UrlRecord", "LocalizedProperty", "ProductCategory", "ProductManufacturer", "RelatedProduct", "ProductTag", "ProductProductTagMapping",
-                     "StoreMapping", "MenuItem", "StateProvince", "TaxCategory", "CustomerRole", "Download", "solvitra_ocmt_migration_map" })
-        {
-            try
-            {
-                await using var reader = await new MySqlConnector.MySqlCommand($"SELECT * FROM `{table}`", connection).ExecuteReaderAsync();
-                text += $"\n== {table}\n";
-                while (await reader.ReadAsync())
-                    text += string.Join(" | ", Enumerable.Range(0, reader.FieldCount).Where(i => reader.GetFieldType(i) != typeof(byte[])).Select(i => $"{reader.GetName(i)}={reader.GetValue(i)}")) + "\n";
-            }
-            catch (Exception e) { text += $"\n== {table}: {e.Message}\n"; }
-        }
-        File.WriteAllText("/tmp/h7cat/run.txt", text);
+        Assert.Equal(MigrationRunStatus.Completed, run.Run.Status);
+        Assert.Equal("Sample Shop (127.0.0.1)", run.Run.SourceName);
+        Assert.Contains("\"sourceFamily\": \"V30\"", run.Run.SummaryJson);
+        Assert.All(run.RunSteps, step => Assert.Equal(0, step.Failed));
+        // nothing changed at the shop: the second run updates nothing
+        Assert.All(run.SecondRunSteps.Where(step => step.StepType != MigrationStepType.Source), step => Assert.Equal((0, 0), (step.Succeeded, step.Updated)));
+    }
+
+    [Fact]
+    public async Task LocalizationStepAddsStatesTaxCategoriesAndRoles()
+    {
+        Assert.Equal(4, await Count("SELECT COUNT(*) FROM StateProvince WHERE Abbreviation IN ('BER','CA','GTL','NY')"));
+        Assert.Equal(2, await Count("SELECT COUNT(*) FROM TaxCategory WHERE Name IN ('Taxable Goods','Downloadable Products')"));
+        Assert.Equal(1, await Count("SELECT COUNT(*) FROM CustomerRole WHERE Name LIKE '%Wholesale'"));
+        Assert.Equal(4, await MapsAsync(OpenCartEntityType.Zone));
+    }
+
+    [Fact]
+    public async Task CategoryStepKeepsTheTreeSlugsTranslationsAndMenu()
+    {
+        Assert.Equal(6, await Count("SELECT COUNT(*) FROM Category"));
+        Assert.Equal(1, await Count("SELECT COUNT(*) FROM Category c JOIN Category p ON p.Id = c.ParentCategoryId JOIN Category g ON g.Id = p.ParentCategoryId WHERE c.Name = 'Laptops' AND p.Name = 'Computers' AND g.Name = 'Electronics'"));
+        Assert.Equal(1, await Count("SELECT COUNT(*) FROM UrlRecord u JOIN Category c ON c.Id = u.EntityId WHERE u.EntityName = 'Category' AND u.Slug = 'laptops' AND c.Name = 'Laptops'"));
+        Assert.Equal(1, await Count("SELECT COUNT(*) FROM LocalizedProperty WHERE LocaleKeyGroup = 'Category' AND LocaleKey = 'Name' AND LocaleValue = 'Notebooks'"));
+        Assert.Equal(2, await Count("SELECT COUNT(*) FROM MenuItem WHERE Title IN ('Electronics','Books')"));
+        Assert.Equal(6, await MapsAsync(OpenCartEntityType.Category));
+    }
+
+    [Fact]
+    public async Task ManufacturerStepAddsBrandsWithSlugAndPicture()
+    {
+        Assert.Equal(1, await Count("SELECT COUNT(*) FROM Manufacturer m JOIN UrlRecord u ON u.EntityId = m.Id AND u.EntityName = 'Manufacturer' WHERE m.Name = 'Acme' AND u.Slug = 'acme' AND m.PictureId > 0"));
+        Assert.Equal(3, await Count("SELECT COUNT(*) FROM Manufacturer"));
+        Assert.Equal(3, await MapsAsync(OpenCartEntityType.Manufacturer));
+    }
+
+    [Fact]
+    public async Task OptionStepAddsProductAttributesWithPredefinedValues()
+    {
+        Assert.Equal(4, await Count("SELECT COUNT(*) FROM ProductAttribute"));
+        Assert.Equal(3, await Count("SELECT COUNT(*) FROM PredefinedProductAttributeValue v JOIN ProductAttribute a ON a.Id = v.ProductAttributeId WHERE a.Name = 'Size'"));
+        Assert.Equal(7, await MapsAsync(OpenCartEntityType.OptionValue));
+    }
+
+    [Fact]
+    public async Task AttributeStepAddsSpecificationGroupsAttributesAndFilterOptions()
+    {
+        Assert.Equal(1, await Count("SELECT COUNT(*) FROM SpecificationAttribute a JOIN SpecificationAttributeGroup g ON g.Id = a.SpecificationAttributeGroupId WHERE a.Name = 'Memory' AND g.Name = 'Technical'"));
+        Assert.Equal(2, await Count("SELECT COUNT(*) FROM SpecificationAttributeOption o JOIN SpecificationAttribute a ON a.Id = o.SpecificationAttributeId WHERE a.Name = 'Colour'"));
+        Assert.Equal(4, await MapsAsync(OpenCartEntityType.Filter));
+    }
+
+    [Fact]
+    public async Task ProductStepMovesEveryProductWithItsParts()
+    {
+        // the shop's six (the order step adds a placeholder for a deleted product, see SalesRunTests)
+        Assert.Equal(6, await Count("SELECT COUNT(*) FROM Product WHERE Sku NOT LIKE 'OC-MISSING%'"));
+        Assert.Equal(6, await MapsAsync(OpenCartEntityType.Product));
+        // SKU, price and the undated special, weight and size in the store's units (kg, inches)
+        Assert.Equal(1, await Count("SELECT COUNT(*) FROM Product WHERE Sku = 'SPX' AND Price = 699 AND Weight = 0.18 AND Length = 5.9055 AND CreatedOnUtc = '2023-01-06 10:00:00'"));
+        Assert.Equal(1, await Count("SELECT COUNT(*) FROM Product WHERE Sku = 'TS01' AND Price = 17.99 AND OldPrice = 19.99"));
+        Assert.Equal(5, await Count("SELECT COUNT(*) FROM TierPrice"));
+        Assert.Equal(6, await Count("SELECT COUNT(*) FROM ProductPicture"));
+        Assert.Equal(3, await Count("SELECT COUNT(*) FROM RelatedProduct"));
+        Assert.Equal(7, await Count("SELECT COUNT(*) FROM ProductCategory"));
+        Assert.Equal(3, await Count("SELECT COUNT(*) FROM ProductManufacturer"));
+        Assert.Equal(2, await Count("SELECT COUNT(*) FROM ProductProductTagMapping m JOIN Product p ON p.Id = m.ProductId WHERE p.Sku = 'LP15SKU'"));
+        Assert.Equal(5, await Count("SELECT COUNT(*) FROM ProductAttributeMapping"));
+        Assert.Equal(2, await Count("SELECT COUNT(*) FROM ProductAttributeCombination c JOIN Product p ON p.Id = c.ProductId WHERE p.Sku = 'SPX'"));
+        Assert.Equal(9, await Count("SELECT COUNT(*) FROM ProductSpecificationAttribute"));
+        // the product whose image is missing is loaded and the miss logged
+        Assert.Equal(1, await Count("SELECT COUNT(*) FROM Product WHERE Sku = 'BKNOV'"));
+        Assert.Contains(await run.Get<MigrationLogService>().GetLastAsync(run.Run.Id, 500), log => log.SourceKey == "product_main_image:3");
     }
 }

@@ -1,6 +1,10 @@
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Mvc.Testing;
+using Microsoft.Extensions.Hosting;
 using MySqlConnector;
+
+// the plug-in reaches services through the static EngineContext, which holds one host at a time
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace MelveVo.Plugin.Misc.OpenCartMigrationToolkit.Tests;
 
@@ -15,6 +19,16 @@ public class HostFactory : WebApplicationFactory<Program>
 
     protected override void ConfigureWebHost(IWebHostBuilder builder) =>
         builder.UseSetting("ConnectionStrings:Nop", ConnectionString);
+
+    private static readonly SemaphoreSlim Starting = new(1, 1);
+
+    /// <summary>The host installs the plug-in through the process-wide EngineContext, so one host starts at a time.</summary>
+    protected override IHost CreateHost(IHostBuilder builder)
+    {
+        Starting.Wait();
+        try { return base.CreateHost(builder); }
+        finally { Starting.Release(); }
+    }
 
     /// <summary>One value from the host's database.</summary>
     public async Task<T> ScalarAsync<T>(string sql, params (string Name, object Value)[] parameters)

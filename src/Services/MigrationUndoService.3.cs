@@ -24,7 +24,8 @@ namespace MelveVo.Plugin.Misc.OpenCartMigrationToolkit.Services
             _reviewedProductIds.Clear();
             _failedMapIds.Clear();
 
-            var step = await _runService.GetOrCreateStepAsync(run.Id, MigrationStepType.Undo);
+            var step = await _runService.GetOrCreateStepAsync(run.Id,
+                run.Mode == MigrationRunMode.Clear ? MigrationStepType.Clear : MigrationStepType.Undo);
             context.Step = step;
             step.Status = MigrationStepStatus.Loading;
             step.StartedOnUtc ??= DateTime.UtcNow;

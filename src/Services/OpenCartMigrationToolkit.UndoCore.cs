@@ -198,7 +198,7 @@ namespace MelveVo.Plugin.Misc.OpenCartMigrationToolkit.Services
 
         protected Task LogAsync(MigrationContext context, MigrationLogLevel level, string message,
             string details = null, MigrationMap map = null) =>
-            _logService.LogAsync(context.Settings, context.Run.Id, Domain.MigrationStepType.Undo, level, message,
+            _logService.LogAsync(context.Settings, context.Run.Id, context.Step.StepType, level, message,
                 details, map?.EntityType, map?.SourceKey, map?.NopEntityId ?? 0);
 
         protected async Task SaveProgressAsync(MigrationContext context)
@@ -208,7 +208,7 @@ namespace MelveVo.Plugin.Misc.OpenCartMigrationToolkit.Services
             context.Run.CancelRequested = cancelRequested;
             context.Run.PauseRequested = pauseRequested;
             context.Run.HeartbeatUtc = DateTime.UtcNow;
-            context.Run.CurrentStepTypeId = (int)Domain.MigrationStepType.Undo;
+            context.Run.CurrentStepTypeId = context.Step.StepTypeId;
             context.LastHeartbeatUtc = DateTime.UtcNow;
             await _runService.UpdateRunStateAsync(context.Run);
         }

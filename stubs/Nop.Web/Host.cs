@@ -5,6 +5,7 @@ using Nop.Core;
 using Nop.Core.Domain.Customers;
 using Nop.Core.Domain.Directory;
 using Nop.Core.Domain.Localization;
+using Nop.Core.Domain.Menus;
 using Nop.Core.Domain.Messages;
 using Nop.Core.Domain.ScheduleTasks;
 using Nop.Core.Domain.Stores;
@@ -53,6 +54,14 @@ public static class NopHost
         await dimensions.InsertAsync(new MeasureDimension { SystemKeyword = "feet", Ratio = 0.08333333m });
         await dimensions.InsertAsync(new MeasureDimension { SystemKeyword = "meters", Ratio = 0.0254m });
         await dimensions.InsertAsync(new MeasureDimension { SystemKeyword = "millimetres", Ratio = 25.4m });
+
+        var countries = sp.GetRequiredService<IRepository<Country>>();
+        foreach (var (name, two, three, number) in new[] { ("United States", "US", "USA", 840), ("Canada", "CA", "CAN", 124),
+                     ("United Kingdom", "GB", "GBR", 826), ("Germany", "DE", "DEU", 276), ("France", "FR", "FRA", 250) })
+            await countries.InsertAsync(new Country { Name = name, TwoLetterIsoCode = two, ThreeLetterIsoCode = three, NumericIsoCode = number,
+                AllowsBilling = true, AllowsShipping = true, Published = true });
+        await sp.GetRequiredService<IRepository<Menu>>().InsertAsync(new Menu { Name = "Main menu", MenuTypeId = (int)MenuType.Main, Published = true });
+        await sp.GetRequiredService<IRepository<NewsLetterSubscriptionType>>().InsertAsync(new NewsLetterSubscriptionType { Name = "Newsletter", TickedByDefault = true });
 
         var settings = sp.GetRequiredService<ISettingService>();
         await settings.SaveSettingAsync(new CurrencySettings { PrimaryStoreCurrencyId = currency.Id, PrimaryExchangeRateCurrencyId = currency.Id });

@@ -5,7 +5,8 @@
 --   peter@example.com       peter-secret-4   salted sha1, salt Rt4Vb8Nk3
 --   customer 3 (e-mail "not-an-email", turned away) invalid-secret-3, bcrypt
 -- Rows the plug-in turns away: customer 3 (invalid e-mail), product 3's image catalog/products/missing-book.png (no such
--- file), review 3 (empty text); review 4 is unapproved and order 4 has order_status_id 0 (a "missing" order).
+-- file). Review 3 has an empty text (the plug-in titles it after its author); review 4 is unapproved and order 4 has
+-- order_status_id 0 (a "missing" order).
 SET NAMES utf8mb4;
 
 INSERT INTO oc_setting (store_id, code, `key`, `value`, serialized) VALUES

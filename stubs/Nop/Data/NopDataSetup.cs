@@ -7,6 +7,10 @@ using FluentMigrator.Runner.Conventions;
 using Microsoft.Extensions.DependencyInjection;
 using MySqlConnector;
 using Nop.Core;
+using Nop.Core.Domain.Catalog;
+using Nop.Core.Domain.Customers;
+using Nop.Core.Domain.Orders;
+using Nop.Core.Domain.Shipping;
 using Nop.Data.Extensions;
 using Nop.Data.Mapping;
 using Nop.Data.Migrations;
@@ -122,12 +126,44 @@ public class MySqlIndexNameConvention : IIndexConvention
 [NopMigration("2000/01/01 00:00:00", "Nop stand-in base schema", MigrationProcessType.Installation)]
 public class NopStandInSchemaMigration : Migration
 {
+    /// <summary>Owned child rows that go with their parent row (cascading foreign keys), as the plug-in's hard deletes expect.</summary>
+    private static readonly (Type Child, string Column, Type Parent)[] _cascades =
+    [
+        (typeof(OrderItem), nameof(OrderItem.OrderId), typeof(Order)),
+        (typeof(OrderNote), nameof(OrderNote.OrderId), typeof(Order)),
+        (typeof(Shipment), nameof(Shipment.OrderId), typeof(Order)),
+        (typeof(ShipmentItem), nameof(ShipmentItem.ShipmentId), typeof(Shipment)),
+        (typeof(ProductCategory), nameof(ProductCategory.ProductId), typeof(Product)),
+        (typeof(ProductCategory), nameof(ProductCategory.CategoryId), typeof(Category)),
+        (typeof(ProductManufacturer), nameof(ProductManufacturer.ProductId), typeof(Product)),
+        (typeof(ProductManufacturer), nameof(ProductManufacturer.ManufacturerId), typeof(Manufacturer)),
+        (typeof(ProductPicture), nameof(ProductPicture.ProductId), typeof(Product)),
+        (typeof(ProductAttributeMapping), nameof(ProductAttributeMapping.ProductId), typeof(Product)),
+        (typeof(ProductAttributeValue), nameof(ProductAttributeValue.ProductAttributeMappingId), typeof(ProductAttributeMapping)),
+        (typeof(ProductAttributeCombination), nameof(ProductAttributeCombination.ProductId), typeof(Product)),
+        (typeof(ProductSpecificationAttribute), nameof(ProductSpecificationAttribute.ProductId), typeof(Product)),
+        (typeof(TierPrice), nameof(TierPrice.ProductId), typeof(Product)),
+        (typeof(ProductProductTagMapping), nameof(ProductProductTagMapping.ProductId), typeof(Product)),
+        (typeof(StockQuantityHistory), nameof(StockQuantityHistory.ProductId), typeof(Product)),
+        (typeof(CustomerCustomerRoleMapping), nameof(CustomerCustomerRoleMapping.CustomerId), typeof(Customer)),
+        (typeof(CustomerAddressMapping), nameof(CustomerAddressMapping.CustomerId), typeof(Customer)),
+        (typeof(CustomerPassword), nameof(CustomerPassword.CustomerId), typeof(Customer))
+    ];
+
     public override void Up()
     {
+        var created = new HashSet<Type>();
         foreach (var type in NopDataSetup.StandInEntityTypes)
         {
-            if (!Schema.Table(NameCompatibilityManager.GetTableName(type)).Exists())
+            if (!Schema.Table(NameCompatibilityManager.GetTableName(type)).Exists() && created.Add(type))
                 Create.TableFor(type);
+        }
+
+        foreach (var (child, column, parent) in _cascades.Where(cascade => created.Contains(cascade.Child)))
+        {
+            var table = NameCompatibilityManager.GetTableName(child);
+            Create.ForeignKey($"FK_{table}_{column}").FromTable(table).ForeignColumn(NameCompatibilityManager.GetColumnName(child, column))
+                .ToTable(NameCompatibilityManager.GetTableName(parent)).PrimaryColumn(nameof(BaseEntity.Id)).OnDelete(System.Data.Rule.Cascade);
         }
     }
 

@@ -119,16 +119,16 @@ public class OpenCartMigrationMapController : BaseAdminController
         if (string.IsNullOrEmpty(storeUrl) || map.SourceId <= 0)
             return null;
 
-        var slugSegment = family is SchemaFamily.V40 or SchemaFamily.V41 or SchemaFamily.V30 ? "/{0}_id={1}" : "/{0}={1}";
+        var info = family is SchemaFamily.V40 or SchemaFamily.V41 ? ".info" : "/info";
         var path = map.EntityType switch
         {
-            OpenCartEntityType.Product when map.NopEntityName == "Product" => "product/product",
-            OpenCartEntityType.Category when map.NopEntityName == "Category" => "product/category",
+            OpenCartEntityType.Product when map.NopEntityName == "Product" => "product/product&product_id=",
+            OpenCartEntityType.Category when map.NopEntityName == "Category" => "product/category&path=",
             OpenCartEntityType.Manufacturer when map.NopEntityName == "Manufacturer" =>
-                "product/manufacturer.info" + slugSegment + "",
-            OpenCartEntityType.Information when map.NopEntityName == "Information" => "information/information",
+                "product/manufacturer" + info + "&manufacturer_id=",
+            OpenCartEntityType.Information when map.NopEntityName == "Topic" => "information/information&information_id=",
             OpenCartEntityType.Order when map.NopEntityName == "Order" =>
-                "account/invoice" + slugSegment + "",
+                "account/order" + info + "&order_id=",
             _ => null,
         };
 
@@ -154,10 +154,9 @@ public class OpenCartMigrationMapController : BaseAdminController
             "BlogPost" => "Admin/Blog/PostEdit",
             "NewsItem" => "Admin/News/NewsItemEdit",
             "Customer" => "Admin/Customer/Edit",
-            "Order" => "Admin/Order/Edit",
-            "OrderItem" or "OrderShipment" or "GiftCard" or "CustomerPassword" or "CustomerAddress" or
-                "CustomerIp" => "Admin/Customer/Edit",
-            "Review" => "Admin/Catalog/ProductReviews",
+            "Order" or "OrderItem" or "Shipment" => "Admin/Order/Edit",
+            "GiftCard" or "CustomerPassword" or "Address" or "CustomerIp" => "Admin/Customer/Edit",
+            "ProductReview" => "Admin/Catalog/ProductReviews",
             "Topic" => "Admin/Topic/Edit",
             "UrlRecord" => "Admin/UrlRecord/Edit",
             _ => null,
@@ -166,8 +165,8 @@ public class OpenCartMigrationMapController : BaseAdminController
         if (pagePath is null)
             return null;
 
-        var childName = map.NopEntityName is "OrderItem" or "OrderShipment" or "GiftCard" or
-            "CustomerPassword" or "CustomerAddress" or "CustomerIp";
+        var childName = map.NopEntityName is "OrderItem" or "Shipment" or "GiftCard" or
+            "CustomerPassword" or "Address" or "CustomerIp";
 
         var id = childName ? map.ParentNopEntityId : map.NopEntityId;
         if (id <= 0)

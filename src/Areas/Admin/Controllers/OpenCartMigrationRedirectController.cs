@@ -73,9 +73,9 @@ public class OpenCartMigrationRedirectController(
         model.AvailableStores = stores.Select(store => new SelectListItem(store.Name, store.Id.ToString())).ToList();
         model.AvailableStatusCodes =
         [
-            new SelectListItem(await _localizationService.GetResourceAsync("MelveVo.Misc.OpenCartRedirect.StatusCode.Permanent"), "0"),
-            new SelectListItem(await _localizationService.GetResourceAsync("MelveVo.Misc.OpenCartRedirect.StatusCode.Temporary"), "301"),
-            new SelectListItem(await _localizationService.GetResourceAsync("MelveVo.Misc.OpenCartRedirect.StatusCode.NotFound"), "302")
+            new SelectListItem(await _localizationService.GetResourceAsync("MelveVo.Misc.OpenCartRedirect.StatusCode.Permanent"), "301"),
+            new SelectListItem(await _localizationService.GetResourceAsync("MelveVo.Misc.OpenCartRedirect.StatusCode.Temporary"), "302"),
+            new SelectListItem(await _localizationService.GetResourceAsync("MelveVo.Misc.OpenCartRedirect.StatusCode.NotFound"), "0")
         ];
         model.AvailableLanguages =
         [

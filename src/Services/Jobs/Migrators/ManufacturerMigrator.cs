@@ -103,7 +103,7 @@ public class ManufacturerMigrator : EntityMigratorBase
                     ? await InsertPictureAsync(image.Data!, image.MimeType!, manufacturer.Name!, manufacturer.Name)
                     : await UpdatePictureAsync(picture.Id, image.Data!, image.MimeType!, manufacturer.Name!, altAttribute);
 
-                await _services.MapService.SaveAsync(context.StoreId, OpenCartEntityType.ManufacturerImage, imageKey, LoadedToTable,
+                await _services.MapService.SaveAsync(context.StoreId, OpenCartEntityType.ManufacturerImage, imageKey, nameof(Nop.Core.Domain.Media.Picture),
                     picture.Id, context.Run.Id, createdByPlugin: true, parentNopEntityId: manufacturer.Id, extraJson: path);
             }
         }

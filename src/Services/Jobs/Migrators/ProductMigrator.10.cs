@@ -167,7 +167,7 @@ public partial class ProductMigrator : EntityMigratorBase
         await SaveLocalizedAsync(context, product, _ => product.MetaDescription, combination, "meta_description");
         await SaveLocalizedAsync(context, product, _ => product.MetaKeywords, combination, "meta_keyword", text => CommonHelper.EnsureMaximumLength(text, 400));
 
-        var metadata = new JsonObject { ["model"] = code, ["sku"] = product.Sku, ["main_product_id"] = baseProductId, ["combination_index"] = OpenCartJson.TryGet(json, "combination_index", out var combinationIndex) && combinationIndex.ValueKind == JsonValueKind.Object && combinationIndex.EnumerateObject().Any() ? JsonNode.Parse(combinationIndex.GetRawText()) : null, ["next_earliest_after"] = specialDealTimestamp };
+        var metadata = new JsonObject { ["model"] = code, ["sku"] = product.Sku, ["main_product_id"] = baseProductId, ["combination_index"] = OpenCartJson.TryGet(json, "combination_index", out var combinationIndex) && combinationIndex.ValueKind == JsonValueKind.Object && combinationIndex.EnumerateObject().Any() ? JsonNode.Parse(combinationIndex.GetRawText()) : null, ["saleEnd"] = specialDealTimestamp };
 
         await _services.MapService.SaveAsync(context.StoreId, OpenCartEntityType.Product, row.SourceKey, TableNames.Products, product.Id, context.Run.Id, createdByPlugin, keyword ?? string.Empty, 0, dateAvailable, contentHash, extraJson: metadata.ToJsonString());
 

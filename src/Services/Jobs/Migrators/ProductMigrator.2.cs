@@ -89,7 +89,7 @@ public partial class ProductMigrator : EntityMigratorBase
                 ("weight_class_id", "weight_class_id"), ("length", "length"), ("width", "width"), ("height", "height"),
                 ("length_class_id", "length_class_id"), ("subtract", "subtract"), ("minimum", "minimum"), ("sort_order", "sort_order"),
                 ("status", "status"), ("viewed", "viewed"), ("shipping", "shipping"), ("price", "price"), ("points", "points"),
-                ("storage_location", "storage_location"));
+                ("storage_location", "storage_location"), ("date_added", "date_added"), ("date_modified", "date_modified"));
             data[Table.Tag] = ParseObject(row.Str(Table.Tag));
             data[Table.Attribute] = ParseObject(row.Str(Table.Attribute));
 

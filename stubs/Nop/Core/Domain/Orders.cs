@@ -155,10 +155,10 @@ public class OrderNote : BaseEntity
 
 public enum OrderStatus
 {
-    Cancelled = 10,
-    Complete = 20,
-    Pending = 30,
-    Processing = 40
+    Pending = 10,
+    Processing = 20,
+    Complete = 30,
+    Cancelled = 40
 }
 
 public class ReturnRequest : BaseEntity

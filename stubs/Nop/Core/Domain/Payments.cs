@@ -3,8 +3,8 @@ namespace Nop.Core.Domain.Payments;
 
 public enum PaymentStatus
 {
-    Paid = 10,
-    Pending = 20,
-    Refunded = 30,
-    Voided = 40
+    Pending = 10,
+    Paid = 30,
+    Refunded = 40,
+    Voided = 50
 }

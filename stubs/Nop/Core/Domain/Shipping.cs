@@ -23,8 +23,8 @@ public class ShipmentItem : BaseEntity
 
 public enum ShippingStatus
 {
-    Delivered = 10,
+    ShippingNotRequired = 10,
     NotYetShipped = 20,
     Shipped = 30,
-    ShippingNotRequired = 40
+    Delivered = 40
 }

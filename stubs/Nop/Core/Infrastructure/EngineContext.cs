@@ -20,7 +20,7 @@ public class NopEngine : INopEngine
         if (scope != null)
             return scope.ServiceProvider;
 
-        return ServiceProvider?.GetService<IHttpContextAccessor>()?.HttpContext?.RequestServices ?? ServiceProvider
+        return new HttpContextAccessor().HttpContext?.RequestServices ?? ServiceProvider
             ?? throw new InvalidOperationException("The engine has no service provider: call EngineContext.Initialize first");
     }
 
