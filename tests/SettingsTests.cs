@@ -40,8 +40,7 @@ public class SettingsTests(HostFactory host) : IClassFixture<HostFactory>
     {
         var response = await client.PostFormAsync(Page, Action, Form(await client.PageAsync(Page), [.. changes, (button, button)]));
         Assert.Equal(HttpStatusCode.OK, response.StatusCode);
-        var dbg = await response.Content.ReadAsStringAsync(); File.WriteAllText("/tmp/h17/dbg-" + button + ".html", dbg); File.WriteAllText("/tmp/h17/dbg-get.html", await client.PageAsync(Page)); File.WriteAllLines("/tmp/h17/dbg-form.txt", Form(await client.PageAsync(Page), [.. changes, (button, button)]).Select(f => f.Key + "=" + f.Value));
-        return dbg;
+        return await response.Content.ReadAsStringAsync();
     }
 
     private static readonly (string, string)[] MySql = [("Enabled", "true"), ("TransportId", "0"), ("DbHost", "127.0.0.1"), ("DbName", "opencart"),

@@ -11,6 +11,7 @@ using Nop.Core.Domain.ScheduleTasks;
 using Nop.Core.Domain.Stores;
 using Nop.Data;
 using Nop.Services.Configuration;
+using Nop.Services.Localization;
 using Nop.Services.Messages;
 using Nop.Services.Plugins;
 using Nop.Services.ScheduleTasks;
@@ -62,6 +63,15 @@ public static class NopHost
                 AllowsBilling = true, AllowsShipping = true, Published = true });
         await sp.GetRequiredService<IRepository<Menu>>().InsertAsync(new Menu { Name = "Main menu", MenuTypeId = (int)MenuType.Main, Published = true });
         await sp.GetRequiredService<IRepository<NewsLetterSubscriptionType>>().InsertAsync(new NewsLetterSubscriptionType { Name = "Newsletter", TickedByDefault = true });
+
+        // the host's own texts that the plug-in's pages read
+        await sp.GetRequiredService<ILocalizationService>().AddOrUpdateLocaleResourceAsync(new Dictionary<string, string>
+        {
+            ["Admin.Common.All"] = "All", ["Admin.Common.Auto"] = "Auto", ["Admin.Common.Unknown"] = "Unknown",
+            ["Admin.ContentManagement.UrlRedirects.Added"] = "The redirect has been added.",
+            ["Admin.ContentManagement.UrlRedirects.Updated"] = "The redirect has been updated.",
+            ["Admin.ContentManagement.UrlRedirects.Deleted"] = "The redirect has been deleted."
+        }, language.Id);
 
         var settings = sp.GetRequiredService<ISettingService>();
         await settings.SaveSettingAsync(new CurrencySettings { PrimaryStoreCurrencyId = currency.Id, PrimaryExchangeRateCurrencyId = currency.Id });
