@@ -13,24 +13,11 @@ namespace MelveVo.Plugin.Misc.OpenCartMigrationToolkit.Tests;
 /// <summary>The host with the plug-in pointed at the sample shop; the tests run its watchdog task themselves.</summary>
 public class MiscHost : HostFactory
 {
-    public T Get<T>() => Services.CreateScope().ServiceProvider.GetRequiredService<T>();
-
     /// <summary>Saves the shop's settings (changed as asked), starts the Customer step on the dashboard and waits for the run to end.</summary>
     public async Task<MigrationRun> RunCustomersAsync(Action<OpenCartMigrationSettings> change = null)
     {
-        var settings = await Get<MigrationSettingsService>().LoadAsync();
-        var shop = Shop.Settings(SourceTransport.MySql);
-        settings.Enabled = true;
-        (settings.DbHost, settings.DbName, settings.DbUser, settings.DbPassword, settings.StoreUrl) = (shop.DbHost, shop.DbName, shop.DbUser, shop.DbPassword, shop.StoreUrl);
-        change?.Invoke(settings);
-        await Get<ISettingService>().SaveSettingAsync(settings);
-        var response = await Admin.Client(this).PostFormAsync("/Admin/OpenCartMigrationToolkit/Dashboard", "/Admin/OpenCartMigrationRun/Start",
-            [new("Steps", ((int)MigrationStepType.Customers).ToString())]);
-        var runId = int.Parse(System.Text.RegularExpressions.Regex.Match(await response.Content.ReadAsStringAsync(), "\"runId\":(\\d+)").Groups[1].Value);
-        for (var waited = 0; waited < 600; waited++, await Task.Delay(500))
-            if (await Get<MigrationRunService>().GetRunByIdAsync(runId) is var run && MigrationRunService.IsFinal(run))
-                return run;
-        throw new TimeoutException($"run {runId}");
+        await UseShopAsync(change: change);
+        return await StartAndWaitAsync(MigrationStepType.Customers);
     }
 
     /// <summary>Runs the watchdog's task row as the host's task runner does.</summary>

@@ -1,11 +1,8 @@
 using System.Text.Json;
-using System.Text.RegularExpressions;
 using MelveVo.Plugin.Misc.OpenCartMigrationToolkit.Domain;
 using MelveVo.Plugin.Misc.OpenCartMigrationToolkit.Services;
-using Microsoft.Extensions.DependencyInjection;
 using Nop.Core.Domain.Catalog;
 using Nop.Data;
-using Nop.Services.Configuration;
 using Nop.Services.Seo;
 
 namespace MelveVo.Plugin.Misc.OpenCartMigrationToolkit.Tests;
@@ -13,32 +10,12 @@ namespace MelveVo.Plugin.Misc.OpenCartMigrationToolkit.Tests;
 /// <summary>The host after one run of the catalog, information and SEO steps over the sample shop.</summary>
 public class RedirectRun : HostFactory, IAsyncLifetime
 {
-    private HttpClient _client;
-
-    public HttpClient Client => _client ??= Admin.Client(this);
-
-    public T Get<T>() => Services.CreateScope().ServiceProvider.GetRequiredService<T>();
-
-    public async Task SaveSettingsAsync(Action<OpenCartMigrationSettings> change)
-    {
-        var settings = await Get<MigrationSettingsService>().LoadAsync();
-        change(settings);
-        await Get<ISettingService>().SaveSettingAsync(settings);
-    }
-
     public async Task InitializeAsync()
     {
-        var shop = Shop.Settings(SourceTransport.MySql);
-        await SaveSettingsAsync(s => (s.Enabled, s.DbHost, s.DbName, s.DbUser, s.DbPassword, s.StoreUrl) =
-            (true, shop.DbHost, shop.DbName, shop.DbUser, shop.DbPassword, shop.StoreUrl));
-        var steps = new[] { MigrationStepType.Localization, MigrationStepType.Categories, MigrationStepType.Manufacturers,
-            MigrationStepType.Products, MigrationStepType.Information, MigrationStepType.SeoUrls };
-        var answer = await (await Client.PostFormAsync("/Admin/OpenCartMigrationRun/Index", "/Admin/OpenCartMigrationRun/Start",
-            steps.Select(step => new KeyValuePair<string, string>("Steps", ((int)step).ToString())))).Content.ReadAsStringAsync();
-        var runId = int.Parse(Regex.Match(answer, "\"runId\":(\\d+)").Groups[1].Value);
-        for (var polls = 0; polls < 600 && !MigrationRunService.IsFinal(await Get<MigrationRunService>().GetRunByIdAsync(runId)); polls++)
-            await Task.Delay(500);
-        Assert.Equal(MigrationRunStatus.Completed, (await Get<MigrationRunService>().GetRunByIdAsync(runId)).Status);
+        await UseShopAsync();
+        var run = await StartAndWaitAsync(MigrationStepType.Localization, MigrationStepType.Categories, MigrationStepType.Manufacturers,
+            MigrationStepType.Products, MigrationStepType.Information, MigrationStepType.SeoUrls);
+        Assert.Equal(MigrationRunStatus.Completed, run.Status);
     }
 
     Task IAsyncLifetime.DisposeAsync() => Task.CompletedTask;

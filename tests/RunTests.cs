@@ -2,36 +2,15 @@ using System.Text.Json;
 using MelveVo.Plugin.Misc.OpenCartMigrationToolkit.Domain;
 using MelveVo.Plugin.Misc.OpenCartMigrationToolkit.Services;
 using MelveVo.Plugin.Misc.OpenCartMigrationToolkit.Services.Jobs;
-using Microsoft.Extensions.DependencyInjection;
-using Nop.Services.Configuration;
 
 namespace MelveVo.Plugin.Misc.OpenCartMigrationToolkit.Tests;
 
 /// <summary>The host with the plug-in's settings saved for the sample shop, driven through the run dashboard.</summary>
 public class RunHost : HostFactory, IAsyncLifetime
 {
-    private HttpClient _client;
-
     protected virtual SourceTransport Transport => SourceTransport.MySql;
 
-    public HttpClient Client => _client ??= Admin.Client(this);
-
-    public T Get<T>() => Services.CreateScope().ServiceProvider.GetRequiredService<T>();
-
-    public async Task SaveSettingsAsync(Action<OpenCartMigrationSettings> change)
-    {
-        var settings = await Get<MigrationSettingsService>().LoadAsync();
-        change(settings);
-        await Get<ISettingService>().SaveSettingAsync(settings);
-    }
-
-    public Task InitializeAsync() => SaveSettingsAsync(settings =>
-    {
-        var shop = Shop.Settings(Transport);
-        settings.Enabled = true;
-        (settings.Transport, settings.DbHost, settings.DbName, settings.DbUser, settings.DbPassword, settings.BridgeUrl, settings.BridgeToken, settings.StoreUrl) =
-            (shop.Transport, shop.DbHost, shop.DbName, shop.DbUser, shop.DbPassword, shop.BridgeUrl, shop.BridgeToken, shop.StoreUrl);
-    });
+    public Task InitializeAsync() => UseShopAsync(Transport);
 
     Task IAsyncLifetime.DisposeAsync() => Task.CompletedTask;
 

@@ -27,10 +27,11 @@ public class SalesRunTests(ShopRun run)
         Assert.Equal(3, await Count("SELECT COUNT(*) FROM ShoppingCartItem"));
         // the OpenCart hash kept for the legacy login
         Assert.Equal(1, await Count("SELECT COUNT(*) FROM GenericAttribute WHERE `Key` = @key AND Value = '718f7590ca3e6719754182752b0ced13c40e00a1'", ("@key", OpenCartMigrationDefaults.PasswordHashAttribute)));
-        // customer 3 ("not-an-email") is turned away and logged
-        Assert.Equal(0, await Count("SELECT COUNT(*) FROM Customer WHERE Email = 'not-an-email' OR FirstName = 'Broken'"));
+        // customer 3's invalid e-mail ("not-an-email") is turned away and logged: the account gets the placeholder address
+        Assert.Equal(0, await Count("SELECT COUNT(*) FROM Customer WHERE Email = 'not-an-email'"));
+        Assert.Equal(1, await Count("SELECT COUNT(*) FROM Customer WHERE Email = @email AND FirstName = 'Broken'", ("@email", "3@" + OpenCartMigrationDefaults.PlaceholderEmailDomain)));
         Assert.True(await LoggedAsync("customer:3"));
-        Assert.Equal((3, 1), (await MapsAsync(OpenCartEntityType.Customer), run.RunSteps.Single(step => step.StepType == MigrationStepType.Customers).Skipped));
+        Assert.Equal(4, await MapsAsync(OpenCartEntityType.Customer));
         Assert.Equal((4, 3), (await MapsAsync(OpenCartEntityType.Address), await MapsAsync(OpenCartEntityType.Wishlist)));
     }
 

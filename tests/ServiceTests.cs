@@ -1,18 +1,15 @@
 using MelveVo.Plugin.Misc.OpenCartMigrationToolkit.Domain;
 using MelveVo.Plugin.Misc.OpenCartMigrationToolkit.Services;
-using Microsoft.Extensions.DependencyInjection;
 
 namespace MelveVo.Plugin.Misc.OpenCartMigrationToolkit.Tests;
 
 /// <summary>The run and log services, as the host's service provider creates them.</summary>
 public class ServiceTests(HostFactory host) : IClassFixture<HostFactory>
 {
-    private T Get<T>() => host.Services.CreateScope().ServiceProvider.GetRequiredService<T>();
-
     [Fact]
     public async Task RunKeepsItsStepsRequestsAndHeartbeat()
     {
-        var runs = Get<MigrationRunService>();
+        var runs = host.Get<MigrationRunService>();
         var run = await runs.CreateRunAsync(1, "test", MigrationRunMode.Import,
             new[] { MigrationStepType.Categories, MigrationStepType.Products }, null, 1);
         Assert.True(MigrationRunService.HasStep(run, MigrationStepType.Products));
@@ -40,7 +37,7 @@ public class ServiceTests(HostFactory host) : IClassFixture<HostFactory>
     [Fact]
     public async Task LogKeepsWhatTheLogModeAsksAndCountsTopErrors()
     {
-        var logs = Get<MigrationLogService>();
+        var logs = host.Get<MigrationLogService>();
         var settings = new OpenCartMigrationSettings { LogMode = MigrationLogMode.WarningsAndErrors };
         await logs.LogAsync(settings, 7, MigrationStepType.Products, MigrationLogLevel.Info, "left out");
         await logs.LogAsync(settings, 7, MigrationStepType.Products, MigrationLogLevel.Error, "no image");
@@ -58,8 +55,7 @@ public class StepTests(HostFactory host) : IClassFixture<HostFactory>
     [Fact]
     public void HostResolvesTheFifteenStepsInTheirOrder()
     {
-        var steps = host.Services.CreateScope().ServiceProvider
-            .GetRequiredService<IEnumerable<Services.Jobs.IEntityMigrator>>().Select(m => m.StepType);
+        var steps = host.Get<IEnumerable<Services.Jobs.IEntityMigrator>>().Select(m => m.StepType);
         Assert.Equal(Services.Jobs.MigrationSteps.GetSelectableSteps().Prepend(MigrationStepType.Source), steps);
         Assert.Equal(15, steps.Count());
     }

@@ -1,6 +1,5 @@
 using System.Net;
 using System.Text.RegularExpressions;
-using Microsoft.Extensions.DependencyInjection;
 using Nop.Services.Localization;
 
 namespace MelveVo.Plugin.Misc.OpenCartMigrationToolkit.Tests;
@@ -70,8 +69,7 @@ public class SettingsTests(HostFactory host) : IClassFixture<HostFactory>
     {
         var client = Admin.Client(host);
         var page = await PostAsync(client, "save", [.. MySql, ("DbHost", ""), ("DbName", "kept-name")]);
-        var rule = await host.Services.CreateScope().ServiceProvider.GetRequiredService<ILocalizationService>()
-            .GetResourceAsync(OpenCartMigrationDefaults.LOCALE_RESOURCE_DB_HOST_PREFIX + "Required");
+        var rule = await host.Get<ILocalizationService>().GetResourceAsync(OpenCartMigrationDefaults.LOCALE_RESOURCE_DB_HOST_PREFIX + "Required");
         Assert.Contains(rule, page);
         Assert.Contains("value=\"kept-name\"", page);
         Assert.DoesNotContain("value=\"kept-name\"", await client.PageAsync(Page));

@@ -1,7 +1,6 @@
 using System.Text.Json;
 using MelveVo.Plugin.Misc.OpenCartMigrationToolkit.Domain;
 using MelveVo.Plugin.Misc.OpenCartMigrationToolkit.Services.OpenCart;
-using Microsoft.Extensions.DependencyInjection;
 
 namespace MelveVo.Plugin.Misc.OpenCartMigrationToolkit.Tests;
 
@@ -10,8 +9,7 @@ public class SourceTests(HostFactory host) : IClassFixture<HostFactory>
 {
     private async Task<IOpenCartSource> CreateAsync(SourceTransport transport, string token = Shop.BridgeToken)
     {
-        var factory = host.Services.CreateScope().ServiceProvider.GetRequiredService<OpenCartSourceFactory>();
-        return await factory.CreateAsync(Shop.Settings(transport, token));
+        return await host.Get<OpenCartSourceFactory>().CreateAsync(Shop.Settings(transport, token));
     }
 
     [Theory]
@@ -47,7 +45,7 @@ public class SourceTests(HostFactory host) : IClassFixture<HostFactory>
     public async Task ImagesComeOverTheStoreUrlAndAMissingOneIsReported()
     {
         await using var source = await CreateAsync(SourceTransport.MySql);
-        var downloader = host.Services.CreateScope().ServiceProvider.GetRequiredService<OpenCartFileDownloader>();
+        var downloader = host.Get<OpenCartFileDownloader>();
         var files = FileSourceOptions.Create(Shop.Settings(SourceTransport.MySql), source, null);
 
         var (bytes, mime, error) = await downloader.DownloadAsync(files, "catalog/products/phone.jpg", SourceFileArea.Image, 1 << 20, CancellationToken.None);

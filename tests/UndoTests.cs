@@ -2,10 +2,8 @@ using System.Text.RegularExpressions;
 using MelveVo.Plugin.Misc.OpenCartMigrationToolkit.Domain;
 using MelveVo.Plugin.Misc.OpenCartMigrationToolkit.Services;
 using MelveVo.Plugin.Misc.OpenCartMigrationToolkit.Services.Jobs;
-using Microsoft.Extensions.DependencyInjection;
 using Nop.Core.Domain.Menus;
 using Nop.Data;
-using Nop.Services.Configuration;
 using Xunit.Abstractions;
 using Xunit.Sdk;
 
@@ -35,10 +33,7 @@ public class UndoHost : HostFactory, IAsyncLifetime
         "Topic", "ShoppingCartItem", "StateProvince", "TaxCategory", "GenericAttribute", "solvitra_ocmt_migration_map", "solvitra_ocmt_migration_redirect"
     ];
 
-    public HttpClient Client { get; private set; }
     public string Fresh { get; private set; }
-
-    public T Get<T>() => Services.CreateScope().ServiceProvider.GetRequiredService<T>();
 
     /// <summary>Row counts of the tables an import fills.</summary>
     public async Task<string> CountsAsync()
@@ -49,43 +44,11 @@ public class UndoHost : HostFactory, IAsyncLifetime
         return string.Join(" ", counts);
     }
 
-    /// <summary>Posts a dashboard action and returns the run it started, once it has ended.</summary>
-    public async Task<MigrationRun> PostAndWaitAsync(string url, params KeyValuePair<string, string>[] fields)
-    {
-        var response = await Client.PostFormAsync("/Admin/OpenCartMigrationToolkit/Dashboard", url, fields);
-        var answer = await response.Content.ReadAsStringAsync();
-        var runId = Regex.Match(answer, "\"runId\":(\\d+)");
-        Assert.True(runId.Success, answer);
-        return await WaitAsync(int.Parse(runId.Groups[1].Value));
-    }
-
-    public async Task<MigrationRun> WaitAsync(int runId)
-    {
-        var runs = Get<MigrationRunService>();
-        for (var waited = 0; waited < 600; waited++)
-        {
-            var run = await runs.GetRunByIdAsync(runId);
-            if (MigrationRunService.IsFinal(run))
-                return run;
-            await Task.Delay(500);
-        }
-        throw new TimeoutException($"run {runId}");
-    }
-
-    public Task<MigrationRun> ImportAsync(params MigrationStepType[] steps) => PostAndWaitAsync("/Admin/OpenCartMigrationRun/Start",
-        steps.Select(step => new KeyValuePair<string, string>("Steps", ((int)step).ToString())).ToArray());
-
     public async Task InitializeAsync()
     {
-        var settings = await Get<MigrationSettingsService>().LoadAsync();
-        var shop = Shop.Settings(SourceTransport.MySql);
-        (settings.Enabled, settings.AdjustStockOnOrderImport) = (true, true);
-        (settings.Transport, settings.DbHost, settings.DbPort, settings.DbName, settings.DbUser, settings.DbPassword, settings.TablePrefix, settings.StoreUrl) =
-            (shop.Transport, shop.DbHost, shop.DbPort, shop.DbName, shop.DbUser, shop.DbPassword, shop.TablePrefix, shop.StoreUrl);
-        await Get<ISettingService>().SaveSettingAsync(settings);
+        await UseShopAsync(change: settings => settings.AdjustStockOnOrderImport = true);
         await Get<IRepository<Menu>>().InsertAsync(new Menu { Name = "Categories", MenuTypeId = (int)MenuType.Main, DisplayAllCategories = true, DisplayOrder = 5 });
 
-        Client = Admin.Client(this);
         Fresh = await CountsAsync();
     }
 
@@ -103,7 +66,7 @@ public class UndoTests(UndoHost host) : IClassFixture<UndoHost>
     [Fact]
     public async Task ClearStore()
     {
-        await host.ImportAsync([.. UndoHost.Catalog, .. UndoHost.Sales]);
+        await host.StartAndWaitAsync([.. UndoHost.Catalog, .. UndoHost.Sales]);
         Assert.NotEqual(host.Fresh, await host.CountsAsync());
 
         var response = await host.Client.PostFormAsync("/Admin/OpenCartMigrationToolkit/Dashboard", "/Admin/OpenCartMigrationRun/ClearStore", []);
@@ -118,8 +81,8 @@ public class UndoTests(UndoHost host) : IClassFixture<UndoHost>
     [Fact]
     public async Task UndoAll()
     {
-        await host.ImportAsync(UndoHost.Catalog);
-        await host.ImportAsync(UndoHost.Sales);
+        await host.StartAndWaitAsync(UndoHost.Catalog);
+        await host.StartAndWaitAsync(UndoHost.Sales);
         const string menu = "SELECT CONCAT(Published, '/', DisplayOrder) FROM Menu WHERE Name = 'Categories'";
         Assert.StartsWith("1/", await host.ScalarAsync<string>(menu));
 
@@ -133,7 +96,7 @@ public class UndoTests(UndoHost host) : IClassFixture<UndoHost>
     [Fact]
     public async Task UndoHard()
     {
-        var import = await host.ImportAsync([.. UndoHost.Catalog, .. UndoHost.Sales]);
+        var import = await host.StartAndWaitAsync([.. UndoHost.Catalog, .. UndoHost.Sales]);
 
         var run = await host.PostAndWaitAsync($"/Admin/OpenCartMigrationRun/Undo/{import.Id}", Hard);
 
@@ -147,9 +110,9 @@ public class UndoTests(UndoHost host) : IClassFixture<UndoHost>
     {
         const string stock = "SELECT (SELECT SUM(StockQuantity) FROM Product) + (SELECT SUM(StockQuantity) FROM ProductAttributeCombination)";
         const string products = "SELECT COUNT(*) FROM Product WHERE NOT Deleted";
-        await host.ImportAsync(UndoHost.Catalog);
+        await host.StartAndWaitAsync(UndoHost.Catalog);
         var (catalogStock, catalogProducts) = (await host.ScalarAsync<long>(stock), await host.ScalarAsync<long>(products));
-        var sales = await host.ImportAsync(UndoHost.Sales);
+        var sales = await host.StartAndWaitAsync(UndoHost.Sales);
         Assert.NotEqual(catalogStock, await host.ScalarAsync<long>(stock));
 
         var run = await host.PostAndWaitAsync($"/Admin/OpenCartMigrationRun/Undo/{sales.Id}");

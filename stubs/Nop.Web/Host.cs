@@ -37,7 +37,7 @@ public static class NopHost
 
         var language = new Language { Name = "English", LanguageCulture = "en-US", UniqueSeoCode = "en", Published = true, DisplayOrder = 1 };
         await sp.GetRequiredService<IRepository<Language>>().InsertAsync(language);
-        await stores.InsertAsync(new Store { Name = "Your store name", Url = "http://127.0.0.1:5080/", Hosts = "127.0.0.1:5080", DefaultLanguageId = language.Id });
+        await stores.InsertAsync(new Store { Name = "Your store name", Url = "http://127.0.0.1:5080/", DefaultLanguageId = language.Id });
 
         var currency = new Currency { Name = "US Dollar", CurrencyCode = "USD", Rate = 1, DisplayLocale = "en-US", Published = true, DisplayOrder = 1,
             RoundingType = RoundingType.Rounding001, CreatedOnUtc = DateTime.UtcNow, UpdatedOnUtc = DateTime.UtcNow };
@@ -62,7 +62,7 @@ public static class NopHost
             await countries.InsertAsync(new Country { Name = name, TwoLetterIsoCode = two, ThreeLetterIsoCode = three, NumericIsoCode = number,
                 AllowsBilling = true, AllowsShipping = true, Published = true });
         await sp.GetRequiredService<IRepository<Menu>>().InsertAsync(new Menu { Name = "Main menu", MenuTypeId = (int)MenuType.Main, Published = true });
-        await sp.GetRequiredService<IRepository<NewsLetterSubscriptionType>>().InsertAsync(new NewsLetterSubscriptionType { Name = "Newsletter", TickedByDefault = true });
+        await sp.GetRequiredService<IRepository<NewsLetterSubscriptionType>>().InsertAsync(new NewsLetterSubscriptionType { Name = "Newsletter" });
 
         // the host's own texts that the plug-in's pages read
         await sp.GetRequiredService<ILocalizationService>().AddOrUpdateLocaleResourceAsync(new Dictionary<string, string>
@@ -160,7 +160,7 @@ public class ScheduleTaskRunner(IServiceProvider services, ILogger<ScheduleTaskR
             using var scope = services.CreateScope();
             foreach (var task in await scope.ServiceProvider.GetRequiredService<IScheduleTaskService>().GetAllTasksAsync())
             {
-                if (!task.Enabled || (_lastRun.TryGetValue(task.Id, out var last) && last.AddSeconds(task.Seconds) > DateTime.UtcNow))
+                if (_lastRun.TryGetValue(task.Id, out var last) && last.AddSeconds(task.Seconds) > DateTime.UtcNow)
                     continue;
                 _lastRun[task.Id] = DateTime.UtcNow;
                 await RunAsync(task);

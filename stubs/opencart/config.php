@@ -1,19 +1,12 @@
 <?php
 // Stands in for an OpenCart 3.0 shop's config.php (the catalog one): the constants the bridge script beside it reads.
-// HTTP
-define('HTTP_SERVER', 'http://127.0.0.1:8080/');
-// HTTPS
-define('HTTPS_SERVER', 'http://127.0.0.1:8080/');
-
 // DIR
-define('DIR_APPLICATION', __DIR__ . '/catalog/');
 define('DIR_SYSTEM', __DIR__ . '/system/');
 define('DIR_IMAGE', __DIR__ . '/image/');
 define('DIR_STORAGE', DIR_SYSTEM . 'storage/');
 define('DIR_DOWNLOAD', DIR_STORAGE . 'download/');
 
 // DB
-define('DB_DRIVER', 'mysqli');
 define('DB_HOSTNAME', '127.0.0.1');
 define('DB_USERNAME', 'nop');
 define('DB_PASSWORD', 'nop');

@@ -10,11 +10,6 @@ public static class AsyncIQueryableExtensions
         return predicate == null ? AsyncExtensions.AnyAsync(source) : AsyncExtensions.AnyAsync(source, predicate);
     }
 
-    public static Task<bool> AllAsync<TSource>(this IQueryable<TSource> source, Expression<Func<TSource, bool>> predicate)
-    {
-        return AsyncExtensions.AllAsync(source, predicate);
-    }
-
     public static Task<int> CountAsync<TSource>(this IQueryable<TSource> source, Expression<Func<TSource, bool>> predicate = null)
     {
         return predicate == null ? AsyncExtensions.CountAsync(source) : AsyncExtensions.CountAsync(source, predicate);
@@ -23,11 +18,6 @@ public static class AsyncIQueryableExtensions
     public static Task<TSource> FirstOrDefaultAsync<TSource>(this IQueryable<TSource> source, Expression<Func<TSource, bool>> predicate = null)
     {
         return predicate == null ? AsyncExtensions.FirstOrDefaultAsync(source) : AsyncExtensions.FirstOrDefaultAsync(source, predicate);
-    }
-
-    public static Task<TSource> SingleOrDefaultAsync<TSource>(this IQueryable<TSource> source, Expression<Func<TSource, bool>> predicate = null)
-    {
-        return predicate == null ? AsyncExtensions.SingleOrDefaultAsync(source) : AsyncExtensions.SingleOrDefaultAsync(source, predicate);
     }
 
     public static Task<List<TSource>> ToListAsync<TSource>(this IQueryable<TSource> source)
@@ -40,29 +30,14 @@ public static class AsyncIQueryableExtensions
         return AsyncExtensions.ToArrayAsync(source);
     }
 
-    public static Task<TResult> MaxAsync<TSource, TResult>(this IQueryable<TSource> source, Expression<Func<TSource, TResult>> selector)
-    {
-        return AsyncExtensions.MaxAsync(source, selector);
-    }
-
-    public static Task<decimal> SumAsync<TSource>(this IQueryable<TSource> source, Expression<Func<TSource, decimal>> selector)
-    {
-        return AsyncExtensions.SumAsync(source, selector);
-    }
-
-    public static Task<int> SumAsync<TSource>(this IQueryable<TSource> source, Expression<Func<TSource, int>> selector)
-    {
-        return AsyncExtensions.SumAsync(source, selector);
-    }
-
     /// <param name="pageIndex">0-based page</param>
-    public static async Task<IPagedList<TSource>> ToPagedListAsync<TSource>(this IQueryable<TSource> source, int pageIndex, int pageSize, bool getOnlyTotalCount = false)
+    public static async Task<IPagedList<TSource>> ToPagedListAsync<TSource>(this IQueryable<TSource> source, int pageIndex, int pageSize)
     {
         pageSize = Math.Max(pageSize, 1);
         pageIndex = Math.Max(pageIndex, 0);
         var count = await AsyncExtensions.CountAsync(source);
         var skip = (int)Math.Min((long)pageIndex * pageSize, int.MaxValue);
-        var items = getOnlyTotalCount || skip >= count ? new List<TSource>() : await AsyncExtensions.ToListAsync(source.Skip(skip).Take(pageSize));
+        var items = skip >= count ? new List<TSource>() : await AsyncExtensions.ToListAsync(source.Skip(skip).Take(pageSize));
 
         return new PagedList<TSource>(items, pageIndex, pageSize, count);
     }

@@ -25,23 +25,16 @@ public interface INopDataProvider
     Task<int> BulkDeleteEntitiesAsync<TEntity>(IList<TEntity> entities) where TEntity : BaseEntity;
 
     Task<int> BulkDeleteEntitiesAsync<TEntity>(Expression<Func<TEntity, bool>> predicate) where TEntity : BaseEntity;
-
-    Task<int> ExecuteNonQueryAsync(string sql, params DataParameter[] dataParameters);
-
-    Task<IList<T>> QueryAsync<T>(string sql, params DataParameter[] parameters);
 }
 
 public class MySqlNopDataProvider : INopDataProvider
 {
     public MySqlNopDataProvider(string connectionString)
     {
-        ConnectionString = connectionString;
         Options = new DataOptions()
             .UseMySql(connectionString, MySqlVersion.MariaDB10, MySqlProvider.MySqlConnector)
             .UseMappingSchema(NopMappingSchema.Instance);
     }
-
-    public string ConnectionString { get; }
 
     public DataOptions Options { get; }
 
@@ -101,17 +94,5 @@ public class MySqlNopDataProvider : INopDataProvider
     {
         await using var connection = CreateDataConnection();
         return await connection.GetTable<TEntity>().Where(predicate).DeleteAsync();
-    }
-
-    public virtual async Task<int> ExecuteNonQueryAsync(string sql, params DataParameter[] dataParameters)
-    {
-        await using var connection = CreateDataConnection();
-        return await connection.ExecuteAsync(sql, dataParameters);
-    }
-
-    public virtual async Task<IList<T>> QueryAsync<T>(string sql, params DataParameter[] parameters)
-    {
-        await using var connection = CreateDataConnection();
-        return await connection.QueryToListAsync<T>(sql, parameters);
     }
 }

@@ -11,10 +11,6 @@ public interface IRepository<TEntity> where TEntity : BaseEntity
 
     Task<TEntity> GetByIdAsync(int? id, Func<ICacheKeyService, CacheKey> getCacheKey = null, bool includeDeleted = true);
 
-    Task<IList<TEntity>> GetByIdsAsync(IList<int> ids, Func<ICacheKeyService, CacheKey> getCacheKey = null, bool includeDeleted = true);
-
-    Task<IList<TEntity>> GetAllAsync(Func<IQueryable<TEntity>, IQueryable<TEntity>> func = null);
-
     Task InsertAsync(TEntity entity, bool publishEvent = true);
 
     Task InsertAsync(IList<TEntity> entities, bool publishEvent = true);
@@ -33,9 +29,6 @@ public interface IRepository<TEntity> where TEntity : BaseEntity
 
 public class EntityRepository<TEntity> : IRepository<TEntity> where TEntity : BaseEntity
 {
-    private static readonly System.Reflection.PropertyInfo _deleted =
-        typeof(TEntity).GetProperty("Deleted") is { PropertyType: var t } p && t == typeof(bool) ? p : null;
-
     protected readonly INopDataProvider _dataProvider;
 
     public EntityRepository(INopDataProvider dataProvider)
@@ -45,30 +38,12 @@ public class EntityRepository<TEntity> : IRepository<TEntity> where TEntity : Ba
 
     public virtual IQueryable<TEntity> Table => _dataProvider.GetTable<TEntity>();
 
-    protected static bool IsVisible(TEntity entity, bool includeDeleted) =>
-        entity != null && (includeDeleted || _deleted == null || !(bool)_deleted.GetValue(entity)!);
-
     public virtual async Task<TEntity> GetByIdAsync(int? id, Func<ICacheKeyService, CacheKey> getCacheKey = null, bool includeDeleted = true)
     {
         if (!id.HasValue || id.Value == 0)
             return null;
 
-        var entity = await Table.FirstOrDefaultAsync(e => e.Id == id.Value);
-        return IsVisible(entity, includeDeleted) ? entity : null;
-    }
-
-    public virtual async Task<IList<TEntity>> GetByIdsAsync(IList<int> ids, Func<ICacheKeyService, CacheKey> getCacheKey = null, bool includeDeleted = true)
-    {
-        if (ids == null || ids.Count == 0)
-            return new List<TEntity>();
-
-        var found = (await Table.Where(e => ids.Contains(e.Id)).ToListAsync()).Where(e => IsVisible(e, includeDeleted)).ToDictionary(e => e.Id);
-        return ids.Where(found.ContainsKey).Select(id => found[id]).ToList();
-    }
-
-    public virtual async Task<IList<TEntity>> GetAllAsync(Func<IQueryable<TEntity>, IQueryable<TEntity>> func = null)
-    {
-        return await (func?.Invoke(Table) ?? Table).ToListAsync();
+        return await Table.FirstOrDefaultAsync(e => e.Id == id.Value);
     }
 
     public virtual async Task InsertAsync(TEntity entity, bool publishEvent = true)

@@ -21,7 +21,6 @@ public static class NopDataServiceCollectionExtensions
     public static IServiceCollection AddNopCore(this IServiceCollection services)
     {
         services.AddSingleton<IStaticCacheManager, MemoryCacheManager>();
-        services.AddSingleton<ICacheKeyService>(provider => provider.GetRequiredService<IStaticCacheManager>());
         services.AddSingleton<ILocker, MemoryLocker>();
         services.AddSingleton<INopFileProvider>(new NopFileProvider());
         services.AddTransient<IStartupFilter, EngineContextStartupFilter>();

@@ -9,7 +9,7 @@ namespace Nop.Services
     {
         /// <summary>Enum values as a select list (Value = the number, Text = the localized name).</summary>
         public static async Task<SelectList> ToSelectListAsync<TEnum>(this TEnum enumObj, bool markCurrentAsSelected = true,
-            int[] valuesToExclude = null, bool useLocalization = true) where TEnum : struct
+            bool useLocalization = true) where TEnum : struct
         {
             if (!typeof(TEnum).IsEnum)
                 throw new ArgumentException("An enumeration type is required.", nameof(enumObj));
@@ -18,13 +18,9 @@ namespace Nop.Services
             var items = new List<SelectListItem>();
             foreach (var value in Enum.GetValues(typeof(TEnum)).Cast<TEnum>())
             {
-                var number = Convert.ToInt32(value);
-                if (valuesToExclude?.Contains(number) == true)
-                    continue;
-
                 items.Add(new SelectListItem
                 {
-                    Value = number.ToString(),
+                    Value = Convert.ToInt32(value).ToString(),
                     Text = localizationService is null ? value.ToString() : await localizationService.GetLocalizedEnumAsync(value)
                 });
             }

@@ -127,7 +127,7 @@ public class CustomerMigrator : EntityMigratorBase
         if (!string.IsNullOrEmpty(email) && !CommonHelper.IsValidEmail(email) && !settings.AllowInvalidEmails)
         {
             await WarnAsync(context, $"Customer {email} ({sourceId}) has an invalid email address.", OpenCartEntityType.Customer, row.SourceKey, 0);
-            return LoadResult.Skipped("invalid email");
+            email = null;
         }
         var hasPlaceholderEmail = string.IsNullOrEmpty(email);
         if (hasPlaceholderEmail)

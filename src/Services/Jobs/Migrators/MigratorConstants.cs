@@ -11,18 +11,11 @@ public static class Table
     public const string ProductRelated = "product_related";
     public const string ProductOption = "product_option";
     public const string ProductOptionValue = "product_option_value";
-    public const string Option = "option";
     public const string OptionDescription = "option_description";
     public const string OptionValue = "option_value";
     public const string OptionValueDescription = "option_value_description";
     public const string ProductAttribute = "product_attribute";
-    public const string ProductFilter = "product_filter";
-    public const string ProductSpecial = "product_special";
     public const string ProductDiscount = "product_discount";
-    public const string ProductDownload = "product_to_download";
-    public const string ProductRecurring = "product_recurring";
-    public const string Recurring = "product_profile";
-    public const string Subscription = "product_subscription";
     public const string ProductReward = "product_reward";
     public const string Tag = "tag";
     public const string Attribute = "attribute";
@@ -155,9 +148,7 @@ public static class OpenCartColumns
 /// <summary>Keys of the staged attribute/filter rows.</summary>
 public static class SourceJsonKeys
 {
-    public const string SourceId = "source_id";
     public const string LanguageId = OpenCartColumns.LanguageId;
-    public const string ParentId = "parent_id";
     public const string DefaultText = "names";
     public const string LanguageNames = DefaultText;
     public const string NopId = "optionId";

@@ -3,8 +3,6 @@ namespace Nop.Core.Caching;
 
 public interface ILocker
 {
-    Task<bool> PerformActionWithLockAsync(string resource, TimeSpan expirationTime, Func<Task> action);
-
     Task RunWithHeartbeatAsync(string key, TimeSpan expirationTime, TimeSpan heartbeatInterval,
         Func<CancellationToken, Task> action, CancellationTokenSource cancellationTokenSource = default);
 

@@ -3,8 +3,6 @@ namespace Nop.Core.Caching;
 
 public interface ICacheKeyService
 {
-    CacheKey PrepareKey(CacheKey cacheKey, params object[] cacheKeyParameters);
-
     CacheKey PrepareKeyForDefaultCache(CacheKey cacheKey, params object[] cacheKeyParameters);
 }
 

@@ -17,7 +17,7 @@ public class MemoryCacheManager : IStaticCacheManager
         _ => Convert.ToString(parameter, System.Globalization.CultureInfo.InvariantCulture)
     };
 
-    public virtual CacheKey PrepareKey(CacheKey cacheKey, params object[] cacheKeyParameters)
+    protected virtual CacheKey PrepareKey(CacheKey cacheKey, params object[] cacheKeyParameters)
     {
         return cacheKey.Create(Normalize, cacheKeyParameters ?? []);
     }

@@ -37,22 +37,6 @@ public class MemoryLocker : ILocker
         holder.Cancellation.Dispose();
     }
 
-    public async Task<bool> PerformActionWithLockAsync(string resource, TimeSpan expirationTime, Func<Task> action)
-    {
-        var holder = TryTake(resource, expirationTime, null);
-        if (holder == null)
-            return false;
-        try
-        {
-            await action();
-            return true;
-        }
-        finally
-        {
-            Release(resource, holder);
-        }
-    }
-
     public async Task RunWithHeartbeatAsync(string key, TimeSpan expirationTime, TimeSpan heartbeatInterval,
         Func<CancellationToken, Task> action, CancellationTokenSource cancellationTokenSource = default)
     {

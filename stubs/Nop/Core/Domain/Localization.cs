@@ -10,7 +10,6 @@ public class Language : BaseEntity
 {
     public bool Published { get; set; }
     public int DisplayOrder { get; set; }
-    public string FlagImageFileName { get; set; }
     public string LanguageCulture { get; set; }
     public string Name { get; set; }
     public string UniqueSeoCode { get; set; }

@@ -26,7 +26,6 @@ public class Picture : BaseEntity
     public string AltAttribute { get; set; }
     public string TitleAttribute { get; set; }
     public bool IsNew { get; set; }
-    public string VirtualPath { get; set; }
 }
 
 public class PictureBinary : BaseEntity

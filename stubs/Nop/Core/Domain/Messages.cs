@@ -15,22 +15,16 @@ public class NewsLetterSubscription : BaseEntity
 public class NewsLetterSubscriptionType : BaseEntity
 {
     public string Name { get; set; }
-    public bool TickedByDefault { get; set; }
     public int DisplayOrder { get; set; }
 }
 
 public class QueuedEmail : BaseEntity
 {
-    public int PriorityId { get; set; }
-    public string From { get; set; }
-    public string FromName { get; set; }
     public string To { get; set; }
     public string ToName { get; set; }
     public string Subject { get; set; }
     public string Body { get; set; }
     public DateTime CreatedOnUtc { get; set; }
-    public DateTime? SentOnUtc { get; set; }
-    public int EmailAccountId { get; set; }
 }
 
 public class MessageTemplate : BaseEntity
@@ -39,5 +33,4 @@ public class MessageTemplate : BaseEntity
     public string Subject { get; set; }
     public string Body { get; set; }
     public bool IsActive { get; set; }
-    public int EmailAccountId { get; set; }
 }

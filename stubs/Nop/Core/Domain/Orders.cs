@@ -199,7 +199,6 @@ public enum ReturnRequestStatus
     ItemsRepaired = 30,
     Pending = 40,
     Received = 50,
-    RequestRejected = 60,
     ReturnAuthorized = 70
 }
 

@@ -13,11 +13,8 @@ namespace Nop.Core.Domain.Logging
 {
     public enum LogLevel
     {
-        Debug = 10,
-        Information = 20,
         Warning = 30,
-        Error = 40,
-        Fatal = 50
+        Error = 40
     }
 
     public class Log : Nop.Core.BaseEntity
@@ -26,65 +23,49 @@ namespace Nop.Core.Domain.Logging
         public LogLevel LogLevel { get => (LogLevel)LogLevelId; set => LogLevelId = (int)value; }
         public string ShortMessage { get; set; }
         public string FullMessage { get; set; }
-        public string IpAddress { get; set; }
         public int? CustomerId { get; set; }
-        public string PageUrl { get; set; }
         public DateTime CreatedOnUtc { get; set; }
     }
 }
 
 namespace Nop.Core.Domain.Security
 {
-    public class PermissionRecord : Nop.Core.BaseEntity
+    internal static class NamespacePlaceholder
     {
-        public string Name { get; set; }
-        public string SystemName { get; set; }
-        public string Category { get; set; }
-    }
-
-    public class PermissionRecordCustomerRoleMapping : Nop.Core.BaseEntity
-    {
-        public int PermissionRecordId { get; set; }
-        public int CustomerRoleId { get; set; }
     }
 }
 
 namespace Nop.Core.Domain.Vendors
 {
-    public class Vendor : Nop.Core.BaseEntity
+    internal static class NamespacePlaceholder
     {
-        public string Name { get; set; }
     }
 }
 
 namespace Nop.Core.Domain.Blogs
 {
-    public class BlogSettings : Nop.Core.Configuration.ISettings
+    internal static class NamespacePlaceholder
     {
-        public bool Enabled { get; set; }
     }
 }
 
 namespace Nop.Core.Domain.News
 {
-    public class NewsSettings : Nop.Core.Configuration.ISettings
+    internal static class NamespacePlaceholder
     {
-        public bool Enabled { get; set; }
     }
 }
 
 namespace Nop.Core.Domain.Forums
 {
-    public class ForumSettings : Nop.Core.Configuration.ISettings
+    internal static class NamespacePlaceholder
     {
-        public bool ForumsEnabled { get; set; }
     }
 }
 
 namespace Nop.Core.Domain.Cms
 {
-    public class WidgetSettings : Nop.Core.Configuration.ISettings
+    internal static class NamespacePlaceholder
     {
-        public List<string> ActiveWidgetSystemNames { get; set; } = new();
     }
 }

@@ -9,8 +9,6 @@ public interface IStoreMappingSupported
 public class Store : BaseEntity
 {
     public int DefaultLanguageId { get; set; }
-    public string Hosts { get; set; }
-    public bool SslEnabled { get; set; }
     public int DisplayOrder { get; set; }
     public string Name { get; set; }
     public string Url { get; set; }

@@ -1,32 +1,20 @@
 // Stand-in for nopCommerce's Nop.Core.Infrastructure engine: a static service locator over the host's IServiceProvider.
 using Microsoft.AspNetCore.Http;
-using Microsoft.Extensions.DependencyInjection;
 
 namespace Nop.Core.Infrastructure;
 
 public interface INopEngine
 {
-    T Resolve<T>(IServiceScope scope = null) where T : class;
-
-    object Resolve(Type type, IServiceScope scope = null);
+    T Resolve<T>() where T : class;
 }
 
 public class NopEngine : INopEngine
 {
     public IServiceProvider ServiceProvider { get; set; }
 
-    protected IServiceProvider GetServiceProvider(IServiceScope scope)
-    {
-        if (scope != null)
-            return scope.ServiceProvider;
-
-        return new HttpContextAccessor().HttpContext?.RequestServices ?? ServiceProvider
-            ?? throw new InvalidOperationException("The engine has no service provider: call EngineContext.Initialize first");
-    }
-
-    public T Resolve<T>(IServiceScope scope = null) where T : class => (T)Resolve(typeof(T), scope);
-
-    public object Resolve(Type type, IServiceScope scope = null) => GetServiceProvider(scope).GetService(type);
+    /// <summary>From the current request's services, else from the host's.</summary>
+    public T Resolve<T>() where T : class => (T)(new HttpContextAccessor().HttpContext?.RequestServices ?? ServiceProvider
+        ?? throw new InvalidOperationException("The engine has no service provider: call EngineContext.Initialize first")).GetService(typeof(T));
 }
 
 public static class EngineContext

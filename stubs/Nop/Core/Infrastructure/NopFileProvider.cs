@@ -14,12 +14,7 @@ public interface INopFileProvider
 
 public class NopFileProvider : INopFileProvider
 {
-    public NopFileProvider(string root = null)
-    {
-        Root = root ?? AppContext.BaseDirectory;
-    }
-
-    public string Root { get; }
+    protected string Root { get; } = AppContext.BaseDirectory;
 
     public virtual string MapPath(string path)
     {

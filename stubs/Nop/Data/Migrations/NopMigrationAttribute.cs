@@ -6,23 +6,19 @@ namespace Nop.Data.Migrations;
 
 public enum MigrationProcessType
 {
-    NoMatter,
-    Installation,
-    Update
+    Installation
 }
 
 [AttributeUsage(AttributeTargets.Class)]
 public class NopMigrationAttribute : MigrationAttribute
 {
-    private static readonly string[] _formats = ["yyyy/MM/dd HH:mm:ss:fffffff", "yyyy/MM/dd HH:mm:ss", "yyyy-MM-dd HH:mm:ss"];
+    private static readonly string[] _formats = ["yyyy/MM/dd HH:mm:ss:fffffff", "yyyy/MM/dd HH:mm:ss"];
 
-    public NopMigrationAttribute(string dateTime, string description, MigrationProcessType targetMigrationProcess = MigrationProcessType.NoMatter)
+    /// <param name="targetMigrationProcess">taken as the plug-in passes it; the stand-in runs every migration once</param>
+    public NopMigrationAttribute(string dateTime, string description, MigrationProcessType targetMigrationProcess)
         : base(GetVersion(dateTime), description)
     {
-        TargetMigrationProcess = targetMigrationProcess;
     }
-
-    public MigrationProcessType TargetMigrationProcess { get; }
 
     /// <summary>The version is the date's ticks, so migrations run in date order.</summary>
     public static long GetVersion(string dateTime)

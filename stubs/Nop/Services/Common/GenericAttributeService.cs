@@ -10,11 +10,7 @@ public interface IGenericAttributeService
 {
     Task DeleteAttributeAsync(GenericAttribute attribute);
 
-    Task InsertAttributeAsync(GenericAttribute attribute);
-
     Task UpdateAttributeAsync(GenericAttribute attribute);
-
-    Task<IList<GenericAttribute>> GetAttributesForEntityAsync(int entityId, string keyGroup);
 
     Task SaveAttributeAsync<TPropType>(BaseEntity entity, string key, TPropType value, int storeId = 0);
 
@@ -32,7 +28,7 @@ public class GenericAttributeService : IGenericAttributeService
 
     public virtual async Task DeleteAttributeAsync(GenericAttribute attribute) => await _genericAttributeRepository.DeleteAsync(attribute);
 
-    public virtual async Task InsertAttributeAsync(GenericAttribute attribute)
+    protected virtual async Task InsertAttributeAsync(GenericAttribute attribute)
     {
         attribute.CreatedOrUpdatedDateUTC = DateTime.UtcNow;
         await _genericAttributeRepository.InsertAsync(attribute);
@@ -44,7 +40,7 @@ public class GenericAttributeService : IGenericAttributeService
         await _genericAttributeRepository.UpdateAsync(attribute);
     }
 
-    public virtual async Task<IList<GenericAttribute>> GetAttributesForEntityAsync(int entityId, string keyGroup) =>
+    protected virtual async Task<IList<GenericAttribute>> GetAttributesForEntityAsync(int entityId, string keyGroup) =>
         await _genericAttributeRepository.Table.Where(a => a.EntityId == entityId && a.KeyGroup == keyGroup).ToListAsync();
 
     public virtual async Task SaveAttributeAsync<TPropType>(BaseEntity entity, string key, TPropType value, int storeId = 0)

@@ -34,9 +34,9 @@ public interface ISettingService
 
     Task DeleteSettingAsync<T>() where T : ISettings, new();
 
-    Task<T> GetSettingByKeyAsync<T>(string key, T defaultValue = default, int storeId = 0, bool loadSharedValueIfNotFound = false);
+    Task<T> GetSettingByKeyAsync<T>(string key, T defaultValue = default);
 
-    Task SetSettingAsync<T>(string key, T value, int storeId = 0, bool clearCache = true);
+    Task SetSettingAsync<T>(string key, T value);
 
     Task ClearCacheAsync();
 }
@@ -172,21 +172,19 @@ public class SettingService : ISettingService
         await ClearCacheAsync();
     }
 
-    public virtual async Task<T> GetSettingByKeyAsync<T>(string key, T defaultValue = default, int storeId = 0, bool loadSharedValueIfNotFound = false)
+    /// <summary>The shared value (store 0) of the setting.</summary>
+    public virtual async Task<T> GetSettingByKeyAsync<T>(string key, T defaultValue = default)
     {
         key = key.Trim().ToLowerInvariant();
-        var rows = await _settingRepository.Table.Where(s => s.Name == key && (s.StoreId == storeId || s.StoreId == 0)).ToListAsync();
-        var row = rows.FirstOrDefault(s => s.StoreId == storeId) ?? (loadSharedValueIfNotFound ? rows.FirstOrDefault(s => s.StoreId == 0) : null);
+        var row = await _settingRepository.Table.FirstOrDefaultAsync(s => s.Name == key && s.StoreId == 0);
 
         return row is null ? defaultValue : (T)FromStoredValue(row.Value, typeof(T));
     }
 
-    public virtual async Task SetSettingAsync<T>(string key, T value, int storeId = 0, bool clearCache = true)
+    public virtual async Task SetSettingAsync<T>(string key, T value)
     {
-        await SetValueAsync(key.Trim().ToLowerInvariant(), ToStoredValue(value), storeId);
-
-        if (clearCache)
-            await ClearCacheAsync();
+        await SetValueAsync(key.Trim().ToLowerInvariant(), ToStoredValue(value), 0);
+        await ClearCacheAsync();
     }
 
     public virtual async Task ClearCacheAsync() => await _staticCacheManager.RemoveByPrefixAsync("Nop.setting.");

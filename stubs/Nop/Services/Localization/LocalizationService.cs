@@ -21,25 +21,17 @@ public interface ILocalizationService
 {
     Task<string> GetResourceAsync(string resourceKey);
 
-    Task<string> GetResourceAsync(string resourceKey, int languageId);
-
-    Task<string> GetLocalizedEnumAsync<TEnum>(TEnum enumValue, int? languageId = null) where TEnum : struct;
+    Task<string> GetLocalizedEnumAsync<TEnum>(TEnum enumValue) where TEnum : struct;
 
     Task AddOrUpdateLocaleResourceAsync(IDictionary<string, string> resources, int? languageId = null);
 
-    Task AddOrUpdateLocaleResourceAsync(string resourceName, string resourceValue, string languageCulture = null);
-
-    Task DeleteLocaleResourcesAsync(IList<string> resourceNames, int? languageId = null);
-
-    Task DeleteLocaleResourcesAsync(string resourceNamePrefix, int? languageId = null);
+    Task DeleteLocaleResourcesAsync(IList<string> resourceNames);
 }
 
 public interface ILocalizedEntityService
 {
     Task SaveLocalizedValueAsync<T>(T entity, Expression<Func<T, string>> keySelector, string localeValue, int languageId)
         where T : BaseEntity, ILocalizedEntity;
-
-    Task<string> GetLocalizedValueAsync(int languageId, int entityId, string localeKeyGroup, string localeKey);
 }
 
 public class LanguageService : ILanguageService
@@ -96,19 +88,16 @@ public class LocalizationService : ILocalizationService
             .GroupBy(r => r.ResourceName.ToLowerInvariant())
             .ToDictionary(g => g.Key, g => g.First().ResourceValue));
 
-    public virtual async Task<string> GetResourceAsync(string resourceKey) =>
-        await GetResourceAsync(resourceKey, await GetWorkingLanguageIdAsync());
-
-    public virtual async Task<string> GetResourceAsync(string resourceKey, int languageId)
+    public virtual async Task<string> GetResourceAsync(string resourceKey)
     {
         var key = (resourceKey ?? string.Empty).Trim().ToLowerInvariant();
-        return (await GetAllResourcesAsync(languageId)).TryGetValue(key, out var value) ? value : resourceKey;
+        return (await GetAllResourcesAsync(await GetWorkingLanguageIdAsync())).TryGetValue(key, out var value) ? value : resourceKey;
     }
 
-    public virtual async Task<string> GetLocalizedEnumAsync<TEnum>(TEnum enumValue, int? languageId = null) where TEnum : struct
+    public virtual async Task<string> GetLocalizedEnumAsync<TEnum>(TEnum enumValue) where TEnum : struct
     {
         var key = $"Enums.{typeof(TEnum)}.{enumValue}";
-        var result = await GetResourceAsync(key, languageId ?? await GetWorkingLanguageIdAsync());
+        var result = await GetResourceAsync(key);
 
         return result == key ? Regex.Replace(enumValue.ToString()!, "(?<=[a-z0-9])([A-Z])", " $1") : result;
     }
@@ -144,24 +133,10 @@ public class LocalizationService : ILocalizationService
         await _staticCacheManager.RemoveByPrefixAsync("Nop.lsr.");
     }
 
-    public virtual async Task AddOrUpdateLocaleResourceAsync(string resourceName, string resourceValue, string languageCulture = null)
-    {
-        foreach (var language in await _languageRepository.Table.ToListAsync())
-            if (string.IsNullOrEmpty(languageCulture) || language.LanguageCulture == languageCulture)
-                await AddOrUpdateLocaleResourceAsync(new Dictionary<string, string> { [resourceName] = resourceValue }, language.Id);
-    }
-
-    public virtual async Task DeleteLocaleResourcesAsync(IList<string> resourceNames, int? languageId = null)
+    public virtual async Task DeleteLocaleResourcesAsync(IList<string> resourceNames)
     {
         var names = resourceNames.Select(n => n.Trim().ToLowerInvariant()).ToList();
-        await _lsrRepository.DeleteAsync(r => (!languageId.HasValue || r.LanguageId == languageId.Value) && names.Contains(r.ResourceName));
-        await _staticCacheManager.RemoveByPrefixAsync("Nop.lsr.");
-    }
-
-    public virtual async Task DeleteLocaleResourcesAsync(string resourceNamePrefix, int? languageId = null)
-    {
-        var prefix = resourceNamePrefix.Trim().ToLowerInvariant();
-        await _lsrRepository.DeleteAsync(r => (!languageId.HasValue || r.LanguageId == languageId.Value) && r.ResourceName.StartsWith(prefix));
+        await _lsrRepository.DeleteAsync(r => names.Contains(r.ResourceName));
         await _staticCacheManager.RemoveByPrefixAsync("Nop.lsr.");
     }
 }
@@ -207,9 +182,4 @@ public class LocalizedEntityService : ILocalizedEntityService
                 LocaleValue = localeValue
             });
     }
-
-    public virtual async Task<string> GetLocalizedValueAsync(int languageId, int entityId, string localeKeyGroup, string localeKey) =>
-        (await _localizedPropertyRepository.Table.FirstOrDefaultAsync(p =>
-            p.EntityId == entityId && p.LanguageId == languageId && p.LocaleKeyGroup == localeKeyGroup && p.LocaleKey == localeKey))?.LocaleValue
-        ?? string.Empty;
 }

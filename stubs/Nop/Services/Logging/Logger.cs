@@ -7,10 +7,6 @@ namespace Nop.Services.Logging;
 
 public interface ILogger
 {
-    Task InsertLogAsync(LogLevel logLevel, string shortMessage, string fullMessage = "", Customer customer = null);
-
-    Task InformationAsync(string message, Exception exception = null, Customer customer = null);
-
     Task WarningAsync(string message, Exception exception = null, Customer customer = null);
 
     Task ErrorAsync(string message, Exception exception = null, Customer customer = null);
@@ -29,7 +25,7 @@ public class DefaultLogger : ILogger
         _logRepository = logRepository;
     }
 
-    public virtual async Task InsertLogAsync(LogLevel logLevel, string shortMessage, string fullMessage = "", Customer customer = null) =>
+    protected virtual async Task InsertLogAsync(LogLevel logLevel, string shortMessage, string fullMessage = "", Customer customer = null) =>
         await _logRepository.InsertAsync(new Log
         {
             LogLevel = logLevel,
@@ -38,9 +34,6 @@ public class DefaultLogger : ILogger
             CustomerId = customer?.Id,
             CreatedOnUtc = DateTime.UtcNow
         });
-
-    public virtual Task InformationAsync(string message, Exception exception = null, Customer customer = null) =>
-        InsertLogAsync(LogLevel.Information, message, exception?.ToString() ?? string.Empty, customer);
 
     public virtual Task WarningAsync(string message, Exception exception = null, Customer customer = null) =>
         InsertLogAsync(LogLevel.Warning, message, exception?.ToString() ?? string.Empty, customer);

@@ -27,7 +27,6 @@ public class NotifyData
 {
     public NotifyType Type { get; set; }
     public string Message { get; set; }
-    public bool Encode { get; set; }
 }
 
 public interface INotificationService
@@ -96,13 +95,11 @@ public class WorkflowMessageService : IWorkflowMessageService
 
         var email = new QueuedEmail
         {
-            PriorityId = 5,
             To = customer.Email,
             ToName = fullName,
             Subject = replace(template.Subject),
             Body = replace(template.Body),
-            CreatedOnUtc = DateTime.UtcNow,
-            EmailAccountId = template.EmailAccountId
+            CreatedOnUtc = DateTime.UtcNow
         };
         await _queuedEmailRepository.InsertAsync(email);
 
@@ -133,7 +130,7 @@ public class NotificationService : INotificationService
             return;
 
         var list = tempData.Peek(TempDataKey) is string json ? JsonSerializer.Deserialize<List<NotifyData>>(json) : new List<NotifyData>();
-        list.Add(new NotifyData { Type = type, Message = encode ? WebUtility.HtmlEncode(message) : message, Encode = encode });
+        list.Add(new NotifyData { Type = type, Message = encode ? WebUtility.HtmlEncode(message) : message });
         tempData[TempDataKey] = JsonSerializer.Serialize(list);
     }
 

@@ -1,5 +1,4 @@
 // Stand-in for nopCommerce's Nop.Services.Plugins: plug-in base class and the installed-plug-in register (a Setting row per installed system name).
-using Nop.Core.Domain.Customers;
 using Nop.Services.Configuration;
 
 namespace Nop.Services.Plugins;
@@ -30,24 +29,15 @@ public abstract class BasePlugin : IPlugin
     public virtual Task UpdateAsync(string currentVersion, string targetVersion) => Task.CompletedTask;
 }
 
-public enum LoadPluginsMode
-{
-    All = 0,
-    InstalledOnly = 10,
-    NotInstalledOnly = 20
-}
-
 public class PluginDescriptor
 {
-    public string SystemName { get; set; }
-
     public bool Installed { get; set; }
 }
 
 public interface IPluginService
 {
-    Task<PluginDescriptor> GetPluginDescriptorBySystemNameAsync<TPlugin>(string systemName, LoadPluginsMode loadMode = LoadPluginsMode.InstalledOnly,
-        Customer customer = null, int storeId = 0, string group = null) where TPlugin : class, IPlugin;
+    /// <summary>The descriptor of an installed plug-in; null when it is not installed.</summary>
+    Task<PluginDescriptor> GetPluginDescriptorBySystemNameAsync<TPlugin>(string systemName) where TPlugin : class, IPlugin;
 
     /// <summary>The host calls this after IPlugin.InstallAsync succeeded.</summary>
     Task MarkPluginAsInstalledAsync(string systemName);
@@ -67,18 +57,12 @@ public class PluginService : IPluginService
 
     protected static string GetKey(string systemName) => $"pluginservice.installed.{systemName}";
 
-    public virtual async Task<PluginDescriptor> GetPluginDescriptorBySystemNameAsync<TPlugin>(string systemName,
-        LoadPluginsMode loadMode = LoadPluginsMode.InstalledOnly, Customer customer = null, int storeId = 0, string group = null)
-        where TPlugin : class, IPlugin
+    public virtual async Task<PluginDescriptor> GetPluginDescriptorBySystemNameAsync<TPlugin>(string systemName) where TPlugin : class, IPlugin
     {
-        if (string.IsNullOrEmpty(systemName))
+        if (string.IsNullOrEmpty(systemName) || !await _settingService.GetSettingByKeyAsync(GetKey(systemName), false))
             return null;
 
-        var installed = await _settingService.GetSettingByKeyAsync(GetKey(systemName), false);
-        if (loadMode == LoadPluginsMode.InstalledOnly && !installed || loadMode == LoadPluginsMode.NotInstalledOnly && installed)
-            return null;
-
-        return new PluginDescriptor { SystemName = systemName, Installed = installed };
+        return new PluginDescriptor { Installed = true };
     }
 
     public virtual Task MarkPluginAsInstalledAsync(string systemName) => _settingService.SetSettingAsync(GetKey(systemName), true);

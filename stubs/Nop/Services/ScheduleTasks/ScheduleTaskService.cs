@@ -16,11 +16,10 @@ public static class NopTaskDefaults
 
 public interface IScheduleTaskService
 {
-    Task<ScheduleTask> GetTaskByIdAsync(int taskId);
-
     Task<ScheduleTask> GetTaskByTypeAsync(string type);
 
-    Task<IList<ScheduleTask>> GetAllTasksAsync(bool showHidden = false);
+    /// <summary>The enabled tasks.</summary>
+    Task<IList<ScheduleTask>> GetAllTasksAsync();
 
     Task InsertTaskAsync(ScheduleTask task);
 
@@ -38,8 +37,6 @@ public class ScheduleTaskService : IScheduleTaskService
         _taskRepository = taskRepository;
     }
 
-    public virtual async Task<ScheduleTask> GetTaskByIdAsync(int taskId) => await _taskRepository.GetByIdAsync(taskId);
-
     public virtual async Task<ScheduleTask> GetTaskByTypeAsync(string type)
     {
         if (string.IsNullOrWhiteSpace(type))
@@ -49,14 +46,8 @@ public class ScheduleTaskService : IScheduleTaskService
         return await _taskRepository.Table.Where(t => t.Type == type).OrderByDescending(t => t.Id).FirstOrDefaultAsync();
     }
 
-    public virtual async Task<IList<ScheduleTask>> GetAllTasksAsync(bool showHidden = false)
-    {
-        var query = _taskRepository.Table;
-        if (!showHidden)
-            query = query.Where(t => t.Enabled);
-
-        return await query.OrderByDescending(t => t.Seconds).ToListAsync();
-    }
+    public virtual async Task<IList<ScheduleTask>> GetAllTasksAsync() =>
+        await _taskRepository.Table.Where(t => t.Enabled).OrderByDescending(t => t.Seconds).ToListAsync();
 
     public virtual async Task InsertTaskAsync(ScheduleTask task) => await _taskRepository.InsertAsync(task);
 

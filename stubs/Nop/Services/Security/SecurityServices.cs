@@ -1,10 +1,8 @@
-// Stand-in for nopCommerce's Nop.Services.Security: permission checks over roles (administrators hold every permission) and password hashing/encryption.
+// Stand-in for nopCommerce's Nop.Services.Security: permission checks over roles (administrators hold every permission, no other role holds any) and password hashing/encryption.
 using System.Security.Cryptography;
 using System.Text;
-using Microsoft.Extensions.Configuration;
 using Nop.Core;
 using Nop.Core.Domain.Customers;
-using Nop.Core.Domain.Security;
 using Nop.Data;
 
 namespace Nop.Services.Security;
@@ -23,9 +21,7 @@ public interface IEncryptionService
 
     string CreatePasswordHash(string password, string saltkey, string passwordFormat);
 
-    string EncryptText(string plainText, string encryptionPrivateKey = "");
-
-    string DecryptText(string cipherText, string encryptionPrivateKey = "");
+    string EncryptText(string plainText);
 }
 
 public class PermissionService : IPermissionService
@@ -33,20 +29,14 @@ public class PermissionService : IPermissionService
     protected readonly IWorkContext _workContext;
     protected readonly IRepository<CustomerRole> _customerRoleRepository;
     protected readonly IRepository<CustomerCustomerRoleMapping> _customerRoleMappingRepository;
-    protected readonly IRepository<PermissionRecord> _permissionRecordRepository;
-    protected readonly IRepository<PermissionRecordCustomerRoleMapping> _permissionMappingRepository;
 
     public PermissionService(IWorkContext workContext,
         IRepository<CustomerRole> customerRoleRepository,
-        IRepository<CustomerCustomerRoleMapping> customerRoleMappingRepository,
-        IRepository<PermissionRecord> permissionRecordRepository,
-        IRepository<PermissionRecordCustomerRoleMapping> permissionMappingRepository)
+        IRepository<CustomerCustomerRoleMapping> customerRoleMappingRepository)
     {
         _workContext = workContext;
         _customerRoleRepository = customerRoleRepository;
         _customerRoleMappingRepository = customerRoleMappingRepository;
-        _permissionRecordRepository = permissionRecordRepository;
-        _permissionMappingRepository = permissionMappingRepository;
     }
 
     public virtual async Task<bool> AuthorizeAsync(string permissionSystemName)
@@ -66,24 +56,14 @@ public class PermissionService : IPermissionService
     public virtual async Task<bool> AuthorizeAsync(string permissionSystemName, int customerRoleId)
     {
         var role = await _customerRoleRepository.GetByIdAsync(customerRoleId);
-        if (role is null || !role.Active || string.IsNullOrEmpty(permissionSystemName))
-            return false;
-        if (role.SystemName == NopCustomerDefaults.AdministratorsRoleName)
-            return true;
-
-        return await _permissionRecordRepository.Table.AnyAsync(p => p.SystemName == permissionSystemName &&
-            _permissionMappingRepository.Table.Any(m => m.PermissionRecordId == p.Id && m.CustomerRoleId == customerRoleId));
+        return role is not null && role.Active && !string.IsNullOrEmpty(permissionSystemName)
+            && role.SystemName == NopCustomerDefaults.AdministratorsRoleName;
     }
 }
 
 public class EncryptionService : IEncryptionService
 {
-    protected readonly string _encryptionKey;
-
-    public EncryptionService(IConfiguration configuration = null)
-    {
-        _encryptionKey = configuration?["Security:EncryptionKey"] is { Length: > 0 } key ? key : "stand-in-encryption-key";
-    }
+    protected const string EncryptionKey = "stand-in-encryption-key";
 
     public virtual string CreateSaltKey(int size) => Convert.ToBase64String(RandomNumberGenerator.GetBytes(size));
 
@@ -104,30 +84,21 @@ public class EncryptionService : IEncryptionService
     }
 
     /// <summary>Key and IV both come from the key text, so equal texts encrypt equally (the login check compares cipher texts).</summary>
-    protected Aes CreateAes(string encryptionPrivateKey)
+    protected static Aes CreateAes()
     {
-        var keyBytes = Encoding.UTF8.GetBytes(string.IsNullOrEmpty(encryptionPrivateKey) ? _encryptionKey : encryptionPrivateKey);
+        var keyBytes = Encoding.UTF8.GetBytes(EncryptionKey);
         var aes = Aes.Create();
         aes.Key = SHA256.HashData(keyBytes);
         aes.IV = MD5.HashData(keyBytes);
         return aes;
     }
 
-    public virtual string EncryptText(string plainText, string encryptionPrivateKey = "")
+    public virtual string EncryptText(string plainText)
     {
         if (string.IsNullOrEmpty(plainText))
             return plainText;
 
-        using var aes = CreateAes(encryptionPrivateKey);
+        using var aes = CreateAes();
         return Convert.ToBase64String(aes.EncryptCbc(Encoding.UTF8.GetBytes(plainText), aes.IV));
-    }
-
-    public virtual string DecryptText(string cipherText, string encryptionPrivateKey = "")
-    {
-        if (string.IsNullOrEmpty(cipherText))
-            return cipherText;
-
-        using var aes = CreateAes(encryptionPrivateKey);
-        return Encoding.UTF8.GetString(aes.DecryptCbc(Convert.FromBase64String(cipherText), aes.IV));
     }
 }

@@ -12,10 +12,6 @@ public interface IUrlRecordService
 {
     Task InsertUrlRecordAsync(UrlRecord urlRecord);
 
-    Task UpdateUrlRecordAsync(UrlRecord urlRecord);
-
-    Task DeleteUrlRecordAsync(UrlRecord urlRecord);
-
     Task<UrlRecord> GetBySlugAsync(string slug);
 
     Task<string> GetActiveSlugAsync(int entityId, string entityName, int languageId = 0);
@@ -41,10 +37,6 @@ public class UrlRecordService : IUrlRecordService
     }
 
     public virtual async Task InsertUrlRecordAsync(UrlRecord urlRecord) => await _urlRecordRepository.InsertAsync(urlRecord);
-
-    public virtual async Task UpdateUrlRecordAsync(UrlRecord urlRecord) => await _urlRecordRepository.UpdateAsync(urlRecord);
-
-    public virtual async Task DeleteUrlRecordAsync(UrlRecord urlRecord) => await _urlRecordRepository.DeleteAsync(urlRecord);
 
     public virtual async Task<UrlRecord> GetBySlugAsync(string slug)
     {

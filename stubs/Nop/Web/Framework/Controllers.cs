@@ -1,4 +1,4 @@
-// Stand-in for nopCommerce's Nop.Web.Framework.Controllers (action selection by submit button, plug-in base controller) and the admin base controllers of Nop.Web.
+// Stand-in for nopCommerce's Nop.Web.Framework.Controllers (action selection by submit button) and the admin base controllers of Nop.Web.
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.AspNetCore.Mvc.Abstractions;
@@ -26,10 +26,6 @@ namespace Nop.Web.Framework.Controllers
 
             return request.Form.Keys.Any(key => _submitButtonNames.Any(name => key.Equals(name, StringComparison.InvariantCultureIgnoreCase)));
         }
-    }
-
-    public abstract class BasePluginController : Controller
-    {
     }
 }
 

@@ -19,18 +19,15 @@ namespace Nop.Web.Framework.Models
 
         public int Length { get; set; } = 15;
 
-        public string AvailablePageSizes { get; set; }
-
         /// <summary>1-based page number</summary>
         public int Page => Length > 0 ? Start / Length + 1 : 1;
 
         public int PageSize => Length;
 
-        public void SetGridPageSize(int pageSize = 15, string availablePageSizes = null)
+        public void SetGridPageSize()
         {
             Start = 0;
-            Length = pageSize;
-            AvailablePageSizes = availablePageSizes ?? "7, 15, 20, 50, 100";
+            Length = 15;
         }
     }
 

@@ -13,7 +13,7 @@ public interface IRouteProvider
 
 public interface INopUrlHelper
 {
-    string RouteUrl(string routeName, object routeValues = null, string protocol = null, string host = null, string fragment = null);
+    string RouteUrl(string routeName);
 }
 
 public class NopUrlHelper : INopUrlHelper
@@ -27,18 +27,12 @@ public class NopUrlHelper : INopUrlHelper
         _httpContextAccessor = httpContextAccessor;
     }
 
-    public virtual string RouteUrl(string routeName, object routeValues = null, string protocol = null, string host = null, string fragment = null)
+    public virtual string RouteUrl(string routeName)
     {
         var httpContext = _httpContextAccessor.HttpContext;
-        var values = new RouteValueDictionary(routeValues);
-        var fragmentString = string.IsNullOrEmpty(fragment) ? default : new FragmentString("#" + fragment);
-
-        if (!string.IsNullOrEmpty(protocol) || !string.IsNullOrEmpty(host))
-            return _linkGenerator.GetUriByRouteValues(routeName, values, protocol ?? httpContext?.Request.Scheme ?? "http",
-                new HostString(host ?? httpContext?.Request.Host.Value ?? "localhost"), httpContext?.Request.PathBase ?? default, fragmentString);
-
+        var values = new RouteValueDictionary();
         return httpContext is not null
-            ? _linkGenerator.GetPathByRouteValues(httpContext, routeName, values, fragment: fragmentString)
-            : _linkGenerator.GetPathByRouteValues(routeName, values, fragment: fragmentString);
+            ? _linkGenerator.GetPathByRouteValues(httpContext, routeName, values)
+            : _linkGenerator.GetPathByRouteValues(routeName, values);
     }
 }

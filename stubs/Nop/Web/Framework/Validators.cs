@@ -13,11 +13,7 @@ public static class ValidatorExtensions
 {
     /// <summary>Uses the awaited text (e.g. a localized resource) as the error message.</summary>
     public static IRuleBuilderOptions<T, TProperty> WithMessageAwait<T, TProperty>(this IRuleBuilderOptions<T, TProperty> rule,
-        Task<string> errorMessage, params object[] args)
-    {
-        var message = errorMessage.GetAwaiter().GetResult();
-        return rule.WithMessage(args?.Length > 0 ? string.Format(message, args) : message);
-    }
+        Task<string> errorMessage) => rule.WithMessage(errorMessage.GetAwaiter().GetResult());
 }
 
 /// <summary>Validates every action argument that has a registered IValidator&lt;T&gt; and puts the errors into ModelState.</summary>
