@@ -5,7 +5,7 @@ namespace MelveVo.Plugin.Misc.OpenCartMigrationToolkit;
 /// </summary>
 public static class OpenCartMigrationLocalizationKeys
 {
-    public const string TestUrlRequired = "Fields.TestUrl.Required";
+    public const string TestUrlRequired = nameof(Areas.Admin.Models.ConfigurationModel.BridgeToken);
 
     public const string RegenerateBridgeTokenSuccess = "Notification.BridgeTokenRegenerated";
 }

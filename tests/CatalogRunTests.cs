@@ -1,5 +1,6 @@
 using MelveVo.Plugin.Misc.OpenCartMigrationToolkit.Domain;
 using MelveVo.Plugin.Misc.OpenCartMigrationToolkit.Services;
+using Nop.Core.Domain.Catalog;
 
 namespace MelveVo.Plugin.Misc.OpenCartMigrationToolkit.Tests;
 
@@ -83,6 +84,9 @@ public class CatalogRunTests(ShopRun run)
         Assert.Equal(5, await Count("SELECT COUNT(*) FROM ProductAttributeMapping"));
         Assert.Equal(2, await Count("SELECT COUNT(*) FROM ProductAttributeCombination c JOIN Product p ON p.Id = c.ProductId WHERE p.Sku = 'SPX'"));
         Assert.Equal(9, await Count("SELECT COUNT(*) FROM ProductSpecificationAttribute"));
+        // the shop checks stock at checkout: no product or combination allows backorders
+        Assert.Equal(0, await Count("SELECT COUNT(*) FROM Product WHERE BackorderModeId = @mode", ("mode", (int)BackorderMode.AllowQtyBelow0)));
+        Assert.Equal(0, await Count("SELECT COUNT(*) FROM ProductAttributeCombination WHERE AllowOutOfStockOrders"));
         // the product whose image is missing is loaded and the miss logged
         Assert.Equal(1, await Count("SELECT COUNT(*) FROM Product WHERE Sku = 'BKNOV'"));
         Assert.Contains(await run.Get<MigrationLogService>().GetLastAsync(run.Run.Id, 500), log => log.SourceKey == "product_main_image:3");

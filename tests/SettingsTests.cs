@@ -86,6 +86,7 @@ public class SettingsTests(HostFactory host) : IClassFixture<HostFactory>
         Assert.Contains("success: Connected to Sample Shop (OpenCart V30) over My Sql.", Notifications(page));
         Assert.Matches("Products</td><td>6 ", page);
         Assert.Contains("1 orders are missing (order status 0).", page);
+        Assert.Contains("<td>Time zone</td><td>Europe/London (", page);
         // the connection is kept: the shop's stores are listed, the order statuses are read
         Assert.Contains("Outlet Store", await client.PageAsync(Page));
         Assert.DoesNotContain("could not be reached", await client.PageAsync("/Admin/OpenCartMigrationToolkit/OrderStatus"));
@@ -99,7 +100,11 @@ public class SettingsTests(HostFactory host) : IClassFixture<HostFactory>
     {
         var client = Admin.Client(host);
         var old = await client.PageAsync(Page);
-        var response = await client.PostFormAsync(Page, "/Admin/OpenCartMigrationSettings/GenerateBridgeToken", Form(old, MySql));
+        // a fresh install: transport Bridge with no token yet; another field's error still refuses
+        (string, string)[] bridgeSettings = [.. MySql, ("TransportId", "10"), ("BridgeUrl", Shop.Url + "wa-phase1.php"), ("BridgeToken", "")];
+        var response = await client.PostFormAsync(Page, "/Admin/OpenCartMigrationSettings/GenerateBridgeToken", Form(old, [.. bridgeSettings, ("BridgeUrl", "no-url")]));
+        Assert.DoesNotContain("success:", Notifications(await response.Content.ReadAsStringAsync()));
+        response = await client.PostFormAsync(Page, "/Admin/OpenCartMigrationSettings/GenerateBridgeToken", Form(old, bridgeSettings));
         var page = await response.Content.ReadAsStringAsync();
         Assert.Contains("success: A new bridge token has been generated.", Notifications(page));
         var token = Regex.Match(page, "name=\"BridgeToken\" type=\"password\" value=\"([0-9A-F]*)\"").Groups[1].Value;
@@ -120,7 +125,7 @@ public class SettingsTests(HostFactory host) : IClassFixture<HostFactory>
         await File.WriteAllTextAsync(file, script);
         try
         {
-            (string, string)[] bridgeSettings = [.. MySql, ("TransportId", "10"), ("BridgeUrl", Shop.Url + name)];
+            bridgeSettings = [.. MySql, ("TransportId", "10"), ("BridgeUrl", Shop.Url + name)];
             page = await PostAsync(client, "check-connection", bridgeSettings);
             Assert.Contains("success: Connected to Sample Shop (OpenCart 3.0.3.8) over Bridge.", Notifications(page));
             Assert.Matches("Products</td><td>6 ", page);

@@ -28,6 +28,7 @@ INSERT INTO oc_setting (store_id, code, `key`, `value`, serialized) VALUES
 (0, 'config', 'config_complete_status', '["5","3"]', 1),
 (0, 'config', 'config_stock_display', '1', 0),
 (0, 'config', 'config_checkout_guest', '1', 0),
+(0, 'config', 'config_stock_checkout', '0', 0),
 (0, 'config', 'config_seo_url', '1', 0),
 (0, 'config', 'config_timezone', 'Europe/London', 0);
 

@@ -246,7 +246,8 @@ public class SourceInfo
                 config.GetValueOrDefault("config_processing_status")).Select(static id => (JsonNode)id).ToArray()),
             ["orderStatus"] = Cfg("config_order_status_id"),
             ["stockDisplay"] = Cfg("config_stock_display") == "1",
-            ["checkout"] = int.TryParse(Cfg("config_checkout_guest"), out var checkoutGuest) && checkoutGuest != 0,
+            ["checkout"] = int.TryParse(Cfg("config_stock_checkout"), out var stockCheckout) && stockCheckout != 0,
+            ["timeZone"] = Cfg("config_timezone"),
             ["seo"] = int.TryParse(Cfg("config_seo_url"), out var seoUrl) && seoUrl != 0,
             ["stores"] = stores,
             ["languages"] = languages
