@@ -158,5 +158,11 @@ public class UninstallMiscTests(MiscHost host) : IClassFixture<MiscHost>
         Assert.Equal(0L, await CountAsync("SELECT COUNT(*) FROM LocaleStringResource WHERE ResourceName = @r"));
         Assert.Equal(0L, await host.ScalarAsync<long>("SELECT COUNT(*) FROM GenericAttribute WHERE `Key` LIKE 'ZENDATRA.OpenCartMigrationToolkit.%'"));
         Assert.Null(await host.Get<Nop.Services.Plugins.IPluginService>().GetPluginDescriptorBySystemNameAsync<Nop.Services.Plugins.IPlugin>(OpenCartMigrationDefaults.SystemName));
+        Assert.DoesNotContain("/Admin/OpenCartMigrationMap/List", await client.PageAsync("/Admin"));
+
+        // the next start installs it again
+        await NopHost.InstallPluginsAsync(host.Services, [typeof(OpenCartMigrationPlugin)]);
+        Assert.Equal(1L, await CountAsync("SELECT COUNT(*) FROM ScheduleTask WHERE Type = @t"));
+        Assert.Contains("/Admin/OpenCartMigrationMap/List", await client.PageAsync("/Admin"));
     }
 }

@@ -77,7 +77,9 @@ public class RedirectTests(RedirectRun run) : IClassFixture<RedirectRun>
     [Fact]
     public async Task ListFiltersByStoreKindAndText()
     {
-        Assert.Contains("redirect-grid", await run.Client.PageAsync(Page + "List"));
+        var list = await run.Client.PageAsync(Page + "List");
+        Assert.Contains("redirect-grid", list);
+        Assert.Contains(">All languages</option>", list);
         async Task<string[]> PathsAsync(int storeId, RedirectKind kind, string text) =>
             JsonDocument.Parse(await (await PostAsync("RedirectList", ("StoreId", storeId.ToString()), ("KindId", ((int)kind).ToString()),
                     ("LanguageId", "-1"), ("SearchText", text), ("Page", "1"), ("PageSize", "50"))).Content.ReadAsStringAsync())

@@ -70,6 +70,7 @@ public class RunTests(RunHost host) : IClassFixture<RunHost>
         Assert.Contains("name=\"Steps\" value=\"7\" checked=\"checked\"", page);
         Assert.Contains("Moves the shop&#x27;s products.", page);
         Assert.Contains($"Latest run #{latest.Id}", page);
+        Assert.Contains("<a href=\"/Admin/OpenCartMigrationToolkit/OrderStatus\">", page);
 
         var first = await host.PostAsync("RunList", ("StoreId", "1"), ("Start", "0"), ("Length", "1"));
         var second = await host.PostAsync("RunList", ("StoreId", "1"), ("Start", "1"), ("Length", "1"));

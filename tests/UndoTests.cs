@@ -30,7 +30,7 @@ public class UndoHost : HostFactory, IAsyncLifetime
         "ProductAttribute", "ProductAttributeMapping", "ProductAttributeValue", "ProductAttributeCombination", "SpecificationAttribute",
         "SpecificationAttributeOption", "ProductSpecificationAttribute", "UrlRecord", "Customer", "CustomerCustomerRoleMapping", "CustomerRole",
         "Address", "`Order`", "OrderItem", "OrderNote", "Shipment", "ShipmentItem", "Discount", "GiftCard", "ReturnRequest", "ProductReview",
-        "Topic", "ShoppingCartItem", "StateProvince", "TaxCategory", "GenericAttribute", "solvitra_ocmt_migration_map", "solvitra_ocmt_migration_redirect"
+        "Topic", "ShoppingCartItem", "MenuItem", "StateProvince", "TaxCategory", "GenericAttribute", "solvitra_ocmt_migration_map", "solvitra_ocmt_migration_redirect"
     ];
 
     public string Fresh { get; private set; }
@@ -96,7 +96,10 @@ public class UndoTests(UndoHost host) : IClassFixture<UndoHost>
     [Fact]
     public async Task UndoHard()
     {
+        // without the all-categories menu, the Category step puts the top categories into the main menu
+        await host.ScalarAsync<int>("UPDATE Menu SET Deleted = 1 WHERE Name = 'Categories'");
         var import = await host.StartAndWaitAsync([.. UndoHost.Catalog, .. UndoHost.Sales]);
+        Assert.NotEqual(0L, await host.ScalarAsync<long>("SELECT COUNT(*) FROM MenuItem WHERE Published"));
 
         var run = await host.PostAndWaitAsync($"/Admin/OpenCartMigrationRun/Undo/{import.Id}", Hard);
 

@@ -68,6 +68,7 @@ public static class NopHost
         await sp.GetRequiredService<ILocalizationService>().AddOrUpdateLocaleResourceAsync(new Dictionary<string, string>
         {
             ["Admin.Common.All"] = "All", ["Admin.Common.Auto"] = "Auto", ["Admin.Common.Unknown"] = "Unknown",
+            ["Admin.Catalog.Products.Fields.Language.AllLanguages"] = "All languages",
             ["Admin.ContentManagement.UrlRedirects.Added"] = "The redirect has been added.",
             ["Admin.ContentManagement.UrlRedirects.Updated"] = "The redirect has been updated.",
             ["Admin.ContentManagement.UrlRedirects.Deleted"] = "The redirect has been deleted."
@@ -116,10 +117,12 @@ public static class NopHost
             var key = $"host.pluginversion.{systemName}";
             var installed = await settings.GetSettingByKeyAsync<string>(key);
             var plugin = (IPlugin)scope.ServiceProvider.GetRequiredService(type);
-            if (string.IsNullOrEmpty(installed))
+            var plugins = scope.ServiceProvider.GetRequiredService<IPluginService>();
+            // never installed, or uninstalled since: install as on a first start
+            if (string.IsNullOrEmpty(installed) || await plugins.GetPluginDescriptorBySystemNameAsync<IPlugin>(systemName) == null)
             {
                 await plugin.InstallAsync();
-                await scope.ServiceProvider.GetRequiredService<IPluginService>().MarkPluginAsInstalledAsync(systemName);
+                await plugins.MarkPluginAsInstalledAsync(systemName);
             }
             else if (installed != version)
                 await plugin.UpdateAsync(installed, version);

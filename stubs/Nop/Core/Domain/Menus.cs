@@ -34,7 +34,7 @@ public enum MenuItemTemplate
 
 public enum MenuItemType
 {
-    Category = 10
+    Category = 1
 }
 
 public enum MenuType
