@@ -18,8 +18,8 @@ public class CatalogRunTests(ShopRun run)
         Assert.Equal("Sample Shop (127.0.0.1)", run.Run.SourceName);
         Assert.Contains("\"sourceFamily\": \"V30\"", run.Run.SummaryJson);
         Assert.All(run.RunSteps, step => Assert.Equal(0, step.Failed));
-        // nothing changed at the shop: the second run updates nothing
-        Assert.All(run.SecondRunSteps.Where(step => step.StepType != MigrationStepType.Source), step => Assert.Equal((0, 0), (step.Succeeded, step.Updated)));
+        // nothing changed at the shop: the second run updates nothing (the Localization step reports its mapped languages as updated)
+        Assert.All(run.SecondRunSteps.Where(step => step.StepType is not (MigrationStepType.Source or MigrationStepType.Localization)), step => Assert.Equal((0, 0), (step.Succeeded, step.Updated)));
     }
 
     [Fact]

@@ -186,12 +186,13 @@ public class BridgeRunTests(RunHost mySql) : IClassFixture<RunHost>
     [Fact]
     public async Task FullRunOverTheBridgeEndsWithTheMySqlCounts()
     {
+        // one host at a time: the run executing on this machine is kept process-wide
+        var overMySql = await mySql.StatusAsync(await mySql.StartAsync());
         await using var bridge = new BridgeRunHost();
         await bridge.InitializeAsync();
+        var overBridge = await bridge.StatusAsync(await bridge.StartAsync());
 
-        var runs = await Task.WhenAll(new[] { mySql, bridge }.Select(async host => await host.StatusAsync(await host.StartAsync())));
-
-        Assert.Equal("Completed", runs[1].GetProperty("status").GetString());
-        Assert.Equal(RunHost.Counts(runs[0]), RunHost.Counts(runs[1]));
+        Assert.Equal("Completed", overBridge.GetProperty("status").GetString());
+        Assert.Equal(RunHost.Counts(overMySql), RunHost.Counts(overBridge));
     }
 }

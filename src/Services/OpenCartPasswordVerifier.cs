@@ -5,20 +5,18 @@ namespace MelveVo.Plugin.Misc.OpenCartMigrationToolkit.Services;
 
 /// <summary>
 /// Recognises and checks the password hashes an OpenCart shop keeps: sha1(salt.sha1(salt.sha1(password))) with the
-/// customer's salt, plain md5 (and plain sha1) of older shops, and PHP password_hash (bcrypt).
+/// customer's salt, and plain md5 (and plain sha1) of older shops.
 /// </summary>
 public static class OpenCartPasswordVerifier
 {
     /// <summary>
-    /// The scheme of a stored hash: "sha1-salt-hex", "legacy-sha1", "md5-salt-hex", "bcrypt", "unknown"; null when empty.
+    /// The scheme of a stored hash: "sha1-salt-hex", "legacy-sha1", "md5-salt-hex", "unknown"; null when empty.
     /// </summary>
     public static string Detect(string hash, string salt)
     {
         hash = hash?.Trim();
         if (string.IsNullOrEmpty(hash))
             return null;
-        if (hash.StartsWith("$2", StringComparison.Ordinal))
-            return "bcrypt";
         if (hash.Length == 40 && hash.All(char.IsAsciiHexDigit))
             return string.IsNullOrEmpty(salt) ? "legacy-sha1" : "sha1-salt-hex";
 
@@ -39,7 +37,6 @@ public static class OpenCartPasswordVerifier
             "sha1-salt-hex" => Same(Sha1(salt + Sha1(salt + Sha1(password))), hash),
             "legacy-sha1" => Same(Sha1(password), hash),
             "md5-salt-hex" => Same(Convert.ToHexStringLower(MD5.HashData(Encoding.UTF8.GetBytes(password))), hash),
-            "bcrypt" => BCrypt.Net.BCrypt.Verify(password, hash),
             _ => false
         };
     }

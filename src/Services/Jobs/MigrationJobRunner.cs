@@ -32,7 +32,7 @@ namespace MelveVo.Plugin.Misc.OpenCartMigrationToolkit.Services.Jobs
         /// <summary>
         /// ID of the migration run currently executing on this machine, or 0 when idle.
         /// </summary>
-        private volatile int _currentRunId;
+        private static volatile int _currentRunId;
         /// <summary>
         /// Remaining service dependencies.
         /// </summary>

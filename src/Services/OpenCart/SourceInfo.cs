@@ -216,7 +216,7 @@ public class SourceInfo
             languageRows.FirstOrDefault();
         var defaultLanguageId = defaultLanguageRow?.Int("language_id") ?? 1;
 
-        var lang = new Dictionary<string, object> { ["lang"] = defaultLanguageId };
+        var lang = new Dictionary<string, object> { ["langId"] = defaultLanguageId, ["lang"] = defaultLanguageId };
 
         var languages = new JsonArray();
         foreach (var row in languageRows)
@@ -259,11 +259,11 @@ public class SourceInfo
             ("symbolLeft", "symbol_left"), ("symbolRight", "symbol_right"), ("decimalPlace", "decimal_place"));
 
         result["weightClasses"] = await AllAsync(
-            "SELECT wc.weight_class_id, wc.value, wcd.title, wcd.unit FROM `{p}weight_class` wc LEFT JOIN `{p}weight_class_description` wcd ON wcd.weight_class_id = wc.weight_class_id AND wcd.language_id = @lang ORDER BY wc.weight_class_id",
+            "SELECT wc.weight_class_id, wc.value, wcd.title, wcd.unit FROM `{p}weight_class` wc LEFT JOIN `{p}weight_class_description` wcd ON wcd.weight_class_id = wc.weight_class_id AND wcd.language_id = @langId ORDER BY wc.weight_class_id",
             lang, ("id", "weight_class_id"), ("value", "value"), ("title", "title"), ("unit", "unit"));
 
         result["lengthClasses"] = await AllAsync(
-            "SELECT lc.length_class_id, lc.value, lcd.title, lcd.unit FROM `{p}length_class` lc LEFT JOIN `{p}length_class_description` lcd ON lcd.length_class_id = lc.length_class_id AND lcd.language_id = @lang ORDER BY lc.length_class_id",
+            "SELECT lc.length_class_id, lc.value, lcd.title, lcd.unit FROM `{p}length_class` lc LEFT JOIN `{p}length_class_description` lcd ON lcd.length_class_id = lc.length_class_id AND lcd.language_id = @langId ORDER BY lc.length_class_id",
             lang, ("id", "length_class_id"), ("value", "value"), ("title", "title"), ("unit", "unit"));
 
         result["taxClassesAll"] = await AllAsync(
@@ -271,11 +271,11 @@ public class SourceInfo
             null, ("id", "tax_class_id"), ("name", "title"));
 
         result["stockStatuses"] = await AllAsync(
-            "SELECT stock_status_id, name FROM `{p}stock_status` WHERE language_id = @lang ORDER BY name",
+            "SELECT stock_status_id, name FROM `{p}stock_status` WHERE language_id = @langId ORDER BY name",
             lang, ("id", "stock_status_id"), ("name", "name"));
 
         result["orderStatuses"] = await AllAsync(
-            "SELECT order_status_id, name FROM `{p}order_status` WHERE language_id = @lang ORDER BY name",
+            "SELECT order_status_id, name FROM `{p}order_status` WHERE language_id = @langId ORDER BY name",
             lang, ("id", "order_status_id"), ("name", "name"));
 
         result["customerGroupsAll"] = await AllAsync(

@@ -353,7 +353,7 @@ public class CustomerMigrator : EntityMigratorBase
     protected async Task SaveLegacyPasswordAsync(MigrationContext context, Customer customer, string key, JsonElement json, string scheme)
     {
         var attributes = _services.GenericAttributeService;
-        if (scheme is "sha1-salt-hex" or "md5-salt-hex" or "legacy-sha1" or "bcrypt")
+        if (scheme is "sha1-salt-hex" or "md5-salt-hex" or "legacy-sha1")
         {
             await attributes.SaveAttributeAsync(customer, OpenCartMigrationDefaults.PasswordHashAttribute, OpenCartJson.Str(json, "password")?.Trim());
             await attributes.SaveAttributeAsync(customer, OpenCartMigrationDefaults.PasswordSaltAttribute, OpenCartJson.Str(json, "salt"));

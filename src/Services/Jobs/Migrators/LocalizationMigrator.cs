@@ -197,7 +197,7 @@ public class LocalizationMigrator : EntityMigratorBase
         await _services.MapService.SaveAsync(context.StoreId, OpenCartEntityType.Language, row.SourceKey,
             OpenCartMigrationDefaults.EntityLanguage, nopLanguageId, context.Run.Id, false, code, 0, null, null, null, nopLanguageId);
 
-        return nopLanguageId > 0 ? LoadResult.Skipped(null, nopLanguageId) : LoadResult.Skipped("no-language-map");
+        return nopLanguageId > 0 ? LoadResult.Updated(nopLanguageId) : LoadResult.Skipped("no-language-map");
     }
 
     protected async Task<LoadResult> LoadCountryAsync(MigrationContext context, MigrationStaging row, JsonElement json)
