@@ -119,7 +119,7 @@ public static class NopHost
             var plugin = (IPlugin)scope.ServiceProvider.GetRequiredService(type);
             var plugins = scope.ServiceProvider.GetRequiredService<IPluginService>();
             // never installed, or uninstalled since: install as on a first start
-            if (string.IsNullOrEmpty(installed) || await plugins.GetPluginDescriptorBySystemNameAsync<IPlugin>(systemName) == null)
+            if (await plugins.GetPluginDescriptorBySystemNameAsync<IPlugin>(systemName) == null)
             {
                 await plugin.InstallAsync();
                 await plugins.MarkPluginAsInstalledAsync(systemName);
