@@ -20,6 +20,15 @@ public class MiscHost : HostFactory
         return await StartAndWaitAsync(MigrationStepType.Customers);
     }
 
+    /// <summary>Turns the watchdog's task row off, so that the host's task runner leaves it to the test.</summary>
+    public async Task TakeOverWatchdogAsync()
+    {
+        var tasks = Get<IScheduleTaskService>();
+        var task = await tasks.GetTaskByTypeAsync(OpenCartMigrationDefaults.WatchdogTask.type);
+        task.Enabled = false;
+        await tasks.UpdateTaskAsync(task);
+    }
+
     /// <summary>Runs the watchdog's task row as the host's task runner does.</summary>
     public async Task WatchdogAsync() =>
         await Services.GetServices<IHostedService>().OfType<ScheduleTaskRunner>().Single()
@@ -36,7 +45,11 @@ public class MiscHost : HostFactory
 /// <summary>The host after a run of the Customer step with the install-default settings (PasswordMode LegacyLogin).</summary>
 public class CustomersRun : MiscHost, IAsyncLifetime
 {
-    public async Task InitializeAsync() => Assert.Equal(MigrationRunStatus.Completed, (await RunCustomersAsync()).Status);
+    public async Task InitializeAsync()
+    {
+        await TakeOverWatchdogAsync();
+        Assert.Equal(MigrationRunStatus.Completed, (await RunCustomersAsync()).Status);
+    }
 
     Task IAsyncLifetime.DisposeAsync() => Task.CompletedTask;
 }
@@ -104,10 +117,7 @@ public class PasswordRecoveryMiscTests(MiscHost host) : IClassFixture<MiscHost>
     [Fact]
     public async Task WatchdogQueuesOneRecoveryMessagePerCustomerInBatches()
     {
-        var tasks = host.Get<IScheduleTaskService>();
-        var task = await tasks.GetTaskByTypeAsync(OpenCartMigrationDefaults.WatchdogTask.type);
-        task.Enabled = false; // only the test runs it
-        await tasks.UpdateTaskAsync(task);
+        await host.TakeOverWatchdogAsync();
         await host.RunCustomersAsync(s => (s.PasswordMode, s.PasswordRecoveryBatchSize) = (PasswordMode.RandomPasswordAndQueuePasswordRecovery, 2));
 
         var counts = new List<long>();
