@@ -36,6 +36,16 @@ public class OpenCartMigrationDefaults
     public static string OrderStatusRouteName => $"Plugin.{SystemName}.OrderStatus";
 
     /// <summary>
+    /// Name of route used by the readme page
+    /// </summary>
+    public static string ReadmeRouteName => $"Plugin.{SystemName}.Readme";
+
+    /// <summary>
+    /// Name of route used by the page of the other plugin pages
+    /// </summary>
+    public static string OtherRouteName => $"Plugin.{SystemName}.Other";
+
+    /// <summary>
     /// Route pattern of the plugin configuration page
     /// </summary>
     public static string ConfigurationRoute => "Admin/OpenCartMigrationToolkit/Configure";
@@ -49,6 +59,16 @@ public class OpenCartMigrationDefaults
     /// Route pattern of the order-status page
     /// </summary>
     public static string OrderStatusRoute => "Admin/OpenCartMigrationToolkit/OrderStatus";
+
+    /// <summary>
+    /// Route pattern of the readme page
+    /// </summary>
+    public static string ReadmeRoute => "Admin/OpenCartMigrationToolkit/Readme";
+
+    /// <summary>
+    /// Route pattern of the page of the other plugin pages
+    /// </summary>
+    public static string OtherRoute => "Admin/OpenCartMigrationToolkit/Other";
 
     /// <summary>
     /// Virtual folder of the plugin (its output folder, served by the host)

@@ -106,9 +106,13 @@ public class LegacyLoginMiscTests(CustomersRun host) : IClassFixture<CustomersRu
         var client = Admin.Client(host);
         var menu = await client.PageAsync("/Admin");
         Assert.Contains("OpenCart migration", menu);
-        foreach (var url in System.Text.RegularExpressions.Regex.Matches(menu, "href=\"(/Admin/OpenCartMigration[^\"]+)\"").Select(m => m.Groups[1].Value)
-                     .Where(url => !url.EndsWith("/Other") && !url.EndsWith("/Readme")))
-            await client.PageAsync(url);
+        var pages = new Dictionary<string, string>();
+        foreach (var url in System.Text.RegularExpressions.Regex.Matches(menu, "href=\"(/Admin/OpenCartMigration[^\"]+)\"").Select(m => m.Groups[1].Value))
+            pages[url] = await client.PageAsync(url);
+        Assert.Equal(6, pages.Count);
+        Assert.Contains("<li>Orders: Moves the shop&#x27;s orders.</li>", pages["/Admin/OpenCartMigrationToolkit/Readme"]);
+        Assert.Contains("href=\"/Admin/OpenCartMigrationToolkit/Dashboard\"", pages["/Admin/OpenCartMigrationToolkit/Other"]);
+        Assert.Contains("href=\"/Admin/OpenCartMigrationToolkit/OrderStatus\"", pages["/Admin/OpenCartMigrationToolkit/Other"]);
     }
 }
 

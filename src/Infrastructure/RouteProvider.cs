@@ -20,6 +20,14 @@ public class RouteProvider : IRouteProvider
         endpointRouteBuilder.MapControllerRoute(OpenCartMigrationDefaults.OrderStatusRouteName,
             OpenCartMigrationDefaults.OrderStatusRoute,
             new { controller = "OpenCartMigrationOrderStatus", action = "List", area = AreaNames.ADMIN });
+
+        endpointRouteBuilder.MapControllerRoute(OpenCartMigrationDefaults.ReadmeRouteName,
+            OpenCartMigrationDefaults.ReadmeRoute,
+            new { controller = "OpenCartMigrationRun", action = "Readme", area = AreaNames.ADMIN });
+
+        endpointRouteBuilder.MapControllerRoute(OpenCartMigrationDefaults.OtherRouteName,
+            OpenCartMigrationDefaults.OtherRoute,
+            new { controller = "OpenCartMigrationRun", action = "Other", area = AreaNames.ADMIN });
     }
 
     public int Priority => 0;

@@ -33,6 +33,8 @@ public static class InstallLocaleResources
             ["_OC_Migration_Nav_Redirect"] = "Redirects",
             ["_OC_Migration_Nav_Other"] = "Other",
             ["_OC_Migration_Nav_Readme"] = "Readme",
+            [p + "Readme.Title"] = "OpenCart migration: readme",
+            [p + "Other.Title"] = "OpenCart migration: other pages",
 
             [p + "Notification.Success"] = "The settings have been saved.",
             [p + "Notification.ConnectionSuccess"] = "Connected to {0} (OpenCart {1}) over {2}.",

@@ -11,6 +11,7 @@ using Nop.Core;
 using Nop.Services.Helpers;
 using Nop.Services.Localization;
 using Nop.Services.Messages;
+using Nop.Services.Plugins;
 using Nop.Services.Security;
 using Nop.Web.Areas.Admin.Controllers;
 using Nop.Web.Framework.Extensions;
@@ -488,6 +489,37 @@ public class OpenCartMigrationRunController : BaseAdminController
             _notificationService.WarningNotification(await ResourceAsync("Notification.Disabled"));
 
         return View($"{OpenCartMigrationDefaults.AreaAdminViewsPath}OpenCartMigrationRun/Index.cshtml", model);
+    }
+
+    /// <summary>
+    /// Readme: the plugin descriptor and the run's steps with the descriptions the dashboard shows
+    /// </summary>
+    [CheckPermission(StandardPermission.Configuration.MANAGE_PLUGINS)]
+    public async Task<IActionResult> Readme([FromServices] IPluginService pluginService)
+    {
+        var model = new ReadmeModel
+        {
+            Descriptor = await pluginService.GetPluginDescriptorBySystemNameAsync<IPlugin>(OpenCartMigrationDefaults.SystemName)
+        };
+
+        foreach (var stepType in MigrationSteps.GetSelectableSteps())
+            model.Steps.Add(new StepSelectionModel
+            {
+                StepTypeId = (int)stepType,
+                Name = await _localizationService.GetLocalizedEnumAsync(stepType),
+                Description = await _localizationService.GetResourceAsync($"Plugin.Misc.OpenCartMigration.Steps.{stepType}")
+            });
+
+        return View($"{OpenCartMigrationDefaults.AreaAdminViewsPath}OpenCartMigrationRun/Readme.cshtml", model);
+    }
+
+    /// <summary>
+    /// Other: links to the plugin pages that the admin menu leaves out
+    /// </summary>
+    [CheckPermission(StandardPermission.Configuration.MANAGE_PLUGINS)]
+    public IActionResult Other()
+    {
+        return View($"{OpenCartMigrationDefaults.AreaAdminViewsPath}OpenCartMigrationRun/Other.cshtml");
     }
 
     /// <summary>

@@ -1,3 +1,4 @@
+using Nop.Services.Plugins;
 using Nop.Web.Framework.Models;
 
 namespace MelveVo.Plugin.Misc.OpenCartMigrationToolkit.Areas.Admin.Models;
@@ -104,4 +105,11 @@ public record TopErrorModel : BaseNopModel
 {
     public string Message { get; set; }
     public int Count { get; set; }
+}
+
+/// <summary>Represents the readme page: the plugin descriptor and the run's steps.</summary>
+public record ReadmeModel : BaseNopModel
+{
+    public PluginDescriptor Descriptor { get; set; }
+    public IList<StepSelectionModel> Steps { get; set; } = new List<StepSelectionModel>();
 }

@@ -1,4 +1,5 @@
-// Stand-in for nopCommerce's Nop.Services.Plugins: plug-in base class and the installed-plug-in register (a Setting row per installed system name).
+// Stand-in for nopCommerce's Nop.Services.Plugins: plug-in base class and the installed-plug-in register (a Setting row per installed system name); descriptors come from the plugin.json files under Plugins/.
+using System.Text.Json;
 using Nop.Services.Configuration;
 
 namespace Nop.Services.Plugins;
@@ -29,8 +30,17 @@ public abstract class BasePlugin : IPlugin
     public virtual Task UpdateAsync(string currentVersion, string targetVersion) => Task.CompletedTask;
 }
 
+/// <summary>A plug-in's descriptor: its plugin.json, and whether it is installed.</summary>
 public class PluginDescriptor
 {
+    public string SystemName { get; set; }
+
+    public string FriendlyName { get; set; }
+
+    public string Version { get; set; }
+
+    public string Description { get; set; }
+
     public bool Installed { get; set; }
 }
 
@@ -62,7 +72,12 @@ public class PluginService : IPluginService
         if (string.IsNullOrEmpty(systemName) || !await _settingService.GetSettingByKeyAsync(GetKey(systemName), false))
             return null;
 
-        return new PluginDescriptor { Installed = true };
+        var descriptor = System.IO.Directory.EnumerateFiles(Path.Combine(AppContext.BaseDirectory, "Plugins"), "plugin.json", SearchOption.AllDirectories)
+            .Select(file => JsonSerializer.Deserialize<PluginDescriptor>(File.ReadAllText(file)))
+            .FirstOrDefault(item => item.SystemName == systemName) ?? new PluginDescriptor { SystemName = systemName };
+        descriptor.Installed = true;
+
+        return descriptor;
     }
 
     public virtual Task MarkPluginAsInstalledAsync(string systemName) => _settingService.SetSettingAsync(GetKey(systemName), true);
