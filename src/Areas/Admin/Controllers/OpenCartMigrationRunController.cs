@@ -505,7 +505,6 @@ public class OpenCartMigrationRunController : BaseAdminController
         foreach (var stepType in MigrationSteps.GetSelectableSteps())
             model.Steps.Add(new StepSelectionModel
             {
-                StepTypeId = (int)stepType,
                 Name = await _localizationService.GetLocalizedEnumAsync(stepType),
                 Description = await _localizationService.GetResourceAsync($"Plugin.Misc.OpenCartMigration.Steps.{stepType}")
             });
