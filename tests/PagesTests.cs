@@ -126,6 +126,9 @@ public class PagesTests(PagesRun run) : IClassFixture<PagesRun>
         Assert.Equal((OrderStatus.Pending, PaymentStatus.Pending, false), (rows[1].OrderStatus, rows[1].PaymentStatus, rows[1].Skip));
         // the shop's complete statuses (config_complete_status 5, 3) are complete, paid, delivered, with a shipment
         Assert.Equal((OrderStatus.Complete, PaymentStatus.Paid, ShippingStatus.Delivered, true), (rows[5].OrderStatus, rows[5].PaymentStatus, rows[5].ShippingStatus, rows[5].CreateShipment));
+        // a "cancelled with ..." name maps alike in both spellings
+        foreach (var name in new[] { "Отменен с возвратом", "Отменён с возвратом" })
+            Assert.Equal((OrderStatus.Processing, PaymentStatus.Paid), (MigrationOrderStatusService.GetDefault(16, name).OrderStatus, MigrationOrderStatusService.GetDefault(16, name).PaymentStatus));
     }
 
     [Fact]

@@ -45,6 +45,7 @@ public class RedirectTests(RedirectRun run) : IClassFixture<RedirectRun>
                      ("/index.php?route=product/product&product_id=1", "/laptop-pro-15"), ("/laptop-pro-15-de", "/laptop-pro-15"),
                      ("/index.php?route=product/category&path=1_2", "/computers"), ("/elektronik", "/electronics"), ("/electronics/computers", "/computers"),
                      ("/index.php?route=product/manufacturer/info&manufacturer_id=1", "/acme"), ("/brand/acme", "/acme"),
+                     ("/index.php?route=product/manufacturer.info&manufacturer_id=1", "/acme"),
                      ("/index.php?route=information/information&information_id=1", "/about-us"), ("/en-gb/about-us", "/about-us")
                  })
         {
@@ -57,6 +58,10 @@ public class RedirectTests(RedirectRun run) : IClassFixture<RedirectRun>
         Assert.True(await run.ScalarAsync<int>("SELECT HitCount FROM solvitra_ocmt_migration_redirect WHERE SourcePath = '/elektronik'") > 0);
         Assert.Equal(404, (await VisitAsync("/no-such-page")).Status);
         Assert.Equal(404, (await VisitAsync("/index.php?route=product/product&product_id=999")).Status);
+
+        // the staged keyword of a sub-category carries its ancestors' keywords
+        Assert.Contains("\"category_path\":\"electronics/computers/laptops\"",
+            await run.ScalarAsync<string>("SELECT Json FROM solvitra_ocmt_migration_staging WHERE SourceKey = 'seo_url:4'"));
     }
 
     [Fact]

@@ -23,6 +23,7 @@ public class SourceTests(HostFactory host) : IClassFixture<HostFactory>
 
         var schema = await new SchemaDetector().DetectAsync(source, SchemaFamily.Auto, CancellationToken.None);
         Assert.Equal(SchemaFamily.V30, schema.Family);
+        Assert.Contains("flag_product_option_value_pk", schema.GetFlags());
         var document = await SourceInfo.ReadDocumentAsync(source, schema, Shop.Settings(transport), CancellationToken.None);
         Assert.Equal("Sample Shop", SourceInfo.Parse(JsonDocument.Parse(document.ToJsonString()).RootElement).Name);
 
@@ -52,9 +53,18 @@ public class SourceTests(HostFactory host) : IClassFixture<HostFactory>
         Assert.Null(error);
         Assert.Equal("image/jpeg", mime);
         Assert.NotEmpty(bytes);
+        var jpeg = bytes;
 
         (bytes, _, error) = await downloader.DownloadAsync(files, "catalog/products/missing-book.png", SourceFileArea.Image, 1 << 20, CancellationToken.None);
         Assert.Null(bytes);
         Assert.Contains("404", error);
+
+        // the shop's image folder read locally: a picture saved as .jpeg
+        var folder = Directory.CreateTempSubdirectory().FullName;
+        await File.WriteAllBytesAsync(Path.Combine(folder, "phone.jpeg"), jpeg);
+        (files.Mode, files.ImagesLocalPath) = (ImageSource.LocalFolder, folder);
+        (bytes, mime, error) = await downloader.DownloadAsync(files, "phone.jpeg", SourceFileArea.Image, 1 << 20, CancellationToken.None);
+        Directory.Delete(folder, true);
+        Assert.Equal((null, "image/jpeg", jpeg.Length), (error, mime, bytes?.Length));
     }
 }

@@ -60,10 +60,10 @@ public class MigrationOrderStatusService
             return Default(OrderStatus.Processing, PaymentStatus.Paid, ShippingStatus.Shipped, true);
         if (Has("возмещение платежа"))
             return Default(OrderStatus.Processing, PaymentStatus.Paid, ShippingStatus.NotYetShipped, false);
-        if (Has("отменен"))
-            return Default(OrderStatus.Cancelled, PaymentStatus.Pending, ShippingStatus.NotYetShipped, false);
         if (Has("отменен с", "отменён с"))
             return Default(OrderStatus.Processing, PaymentStatus.Paid, ShippingStatus.NotYetShipped, false);
+        if (Has("отменен"))
+            return Default(OrderStatus.Cancelled, PaymentStatus.Pending, ShippingStatus.NotYetShipped, false);
         if (Has("отменён"))
             return Default(OrderStatus.Cancelled, PaymentStatus.Pending, ShippingStatus.NotYetShipped, false);
         if (Has("сбой", "недействительно"))

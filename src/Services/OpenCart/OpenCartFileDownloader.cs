@@ -552,6 +552,7 @@ public class OpenCartFileDownloader
     private static readonly Dictionary<string, string> MimeTypes = new(StringComparer.OrdinalIgnoreCase)
     {
         { ".jpg", OpenCartMigrationDefaults.MimeJpeg },
+        { ".jpeg", OpenCartMigrationDefaults.MimeJpeg },
         { ".jfif", OpenCartMigrationDefaults.MimeJpeg },
         { ".png", OpenCartMigrationDefaults.MimePng },
         { ".gif", OpenCartMigrationDefaults.MimeGif },

@@ -114,7 +114,7 @@ public class OpenCartUrl
             var method = normalized[(separator + 1)..].Trim('.', '/');
             normalized = normalized[..separator].Trim('/');
 
-            if (!string.IsNullOrEmpty(method) && method != "info")
+            if (!string.IsNullOrEmpty(method))
             {
                 var candidate = Alias(normalized + "/" + method);
                 if (IsKnownRoute(candidate))

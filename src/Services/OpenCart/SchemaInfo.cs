@@ -53,8 +53,7 @@ namespace MelveVo.Plugin.Misc.OpenCartMigrationToolkit.Services.OpenCart
         public bool HasOrderTotalExtension => HasColumn("order_total", "extension");
         public bool HasOrderTotalText => HasColumn("order_total", "text");
         public bool HasProductOptionValueColumn =>
-            HasColumn("product_option_value", "product_option_value_id")
-            && !HasColumn("product_option_value", "option_value_id");
+            HasColumn("product_option_value", "product_option_value_id");
         public bool HasProductSpecial => HasTable("product_special");
         public bool HasProductDiscountType => HasColumn("product_discount", "type");
         public bool HasProductDiscountSpecial => HasColumn("product_discount", "special");

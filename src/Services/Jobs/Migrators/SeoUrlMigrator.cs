@@ -164,11 +164,11 @@ public class SeoUrlMigrator : EntityMigratorBase
         if (context.Schema.HasCategoryPath)
         {
             IList<OpenCartRow> paths = await ChildrenAsync(context, OpenCartQueries.CategoryPaths, categoryIds);
-            foreach (IGrouping<long, OpenCartRow> group in paths.GroupBy(item => item.Long("path_id")))
+            foreach (IGrouping<long, OpenCartRow> group in paths.GroupBy(item => item.Long("category_id")))
             {
                 result[group.Key] = group
                     .OrderBy(item => item.Int("level"))
-                    .Select(item => item.Long("category_id"))
+                    .Select(item => item.Long("path_id"))
                     .Where(id => id != group.Key && id != 0)
                     .ToList();
             }
