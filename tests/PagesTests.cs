@@ -128,7 +128,10 @@ public class PagesTests(PagesRun run) : IClassFixture<PagesRun>
         Assert.Equal((OrderStatus.Complete, PaymentStatus.Paid, ShippingStatus.Delivered, true), (rows[5].OrderStatus, rows[5].PaymentStatus, rows[5].ShippingStatus, rows[5].CreateShipment));
         // a "cancelled with ..." name maps alike in both spellings
         foreach (var name in new[] { "Отменен с возвратом", "Отменён с возвратом" })
-            Assert.Equal((OrderStatus.Processing, PaymentStatus.Paid), (MigrationOrderStatusService.GetDefault(16, name).OrderStatus, MigrationOrderStatusService.GetDefault(16, name).PaymentStatus));
+        {
+            var cancelledWith = MigrationOrderStatusService.GetDefault(16, name);
+            Assert.Equal((OrderStatus.Processing, PaymentStatus.Paid), (cancelledWith.OrderStatus, cancelledWith.PaymentStatus));
+        }
     }
 
     [Fact]
