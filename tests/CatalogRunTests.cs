@@ -91,4 +91,15 @@ public class CatalogRunTests(ShopRun run)
         Assert.Equal(1, await Count("SELECT COUNT(*) FROM Product WHERE Sku = 'BKNOV'"));
         Assert.Contains(await run.Get<MigrationLogService>().GetLastAsync(run.Run.Id, 500), log => log.SourceKey == "product_main_image:3");
     }
+
+    [Fact]
+    public async Task PriceOnlySpecialsKeepOtherGroupsAsTierPrices()
+    {
+        await using var host = new HostFactory();
+        await host.UseShopAsync(change: settings => settings.SpecialsMode = SpecialsMode.PriceOnly);
+        await host.StartAndWaitAsync(MigrationStepType.Localization, MigrationStepType.Products);
+        // the wholesale group's undated special on SPX, beside the dated default-group one
+        Assert.Equal(1, await host.ScalarAsync<long>("SELECT COUNT(*) FROM TierPrice t JOIN Product p ON p.Id = t.ProductId JOIN CustomerRole r ON r.Id = t.CustomerRoleId WHERE p.Sku = 'SPX' AND t.Price = 649 AND r.Name LIKE '%Wholesale'"));
+        Assert.Equal(1, await host.ScalarAsync<long>("SELECT COUNT(*) FROM TierPrice t JOIN Product p ON p.Id = t.ProductId WHERE p.Sku = 'LP15SKU' AND t.Price = 1199"));
+    }
 }

@@ -59,9 +59,8 @@ public class RedirectTests(RedirectRun run) : IClassFixture<RedirectRun>
         Assert.Equal(404, (await VisitAsync("/no-such-page")).Status);
         Assert.Equal(404, (await VisitAsync("/index.php?route=product/product&product_id=999")).Status);
 
-        // the staged keyword of a sub-category carries its ancestors' keywords
-        Assert.Contains("\"category_path\":\"electronics/computers/laptops\"",
-            await run.ScalarAsync<string>("SELECT Json FROM solvitra_ocmt_migration_staging WHERE SourceKey = 'seo_url:4'"));
+        // a sub-category's path of its ancestors' keywords gets a row of its own
+        Assert.True(await IdAsync("/electronics/computers/laptops") > 0);
     }
 
     [Fact]
@@ -90,7 +89,7 @@ public class RedirectTests(RedirectRun run) : IClassFixture<RedirectRun>
                     ("LanguageId", "-1"), ("SearchText", text), ("Page", "1"), ("PageSize", "50"))).Content.ReadAsStringAsync())
                 .RootElement.GetProperty("data").EnumerateArray().Select(row => row.GetProperty("sourcePath").GetString()).ToArray();
 
-        Assert.Equal(new[] { "/laptop-pro-15", "/laptop-pro-15-de", "/laptops", "/outlet-laptop" }, await PathsAsync(1, RedirectKind.SeoUrl, "laptop"));
+        Assert.Equal(new[] { "/electronics/computers/laptops", "/laptop-pro-15", "/laptop-pro-15-de", "/laptops", "/outlet-laptop" }, await PathsAsync(1, RedirectKind.SeoUrl, "laptop"));
         Assert.Equal(new[] { "/cart" }, await PathsAsync(1, RedirectKind.Fixed, "cart"));
         Assert.Empty(await PathsAsync(2, RedirectKind.SeoUrl, "laptop"));
     }

@@ -49,6 +49,18 @@ public class SalesRunTests(ShopRun run)
     }
 
     [Fact]
+    public async Task UnknownShopCurrencyHoldsBackOnlyTheCouponsWithAmounts()
+    {
+        await using var host = new HostFactory();
+        await host.UseShopAsync(change: settings => settings.UnknownCurrencyMode = UnknownCurrencyMode.FailStep);
+        await host.ScalarAsync<int>("UPDATE Currency SET CurrencyCode = 'XTS'");
+        await host.StartAndWaitAsync(MigrationStepType.Source, MigrationStepType.Coupons);
+        // SAVE10 is 10 USD off an order of 100 USD: the amounts can't be converted; SUMMER15 is a percentage
+        Assert.Equal(0, await host.ScalarAsync<long>("SELECT COUNT(*) FROM Discount WHERE CouponCode = 'SAVE10'"));
+        Assert.Equal(1, await host.ScalarAsync<long>("SELECT COUNT(*) FROM Discount WHERE CouponCode = 'SUMMER15' AND UsePercentage AND DiscountPercentage = 15"));
+    }
+
+    [Fact]
     public async Task VoucherStepAddsGiftCardsActivatedAsTheirStatus()
     {
         Assert.Equal(1, await Count("SELECT COUNT(*) FROM GiftCard WHERE GiftCardCouponCode = 'GIFT-ABC' AND Amount = 50 AND IsGiftCardActivated"));
@@ -64,9 +76,10 @@ public class SalesRunTests(ShopRun run)
         Assert.Equal(1, await Count("SELECT COUNT(*) FROM `Order` WHERE CustomOrderNumber = '2' AND OrderSubtotalExclTax = 699 AND OrderShippingExclTax = 5 AND OrderTax = 140.8 AND OrderTotal = 824.8"));
         Assert.Equal(1, await Count("SELECT COUNT(*) FROM `Order` WHERE CustomOrderNumber = '1' AND OrderSubTotalDiscountExclTax = 10"));
         Assert.Equal(4, await MapsAsync(OpenCartEntityType.Order, "Order"));
-        // customers (registered and guest) and addresses
+        // customers (registered and guest) and addresses; the guest's order is picked up in the store
         Assert.Equal(1, await Count("SELECT COUNT(*) FROM `Order` o JOIN Customer c ON c.Id = o.CustomerId JOIN Address b ON b.Id = o.BillingAddressId JOIN Address s ON s.Id = o.ShippingAddressId JOIN Country n ON n.Id = s.CountryId WHERE o.CustomOrderNumber = '1' AND c.Email = 'john.smith@example.com' AND b.Company = 'Smith Ltd' AND s.City = 'London' AND n.TwoLetterIsoCode = 'GB'"));
-        Assert.Equal(1, await Count("SELECT COUNT(*) FROM `Order` o JOIN Customer c ON c.Id = o.CustomerId WHERE o.CustomOrderNumber = '3' AND c.FirstName = 'Gina'"));
+        Assert.Equal(1, await Count("SELECT COUNT(*) FROM `Order` o JOIN Customer c ON c.Id = o.CustomerId WHERE o.CustomOrderNumber = '3' AND c.FirstName = 'Gina' AND o.PickupInStore"));
+        Assert.Equal(1, await Count("SELECT COUNT(*) FROM `Order` WHERE PickupInStore"));
         // items with their options as attributes, and the placeholder of the deleted product
         Assert.Equal(1, await Count("SELECT COUNT(*) FROM OrderItem i JOIN `Order` o ON o.Id = i.OrderId WHERE o.CustomOrderNumber = '1' AND i.AttributeDescription = 'Color: Red<br />Extras: Gift Wrap' AND i.AttributesXml LIKE '%<ProductAttribute%'"));
         Assert.Equal(1, await Count("SELECT COUNT(*) FROM OrderItem i JOIN `Order` o ON o.Id = i.OrderId JOIN Product p ON p.Id = i.ProductId WHERE o.CustomOrderNumber = '5' AND p.Name = 'Discontinued Widget' AND NOT p.Published"));

@@ -243,7 +243,7 @@ INSERT INTO oc_order (order_id, invoice_no, invoice_prefix, store_id, store_name
  '', 824.8000, 3, 2, 3, 'EUR', 0.92000000, '192.0.2.11', '2023-07-10 15:00:00', '2023-07-11 08:00:00'),
 (3, 0, 'INV-2024-00', 0, 'Sample Shop', 'http://127.0.0.1:8080/', 0, 1, 'Gina', 'Guest', 'guest@example.org', '+1 415 555 0199', '', '',
  'Gina', 'Guest', '', '1 Market Street', '', 'San Francisco', '94105', 'United States', 223, 'California', 3624, '', '', 'Cash On Delivery', 'cod',
- 'Gina', 'Guest', '', '1 Market Street', '', 'San Francisco', '94105', 'United States', 223, 'California', 3624, '', '', 'Flat Shipping Rate', 'flat.flat',
+ 'Gina', 'Guest', '', '1 Market Street', '', 'San Francisco', '94105', 'United States', 223, 'California', 3624, '', '', 'Pickup From Store', 'pickup.pickup',
  '', 48.9700, 1, 1, 2, 'USD', 1.00000000, '198.51.100.7', '2024-01-15 11:00:00', '2024-01-15 11:00:00'),
 (4, 0, 'INV-2024-00', 0, 'Sample Shop', 'http://127.0.0.1:8080/', 1, 1, 'John', 'Smith', 'john.smith@example.com', '+44 20 7946 0000', '', '',
  'John', 'Smith', '', '10 Downing Street', '', 'London', 'SW1A 2AA', 'United Kingdom', 222, 'Greater London', 3563, '', '', 'Cash On Delivery', 'cod',

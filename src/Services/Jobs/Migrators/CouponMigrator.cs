@@ -271,11 +271,11 @@ public class CouponMigrator : EntityMigratorBase
         if (string.IsNullOrEmpty(code))
             return LoadResult.Skipped("NoCode");
 
-        var excludedType = string.Equals(OpenCartJson.Str(json, "type")?.Trim(), "F", StringComparison.OrdinalIgnoreCase);
+        var fixedAmount = string.Equals(OpenCartJson.Str(json, "type")?.Trim(), "F", StringComparison.OrdinalIgnoreCase);
         var value = OpenCartJson.Dec(json, "discount") ?? 0;
         var freeShipping = OpenCartJson.Bool(json, "shipping");
 
-        var altersAmount = (!excludedType && value > 0)
+        var altersAmount = (fixedAmount && value > 0)
             || (OpenCartJson.Dec(json, "total") ?? 0) > 0;
 
         if (altersAmount && IsCurrencyBlocked(context))

@@ -114,7 +114,7 @@ public partial class OrderMigrator : EntityMigratorBase
         var lineTotal = lines.Sum(line => (OpenCartJson.Dec(line, "tax") ?? 0m) * Math.Max(1, OpenCartJson.Int(line, "quantity") ?? 1));
         var subTotal = totals.Any(total => TotalCode(total) == "sub_total")
             ? SumTotals(totals, "sub_total")
-            : lines.Sum(line => OpenCartJson.Dec(line, "price_tax") ?? (OpenCartJson.Dec(line, "price") ?? 0m)
+            : lines.Sum(line => (OpenCartJson.Dec(line, "price_tax") ?? OpenCartJson.Dec(line, "price") ?? 0m)
                                 * Math.Max(1, OpenCartJson.Int(line, "quantity") ?? 1));
         var orderTotal = SumTotals(totals, "total");
         var shipping = SumTotals(totals, "shipping");

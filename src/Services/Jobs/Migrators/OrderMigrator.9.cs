@@ -69,8 +69,8 @@ public partial class OrderMigrator : EntityMigratorBase
             if (needsShipping)
                 shipping = await SaveAddressAsync(context, saveToShipping ? shippingBlock : (saveToPayment ? paymentBlock : null), json, customer);
 
-            var email = OpenCartJson.Str(json, "email")?.Trim() ?? string.Empty;
-            var hasEmail = needsShipping && email.StartsWith("mailto:", StringComparison.OrdinalIgnoreCase);
+            var shippingCode = OpenCartJson.Str(json, OrderMigrationAttributes.ShippingMethodCode)?.Trim() ?? string.Empty;
+            var pickupInStore = needsShipping && shippingCode.StartsWith("pickup.", StringComparison.OrdinalIgnoreCase);
             var voucherCode = OpenCartJson.Str(json, OrderMigrationAttributes.PaymentMethodCode)?.Trim();
 
             var customValues = new CustomValues
@@ -92,7 +92,7 @@ public partial class OrderMigrator : EntityMigratorBase
                 CustomerId = customer.Id,
                 BillingAddressId = billing.Id,
                 ShippingAddressId = shipping?.Id,
-                PickupInStore = hasEmail,
+                PickupInStore = pickupInStore,
                 PickupAddressId = null,
                 CustomerCurrencyCode = OpenCartJson.Str(json, "currency_code")?.Trim() ?? context.PrimaryCurrency?.CurrencyCode,
                 CurrencyRate = await GetCurrencyRateAsync(context, json),

@@ -19,7 +19,7 @@ public partial class ProductMigrator : EntityMigratorBase
         var items = (await GetPriceItemsAsync(context, json, regularPrice, settings.ImportQuantityDiscounts))
             .Where(item => item.Key != specialKey)
             .Where(item => item.EntityType != OpenCartEntityType.ProductSpecial || settings.SpecialsMode != SpecialsMode.PriceOnly
-                || (item.CustomerGroup == defaultGroupId && IsDated(item.StartUtc, item.EndUtc)))
+                || item.CustomerGroup != defaultGroupId || IsDated(item.StartUtc, item.EndUtc))
             .Where(item => !item.EndUtc.HasValue || item.EndUtc.Value > now).ToList();
         if (settings.SpecialsMode == SpecialsMode.PriceOnly && items.Any(item => item.EntityType == OpenCartEntityType.ProductSpecial) && context.WarnedOnce.Add("tierprice-specials-inert"))
         {

@@ -296,13 +296,13 @@ public class SeoUrlMigrator : EntityMigratorBase
                 ["slug_unique"] = !slugFlags.TryGetValue(item.Id, out bool unique) || unique
             };
             if (categoryPaths.TryGetValue(item.Id, out var categoryPath))
-                data["category_path"] = categoryPath;
+                data["alternate_keyword"] = categoryPath;
 
             var (entityType, _, _) = ResolveEntity(item.Key, item.Value);
             if (context.Schema.HasSeoUrlKey && entityType.HasValue)
             {
                 string languageCode = context.SourceLanguages.FirstOrDefault(language => language.Id == item.LanguageId)?.Code;
-                string ancestorKeyword = FindSegmentKeyword(segmentRows, "category_path", value => languageCode is null ||
+                string ancestorKeyword = FindSegmentKeyword(segmentRows, "language", value => languageCode is null ||
                         string.Equals(value, languageCode, StringComparison.OrdinalIgnoreCase),
                     item.LanguageId, item.StoreId, languageCode is null);
                 string routeKeyword = null;
