@@ -62,9 +62,7 @@ public class MigrationOrderStatusService
             return Default(OrderStatus.Processing, PaymentStatus.Paid, ShippingStatus.NotYetShipped, false);
         if (Has("отменен с", "отменён с"))
             return Default(OrderStatus.Processing, PaymentStatus.Paid, ShippingStatus.NotYetShipped, false);
-        if (Has("отменен"))
-            return Default(OrderStatus.Cancelled, PaymentStatus.Pending, ShippingStatus.NotYetShipped, false);
-        if (Has("отменён"))
+        if (Has("отменен", "отменён"))
             return Default(OrderStatus.Cancelled, PaymentStatus.Pending, ShippingStatus.NotYetShipped, false);
         if (Has("сбой", "недействительно"))
             return Default(OrderStatus.Cancelled, PaymentStatus.Voided, ShippingStatus.NotYetShipped, false);
